@@ -1,0 +1,1945 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using System.IO;
+using System.Xml;
+using System.Threading;
+using testprogram.control;        
+using testprogram.algorithm;
+using testprogram.testitem;
+using testprogram.win32;
+using testprogram.datalog;
+using ct_device;
+using System.Drawing;
+using System.Resources;
+using System.Runtime.InteropServices;
+
+namespace testprogram
+{
+    public partial class TestProgram : IDisposable
+	{
+        public IntPtr m_MainFormHandle;
+
+                
+        #region "Event Handlers"
+		public event EventHandler EventTPMonitorReset;
+		protected void raise_EventTPMonitorReset(System.Object value0, System.EventArgs value1)
+		{
+			EventHandler eventTemp = null;
+			eventTemp = EventTPMonitorReset;
+			if ((eventTemp != null))
+			{
+				eventTemp(value0, value1);
+			}
+		}
+        public void CatchMonitorReset(Object Sender, System.EventArgs e)
+        {
+            raise_EventTPMonitorReset(this, System.EventArgs.Empty);
+        }
+		public event EventHandler EventStartRun;
+		protected void raise_EventStartRun(System.Object value0, System.EventArgs value1)
+		{
+			EventHandler eventTemp = null;
+			eventTemp = EventStartRun;
+			if ((eventTemp != null))
+			{
+				eventTemp(value0, value1);
+			}
+		}
+		public event EventHandler EventStopRun;
+		protected void raise_EventStopRun(System.Object value0, System.EventArgs value1)
+		{
+			EventHandler eventTemp = null;
+			eventTemp = EventStopRun;
+			if ((eventTemp != null))
+			{
+				eventTemp(value0, value1);
+			}
+		}
+        public void CatchStartRun(Object Sender, System.EventArgs e)
+        {
+            raise_EventStartRun(this, System.EventArgs.Empty);
+        }
+        public void CatchStopRun(Object Sender, System.EventArgs e)
+        {
+            raise_EventStopRun(this, System.EventArgs.Empty);
+        }
+        #endregion
+     
+        #region "Fields"
+        private tPState m_ProgramState;
+
+		private String m_ProgramName;
+        private String m_ProgramPath;
+
+		private testprogram.datalog.Datalog m_Datalog;
+		private testprogram.datalog.Datalog m_Goldenlog;
+
+		private LinkedList<TestItem> m_TestList;
+		private String m_Console;
+        private ProgressBar m_progressBar;
+        private RichTextBox m_richTextBox;
+        private Button m_startAlgo;
+        private UInt16 m_Tested;
+        private UInt16 m_Passed;
+        private UInt16 m_Failed;
+
+		public SelsatiaDevice m_SelsatiaDevice;
+        private IntPtr m_WindowHandle;
+        public Boolean m_UpdateStatus;
+        public Double m_DefinedPID;
+        public Double m_DefinedVID;
+        public Double m_DefinedPID_DBG;
+        public Double m_DefinedBootTime;
+        public Boolean m_IsUtoolMode;
+
+        public String m_DefineXmlFullName;
+        public String m_DefineBinFullName;
+
+        public Int32 m_UpdateOption;
+        public Int32 m_Noise_Th_Max;
+        public Int32 m_Noise_Meas_Time;
+        public Int32 m_RefImage_Max;
+        public Int32 m_RefImage_Min;
+
+        private System.Threading.Thread m_WorkerThread;
+        private Boolean m_DisconnectWhenDone;
+        private Boolean m_RunBatchFile;
+        private Boolean m_RunBatch_NoStop;
+
+        #endregion
+        #region "Constructor"
+
+        public TestProgram()
+        {
+            m_ProgramName = "DefaultProgramName";
+			m_ProgramState = tPState.StateStopped;
+			m_Console = "";
+            m_TestList = new LinkedList<TestItem>();
+            m_UpdateStatus = false;
+            m_IsUtoolMode = false;
+          
+        }
+        #endregion
+        #region "Destructor"
+
+		private void TestProgram_Destroy()
+		{
+		    IDisposable O = m_TestList as IDisposable;
+		    if ((O != null)) {
+		        O.Dispose();
+		    }
+		}
+
+        #endregion
+
+        #region "Methods"
+		/// <summary>
+		/// Only draw, touch panel, open/short and short-check items get a drawing surface. They are
+		/// matched by a lowercase search in the full type name, so renaming a class can silently
+		/// drop it from this list.
+		/// </summary>
+		public void PrepareEnv(Panel p_panelBar, Form p_formBar, Int32 p_ScreenW, Int32 p_ScreenH)
+        {
+			String m_TestType;
+			TestItem m_TestItem;
+			m_TestType = null;
+			LinkedList<TestItem>.Enumerator itemEnum = m_TestList.GetEnumerator();
+            while (itemEnum.MoveNext()) {
+                m_TestItem = itemEnum.Current;
+                m_TestType = m_TestItem.GetType().ToString().ToLower();
+                // Because the match is by substring, any type whose name contains one of these
+                // words also matches, for example OpenShort_Adv.
+                if ((m_TestType.Contains("drawbar") == true || m_TestType.Contains("touchpanel") == true || m_TestType.Contains("openshort") == true || m_TestType.Contains("shortcheck") == true)) { 
+					if (m_TestType.Contains("touchpanel") == true) {
+						m_TestItem.PrepareEnv(p_panelBar, p_formBar, p_ScreenW, p_ScreenH);
+					}
+					else {
+						// Items other than touch-panel items are sized to the full primary screen
+						// instead of the size passed in. GetSystemMetrics indexes 0 and 1 are the
+						// screen width and height.
+						m_TestItem.PrepareEnv(p_panelBar, p_formBar, Module1.GetSystemMetrics(0), Module1.GetSystemMetrics(1));
+					}
+				}
+            }
+        }
+        public void DefProgress(ProgressBar p_progressBar, RichTextBox p_richTextBox)
+		{
+			TestItem m_TestItem;
+			m_TestItem = null;
+            this.m_progressBar = p_progressBar;
+            this.m_richTextBox = p_richTextBox;
+			LinkedList<TestItem>.Enumerator itemEnum = m_TestList.GetEnumerator();
+            while (itemEnum.MoveNext()) {
+                m_TestItem = itemEnum.Current;
+                m_TestItem.DefProgress(p_progressBar, p_richTextBox);
+            }
+        }
+        public void DefConnection(Button p_pStartAlgo)
+        {
+			TestItem m_TestItem;
+			m_TestItem = null;
+            this.m_startAlgo = p_pStartAlgo;
+            LinkedList<TestItem>.Enumerator itemEnum = m_TestList.GetEnumerator();
+            while (itemEnum.MoveNext()) {
+                m_TestItem = itemEnum.Current;
+                m_TestItem.DefConnection(p_pStartAlgo);
+            }
+        }
+        /// <summary>
+        /// Blocks the caller until the worker thread ends while still pumping window messages, so
+        /// the form stays responsive without the caller having to wait on the thread itself.
+        /// </summary>
+        public void Execute([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] Boolean p_DisconnectWhenDone)
+		{
+			Execute(p_DisconnectWhenDone, false, false);
+		}
+        public void Execute([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] Boolean p_DisconnectWhenDone, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] Boolean p_RunBatchFile)
+		{
+			Execute(p_DisconnectWhenDone, p_RunBatchFile, false);
+		}
+		public void Execute([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] Boolean p_DisconnectWhenDone, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] Boolean p_RunBatchFile, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] Boolean p_RunBatch_NoStop)
+        {
+            m_DisconnectWhenDone = p_DisconnectWhenDone;
+            m_RunBatchFile = p_RunBatchFile;
+            m_RunBatch_NoStop = p_RunBatch_NoStop;
+            #region "Run the test inside a thread"
+			m_WorkerThread = new System.Threading.Thread(WorkerThread);
+            // The constructor throws rather than returning null on failure, so this branch is
+            // never taken.
+            if ((m_WorkerThread == null)) {
+                this.m_ProgramState = tPState.StateIdle;
+                return;
+            }
+            m_WorkerThread.Start();
+			while (m_WorkerThread.IsAlive) {
+				// A 30 ms sleep on each pass keeps this polling loop from using a full core while
+				// the test runs.
+				Module1.Sleep(30);                 //prevent CPU from heavy loading
+				// DoEvents lets the UI repaint and handle input during the run. It can also
+				// re-enter handlers, so a second Execute may be started from the UI.
+				Application.DoEvents();
+			}
+            #endregion
+        }
+        public void Pause()
+        {
+            m_ProgramState = tPState.StatePause;
+        }
+        public void Reset()
+        {
+			TestItem m_TestItem;
+			m_TestItem = null;
+            this.m_ProgramState = tPState.StateStopped;
+            this.m_Console = "";
+            LinkedList<TestItem>.Enumerator itemEnum = m_TestList.GetEnumerator();
+            while (itemEnum.MoveNext()) {
+                m_TestItem = itemEnum.Current;
+                m_TestItem.Reset();
+            }
+        }
+        /// <summary>
+        /// Reads PID/VID and extra values from the first item whose test name contains "customer
+        /// pid/vid". The low limit is the PID and the high limit is the VID. StrValue has the form
+        /// "pidDbg;bootTime", for example "4660;500", which gives 4660 and 500.
+        /// </summary>
+        public void getPIDVID()
+        {
+			TestItem m_TestItem;
+			String m_PIDVIDStrValue;
+			String[] m_PIDVIDArray;
+			m_PIDVIDStrValue = null;
+			m_PIDVIDArray = null;
+            // All four values are cleared first, so when no matching item exists they stay 0.
+            this.m_DefinedPID = 0;
+            this.m_DefinedVID = 0;
+            this.m_DefinedPID_DBG = 0;
+            this.m_DefinedBootTime = 0;
+            String m_TestName;
+            LinkedList<TestItem>.Enumerator itemEnum = m_TestList.GetEnumerator();
+            while (itemEnum.MoveNext()) {
+                m_TestItem = itemEnum.Current;
+                m_TestName = m_TestItem.getTestName().ToString().ToLower();
+                if (m_TestName.Contains("customer pid/vid") == true) {
+                    m_DefinedPID = m_TestItem.getLowLimit();
+					m_DefinedVID = m_TestItem.getHighLimit();
+                    m_PIDVIDStrValue = m_TestItem.getStrValue();
+                    m_PIDVIDArray = m_PIDVIDStrValue.Split(';');
+                    if (m_PIDVIDArray.Length > 0 && m_PIDVIDArray[0].Length > 0) {
+						// Convert.ToUInt32 throws on text that is not a number or is negative. A
+						// blank field is handled by the length check.
+						m_DefinedPID_DBG = Convert.ToUInt32(m_PIDVIDArray[0]);
+                    }
+                    else {
+                        this.m_DefinedPID_DBG = 0;
+                    }
+                    if (m_PIDVIDArray.Length > 1 && m_PIDVIDArray[1].Length > 0) {
+						m_DefinedBootTime = Convert.ToUInt32(m_PIDVIDArray[1]);
+                    }
+                    else {
+                        this.m_DefinedBootTime = 0;
+                    }
+                    break;
+                }
+            }
+        }
+		/// <summary>
+		/// The lot description is not used. The datalog file name is always "ptool_testlog.txt",
+		/// and the counters restart from 0.
+		/// </summary>
+		public void StartLot(String p_LotDescription)
+		{
+			String filename;
+			filename = null;
+			filename = "ptool_testlog";
+            if ((this.m_Datalog != null)) {
+                this.m_Datalog.setFileName(filename + ".txt");
+            }
+			else {
+				m_Datalog = new Datalog(filename + ".txt");
+			}
+            this.m_Tested = 0;
+            this.m_Passed = 0;
+            this.m_Failed = 0;
+        }
+        /// <summary>
+        /// Assumes StartLot ran before, because m_Datalog is null until then.
+        /// </summary>
+        public void StopLot()
+        {
+            m_Datalog.Close();
+        }
+        public tPState getState()
+        {
+			tPState getState = tPState.StateStopped;
+            getState = m_ProgramState;
+            return getState;
+        }
+        public String getProgramName()
+        {
+			String getProgramName;
+
+			getProgramName = null;
+            getProgramName = m_ProgramName;
+            return getProgramName;
+        }
+        public String getDatalogName()
+        {
+			String getDatalogName;
+
+			getDatalogName = null;
+			getDatalogName = m_Datalog.FileName;
+            return getDatalogName;
+        }
+        public String getConsole()
+        {
+			String getConsole;
+
+			getConsole = null;
+            getConsole = m_Console;
+            return getConsole;
+        }
+		[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+        public Boolean setProgramName(String p_ProgramName)
+		{
+			Boolean setProgramName;
+            setProgramName = true;
+            m_ProgramName = p_ProgramName;
+            return setProgramName;
+        }
+		/// <summary>
+		/// Renumbers every item from 0 in list order. Every position-based lookup depends on this,
+		/// so it must be run after each insert or move.
+		/// </summary>
+		public void updatePositions()
+		{
+			Int32 i;
+			TestItem m_TestItem;
+			i = 0;
+			Int32 position;
+            LinkedList<TestItem>.Enumerator itemEnum = m_TestList.GetEnumerator();
+            while (itemEnum.MoveNext()) {
+                m_TestItem = itemEnum.Current;
+                position = i;
+                m_TestItem.Position = position;
+                i = (i + 1);
+            }
+        }
+		/// <summary>
+		/// Each addAfterTestItem overload binds the item to the shared device and forwards its
+		/// start/stop events. A position that is out of range, including a negative one, appends
+		/// the item at the end. Otherwise the new item is placed right after the item at that
+		/// position.
+		/// </summary>
+		public void addAfterTestItem(Int32 p_Position, ShortCheck p_ShortCheck)
+		{
+			LinkedListNode<TestItem> node;
+			TestItem cur_TestItem;
+			node = null;
+			p_ShortCheck.m_SelsatiaDevice = this.m_SelsatiaDevice;
+			p_ShortCheck.EventStartRun += CatchStartRun;
+			p_ShortCheck.EventStopRun += CatchStopRun;
+            if (p_Position < 0 || p_Position >= getItemCount()) {
+                m_TestList.AddLast(p_ShortCheck);
+            }
+            else {
+				cur_TestItem = getTestItem(p_Position);
+                // Find compares by equality and returns the first match. It returns null if the
+                // item is not in the list, and reading node.Value would then throw.
+                node = m_TestList.Find(cur_TestItem);
+                if (node.Value != null) {
+                    m_TestList.AddAfter(node, p_ShortCheck);
+                }
+                else {
+                    return;
+                }
+            }
+            this.updatePositions();
+        }
+		public void addAfterTestItem(Int32 p_Position, PanelShift p_PanelShift)
+		{
+			LinkedListNode<TestItem> node;
+			TestItem cur_TestItem;
+			node = null;
+			p_PanelShift.m_SelsatiaDevice = this.m_SelsatiaDevice;
+			// Drawing items also need the window handle they draw into. Only PanelShift and
+			// DrawBar receive it here.
+			p_PanelShift.WindowHandle = this.m_WindowHandle;
+			p_PanelShift.EventStartRun += CatchStartRun;
+			p_PanelShift.EventStopRun += CatchStopRun;
+			if (p_Position < 0 || p_Position >= getItemCount()) {
+                m_TestList.AddLast(p_PanelShift); 
+			}
+            else {
+				cur_TestItem = getTestItem(p_Position);
+                node = m_TestList.Find(cur_TestItem);
+                if (node.Value != null) {
+                    m_TestList.AddAfter(node, p_PanelShift);
+                }
+                else {
+                    return;
+                }
+            }
+            this.updatePositions();
+        }
+		public void addAfterTestItem(Int32 p_Position, TouchPanel p_TouchPanel)
+		{
+			LinkedListNode<TestItem> node;
+			TestItem cur_TestItem;
+			node = null;
+			p_TouchPanel.m_SelsatiaDevice = this.m_SelsatiaDevice;
+			p_TouchPanel.EventStartRun += CatchStartRun;
+			p_TouchPanel.EventStopRun += CatchStopRun;
+			if (p_Position < 0 || p_Position >= getItemCount()) {
+                m_TestList.AddLast(p_TouchPanel);
+            }
+			else {
+				cur_TestItem = getTestItem(p_Position);
+                node = m_TestList.Find(cur_TestItem);
+                if (node.Value != null) {
+                    m_TestList.AddAfter(node, p_TouchPanel);
+                }
+                else {
+                    return;
+                }
+            }
+            this.updatePositions();
+        }
+		public void addAfterTestItem(Int32 p_Position, SetupPIDVID p_SetupPIDVID)
+		{
+			LinkedListNode<TestItem> node;
+			TestItem cur_TestItem;
+			node = null;
+			p_SetupPIDVID.m_SelsatiaDevice = this.m_SelsatiaDevice;
+			p_SetupPIDVID.EventStartRun += CatchStartRun;
+			p_SetupPIDVID.EventStopRun += CatchStopRun;
+            if (p_Position < 0 || p_Position >= getItemCount()) {
+                m_TestList.AddLast(p_SetupPIDVID);
+			}
+			else {
+				cur_TestItem = getTestItem(p_Position);
+                node = m_TestList.Find(cur_TestItem);
+                if (node.Value != null) {
+                    m_TestList.AddAfter(node, p_SetupPIDVID);
+                }
+                else {
+                    return;
+                }
+            }
+            this.updatePositions();
+        }
+		public void addAfterTestItem(Int32 p_Position, ConnectDevice p_ConnectDevice)
+		{
+			LinkedListNode<TestItem> node;
+			TestItem cur_TestItem;
+			node = null;
+			p_ConnectDevice.m_SelsatiaDevice = this.m_SelsatiaDevice;
+			p_ConnectDevice.EventStartRun += CatchStartRun;
+			p_ConnectDevice.EventStopRun += CatchStopRun;
+            if (p_Position < 0 || p_Position >= getItemCount()) {
+                m_TestList.AddLast(p_ConnectDevice);
+			}
+			else {
+				cur_TestItem = getTestItem(p_Position);
+                node = m_TestList.Find(cur_TestItem);
+                if (node.Value != null) {
+                    m_TestList.AddAfter(node, p_ConnectDevice);
+                }
+                else {
+                    return;
+                }
+            }
+            this.updatePositions();
+        }
+		public void addAfterTestItem(Int32 p_Position, DrawBar p_DrawBar)
+		{
+			LinkedListNode<TestItem> node;
+			TestItem cur_TestItem;
+			node = null;
+			p_DrawBar.m_SelsatiaDevice = this.m_SelsatiaDevice;
+			p_DrawBar.WindowHandle = this.m_WindowHandle;
+			p_DrawBar.EventStartRun += CatchStartRun;
+			p_DrawBar.EventStopRun += CatchStopRun;
+			if (p_Position < 0 || p_Position >= getItemCount()) {
+				m_TestList.AddLast(p_DrawBar);
+			}
+			else {
+				cur_TestItem = getTestItem(p_Position);
+				node = m_TestList.Find(cur_TestItem);
+                if (node.Value != null) {
+                    m_TestList.AddAfter(node, p_DrawBar);
+                }
+                else {
+                    return;
+                }
+            }
+            this.updatePositions();
+        }
+		public void addAfterTestItem(Int32 p_Position, OpenShort p_OpenShort)
+		{
+			LinkedListNode<TestItem> node;
+			TestItem cur_TestItem;
+			node = null;
+            
+			p_OpenShort.m_SelsatiaDevice = this.m_SelsatiaDevice;
+			p_OpenShort.EventStartRun += CatchStartRun;
+			p_OpenShort.EventStopRun += CatchStopRun;
+            
+			if (p_Position < 0 || p_Position >= getItemCount()) {
+                m_TestList.AddLast(p_OpenShort);
+            }
+            else {
+				cur_TestItem = getTestItem(p_Position);
+                node = m_TestList.Find(cur_TestItem);
+                if (node.Value != null) {
+                    m_TestList.AddAfter(node, p_OpenShort);
+                }
+                else {
+                    return;
+                }
+            }
+            this.updatePositions();
+        }
+		public void addAfterTestItem(Int32 p_Position, SetupConfig p_SetupConfig)
+		{
+			LinkedListNode<TestItem> node;
+			TestItem cur_TestItem;
+			node = null;
+			p_SetupConfig.m_SelsatiaDevice = this.m_SelsatiaDevice;
+			// Only the SetupConfig after-insert and the ProgFlash before-insert overloads
+			// subscribe to monitor-reset, so reset events from items added another way are not
+			// forwarded.
+			p_SetupConfig.EventMonitorReset += CatchMonitorReset;
+			p_SetupConfig.EventStartRun += CatchStartRun;
+			p_SetupConfig.EventStopRun += CatchStopRun;
+			if (p_Position < 0 || p_Position >= getItemCount()) {
+                m_TestList.AddLast(p_SetupConfig);
+			}
+			else {
+				cur_TestItem = getTestItem(p_Position);
+                node = m_TestList.Find(cur_TestItem);
+                if (node.Value != null) {
+                    m_TestList.AddAfter(node, p_SetupConfig);
+                }
+                else {
+                    return;
+                }
+            }
+            this.updatePositions();
+        }
+		public void addAfterTestItem(Int32 p_Position, ProgFlash p_ProgFlash)
+		{
+			LinkedListNode<TestItem> node;
+			TestItem cur_TestItem;
+			node = null;
+			p_ProgFlash.m_SelsatiaDevice = this.m_SelsatiaDevice;
+			p_ProgFlash.EventStartRun += CatchStartRun;
+			p_ProgFlash.EventStopRun += CatchStopRun;
+            if (p_Position < 0 || p_Position >= getItemCount()) {
+                m_TestList.AddLast(p_ProgFlash);
+			}
+			else {
+				cur_TestItem = getTestItem(p_Position);
+                node = m_TestList.Find(cur_TestItem);
+                if (node.Value != null) {
+                    m_TestList.AddAfter(node, p_ProgFlash);
+                }
+                else {
+                    return;
+                }
+            }
+            this.updatePositions();
+        }
+		public void addAfterTestItem(Int32 p_Position, NoiseTest p_NoiseTest)
+		{
+			LinkedListNode<TestItem> node;
+			TestItem cur_TestItem;
+			node = null;
+			p_NoiseTest.m_SelsatiaDevice = this.m_SelsatiaDevice;
+			p_NoiseTest.EventStartRun += CatchStartRun;
+			p_NoiseTest.EventStopRun += CatchStopRun;
+			if (p_Position < 0 || p_Position >= getItemCount()) {
+                m_TestList.AddLast(p_NoiseTest);
+			}
+			else {
+				cur_TestItem = getTestItem(p_Position);
+                node = m_TestList.Find(cur_TestItem);
+                if (node.Value != null) {
+                    m_TestList.AddAfter(node, p_NoiseTest);
+                }
+                else {
+                    return;
+                }
+            }
+            this.updatePositions();
+        }
+		public void addAfterTestItem(Int32 p_Position, DeviceInfo p_DeviceInfo)
+		{
+			LinkedListNode<TestItem> node;
+			TestItem cur_TestItem;
+			node = null;
+			p_DeviceInfo.m_SelsatiaDevice = this.m_SelsatiaDevice;
+			p_DeviceInfo.EventStartRun += CatchStartRun;
+			p_DeviceInfo.EventStopRun += CatchStopRun;
+			if (p_Position < 0 || p_Position >= getItemCount()) {
+                m_TestList.AddLast(p_DeviceInfo);
+			}
+			else {
+				cur_TestItem = getTestItem(p_Position);
+                node = m_TestList.Find(cur_TestItem);
+                if (node.Value != null) {
+                    m_TestList.AddAfter(node, p_DeviceInfo);
+                }
+                else {
+                    return;
+                }
+            }
+            this.updatePositions();
+        }
+
+		public void addAfterTestItem(Int32 p_Position, TestItem p_Testitem)
+		{
+			LinkedListNode<TestItem> node;
+			TestItem cur_TestItem;
+			node = null;
+
+			p_Testitem.m_SelsatiaDevice = this.m_SelsatiaDevice;
+			p_Testitem.EventStartRun += CatchStartRun;
+			p_Testitem.EventStopRun += CatchStopRun;
+
+			if (p_Position < 0 || p_Position >= getItemCount()) {
+				m_TestList.AddLast(p_Testitem);
+			}
+			else {
+				cur_TestItem = getTestItem(p_Position);
+				node = m_TestList.Find(cur_TestItem);
+				if (node.Value != null) {
+					m_TestList.AddAfter(node, p_Testitem);
+				}
+				else {
+					return;
+				}
+			}
+			this.updatePositions();
+		}
+
+		/// <summary>
+		/// Mirror of addAfterTestItem, except that an out-of-range position puts the item first
+		/// instead of last.
+		/// </summary>
+		public void addBeforeTestItem(Int32 p_Position, ShortCheck p_ShortCheck)
+		{
+			LinkedListNode<TestItem> node;
+			TestItem cur_TestItem;
+			node = null;
+			p_ShortCheck.m_SelsatiaDevice = this.m_SelsatiaDevice;
+            p_ShortCheck.EventStartRun += CatchStartRun;
+			p_ShortCheck.EventStopRun += CatchStopRun;
+            if (p_Position < 0 || p_Position >= getItemCount()) {
+                m_TestList.AddFirst(p_ShortCheck);
+			}
+			else {
+				cur_TestItem = getTestItem(p_Position);
+                node = m_TestList.Find(cur_TestItem);
+                if (node.Value != null) {
+                    m_TestList.AddBefore(node, p_ShortCheck);
+                }
+                else {
+                    return;
+                }
+            }
+            this.updatePositions();
+        }
+		public void addBeforeTestItem(Int32 p_Position, PanelShift p_PanelShift)
+		{
+			LinkedListNode<TestItem> node;
+			TestItem cur_TestItem;
+			node = null;
+			p_PanelShift.m_SelsatiaDevice = this.m_SelsatiaDevice;
+			p_PanelShift.WindowHandle = this.m_WindowHandle;
+			p_PanelShift.EventStartRun += CatchStartRun;
+			p_PanelShift.EventStopRun += CatchStopRun;
+            if (p_Position < 0 || p_Position >= getItemCount()) {
+                m_TestList.AddFirst(p_PanelShift);
+			}
+			else {
+				cur_TestItem = getTestItem(p_Position);
+                node = m_TestList.Find(cur_TestItem);
+                if (node.Value != null) {
+                    m_TestList.AddBefore(node, p_PanelShift);
+                }
+                else {
+                    return;
+                }
+            }
+            this.updatePositions();
+        }
+		public void addBeforeTestItem(Int32 p_Position, TouchPanel p_TouchPanel)
+		{
+			LinkedListNode<TestItem> node;
+			TestItem cur_TestItem;
+			node = null;
+			p_TouchPanel.m_SelsatiaDevice = this.m_SelsatiaDevice;
+			p_TouchPanel.EventStartRun += CatchStartRun;
+			p_TouchPanel.EventStopRun += CatchStopRun;
+            if (p_Position < 0 || p_Position >= getItemCount()) {
+                m_TestList.AddFirst(p_TouchPanel);
+            }
+			else {
+				cur_TestItem = getTestItem(p_Position);
+                node = m_TestList.Find(cur_TestItem);
+                if (node.Value != null) {
+                    m_TestList.AddBefore(node, p_TouchPanel);
+                }
+                else {
+                    return;
+                }
+            }
+            this.updatePositions();
+        }
+		public void addBeforeTestItem(Int32 p_Position, SetupPIDVID p_SetupPIDVID)
+		{
+			LinkedListNode<TestItem> node;
+			TestItem cur_TestItem;
+			node = null;
+			p_SetupPIDVID.m_SelsatiaDevice = this.m_SelsatiaDevice;
+			p_SetupPIDVID.EventStartRun += CatchStartRun;
+			p_SetupPIDVID.EventStopRun += CatchStopRun;
+            if (p_Position < 0 || p_Position >= getItemCount()) {
+                m_TestList.AddFirst(p_SetupPIDVID);
+			}
+			else {
+				cur_TestItem = getTestItem(p_Position);
+                node = m_TestList.Find(cur_TestItem);
+                if (node.Value != null) {
+                    m_TestList.AddBefore(node, p_SetupPIDVID);
+                }
+                else {
+                    return;
+                }
+            }
+            this.updatePositions();
+        }
+		public void addBeforeTestItem(Int32 p_Position, ConnectDevice p_ConnectDevice)
+		{
+			LinkedListNode<TestItem> node;
+			TestItem cur_TestItem;
+			node = null;
+			p_ConnectDevice.m_SelsatiaDevice = this.m_SelsatiaDevice;
+			p_ConnectDevice.EventStartRun += CatchStartRun;
+			p_ConnectDevice.EventStopRun += CatchStopRun;
+			if (p_Position < 0 || p_Position >= getItemCount()) {
+                m_TestList.AddFirst(p_ConnectDevice);
+			}
+			else {
+				cur_TestItem = getTestItem(p_Position);
+                node = m_TestList.Find(cur_TestItem);
+                if (node.Value != null) {
+                    m_TestList.AddBefore(node, p_ConnectDevice);
+                }
+                else {
+                    return;
+                }
+            }
+            this.updatePositions();
+        }
+		public void addBeforeTestItem(Int32 p_Position, DrawBar p_DrawBar)
+		{
+			LinkedListNode<TestItem> node;
+			TestItem cur_TestItem;
+			node = null;
+			p_DrawBar.m_SelsatiaDevice = this.m_SelsatiaDevice;
+			p_DrawBar.WindowHandle = this.m_WindowHandle;
+			p_DrawBar.EventStartRun += CatchStartRun;
+			p_DrawBar.EventStopRun += CatchStopRun;
+            if (p_Position < 0 || p_Position >= getItemCount()) {
+                m_TestList.AddFirst(p_DrawBar);
+			}
+			else {
+				cur_TestItem = getTestItem(p_Position);
+                node = m_TestList.Find(cur_TestItem);
+                if (node.Value != null) {
+                    m_TestList.AddBefore(node, p_DrawBar);
+                }
+                else {
+                    return;
+                }
+            }
+            this.updatePositions();
+        }
+		public void addBeforeTestItem(Int32 p_Position, OpenShort p_OpenShort)
+		{
+			LinkedListNode<TestItem> node;
+			TestItem cur_TestItem;
+			node = null;
+			p_OpenShort.m_SelsatiaDevice = this.m_SelsatiaDevice;
+            p_OpenShort.EventStartRun += CatchStartRun;
+			p_OpenShort.EventStopRun += CatchStopRun;
+            if (p_Position < 0 || p_Position >= getItemCount()) {
+                m_TestList.AddFirst(p_OpenShort);
+			}
+			else {
+				cur_TestItem = getTestItem(p_Position);
+                node = m_TestList.Find(cur_TestItem);
+                if (node.Value != null) {
+                    m_TestList.AddBefore(node, p_OpenShort);
+                }
+                else {
+                    return;
+                }
+            }
+            this.updatePositions();
+        }
+		public void addBeforeTestItem(Int32 p_Position, SetupConfig p_SetupConfig)
+		{
+			LinkedListNode<TestItem> node;
+			TestItem cur_TestItem;
+			node = null;
+			p_SetupConfig.m_SelsatiaDevice = this.m_SelsatiaDevice;
+			p_SetupConfig.EventStartRun += CatchStartRun;
+			p_SetupConfig.EventStopRun += CatchStopRun;
+			if (p_Position < 0 || p_Position >= getItemCount()) {
+                m_TestList.AddFirst(p_SetupConfig);
+			}
+			else {
+				cur_TestItem = getTestItem(p_Position);
+                node = m_TestList.Find(cur_TestItem);
+                if (node.Value != null) {
+                    m_TestList.AddBefore(node, p_SetupConfig);
+                }
+                else {
+                    return;
+                }
+            }
+            this.updatePositions();
+        }
+		public void addBeforeTestItem(Int32 p_Position, ProgFlash p_ProgFlash)
+		{
+			LinkedListNode<TestItem> node;
+			TestItem cur_TestItem;
+			node = null;
+			p_ProgFlash.m_SelsatiaDevice = this.m_SelsatiaDevice;
+			p_ProgFlash.EventMonitorReset += CatchMonitorReset;
+			p_ProgFlash.EventStartRun += CatchStartRun;
+			p_ProgFlash.EventStopRun += CatchStopRun;
+            if (p_Position < 0 || p_Position >= getItemCount()) {
+                m_TestList.AddFirst(p_ProgFlash);
+			}
+			else {
+				cur_TestItem = getTestItem(p_Position);
+                node = m_TestList.Find(cur_TestItem);
+                if (node.Value != null) {
+                    m_TestList.AddBefore(node, p_ProgFlash);
+                }
+                else {
+                    return;
+                }
+            }
+            this.updatePositions();
+        }
+		public void addBeforeTestItem(Int32 p_Position, NoiseTest p_NoiseTest)
+		{
+			LinkedListNode<TestItem> node;
+			TestItem cur_TestItem;
+			node = null;
+			p_NoiseTest.m_SelsatiaDevice = this.m_SelsatiaDevice;
+			p_NoiseTest.EventStartRun += CatchStartRun;
+			p_NoiseTest.EventStopRun += CatchStopRun;
+			if (p_Position < 0 || p_Position >= getItemCount()) {
+                m_TestList.AddFirst(p_NoiseTest);
+			}
+			else {
+				cur_TestItem = getTestItem(p_Position);
+                node = m_TestList.Find(cur_TestItem);
+                if (node.Value != null) {
+                    m_TestList.AddBefore(node, p_NoiseTest);
+                }
+                else {
+                    return;
+                }
+            }
+            this.updatePositions();
+        }
+		public void addBeforeTestItem(Int32 p_Position, DeviceInfo p_DeviceInfo)
+		{
+			LinkedListNode<TestItem> node;
+			TestItem cur_TestItem;
+			node = null;
+			p_DeviceInfo.m_SelsatiaDevice = this.m_SelsatiaDevice;
+			p_DeviceInfo.EventStartRun += CatchStartRun;
+			p_DeviceInfo.EventStopRun += CatchStopRun;
+			if (p_Position < 0 || p_Position >= getItemCount()) {
+                m_TestList.AddFirst(p_DeviceInfo);
+			}
+			else {
+				cur_TestItem = getTestItem(p_Position);
+                node = m_TestList.Find(cur_TestItem);
+                if (node.Value != null) {
+                    m_TestList.AddBefore(node, p_DeviceInfo);
+                }
+                else {
+                    return;
+                }
+            }
+            this.updatePositions();
+        }
+		public void addBeforeTestItem(Int32 p_Position, TestItem p_Testitem)
+		{
+			LinkedListNode<TestItem> node;
+			TestItem cur_TestItem;
+			node = null;
+
+			p_Testitem.m_SelsatiaDevice = this.m_SelsatiaDevice;
+			p_Testitem.EventStartRun += CatchStartRun;
+			p_Testitem.EventStopRun += CatchStopRun;
+			if (p_Position < 0 || p_Position >= getItemCount()) {
+				m_TestList.AddFirst(p_Testitem);
+			}
+			else {
+				cur_TestItem = getTestItem(p_Position);
+				node = m_TestList.Find(cur_TestItem);
+				if (node.Value != null) {
+					m_TestList.AddBefore(node, p_Testitem);
+				}
+				else {
+					return;
+				}
+			}
+			this.updatePositions();
+		}
+
+		/// <summary>
+		/// Removes the first item whose Position matches. Positions are not renumbered afterwards,
+		/// so they keep a gap until updatePositions runs.
+		/// </summary>
+		public void removeTestItem(Int32 p_Position) 
+		{
+			TestItem m_TestItem;
+			LinkedList<TestItem>.Enumerator itemEnum = m_TestList.GetEnumerator();
+            while (itemEnum.MoveNext()) {
+                m_TestItem = itemEnum.Current;
+                if (m_TestItem.Position == p_Position) {
+                    m_TestList.Remove(m_TestItem);
+					break;
+                }
+            }
+        }
+		public void removeTestItem(LinkedListNode<TestItem> p_Position)
+		{
+			m_TestList.Remove(p_Position);
+		}
+		/// <summary>
+		/// Swaps the item with the one before it by removing it and adding it again before that
+		/// neighbour. Positions are not updated here.
+		/// </summary>
+		[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+        public Boolean moveUpTestItem(TestItem p_TestItem)
+        {
+			LinkedListNode<TestItem> node = null;
+			Boolean moveUpTestItem;
+			LinkedListNode<TestItem> node2 = null;
+
+            // Find uses equality, so if two items compare as equal, the first one is the one
+            // moved.
+            node = m_TestList.Find(p_TestItem);
+            if (node == null || node.Value == null) {
+				moveUpTestItem = false;          // can't find the specify TestItem
+            }
+            else if (node.Previous == null) {
+				moveUpTestItem = false;          // this TestItem has been place on the first place
+            }
+            else {
+                node2 = node.Previous;
+                m_TestList.Remove(node.Value);
+                m_TestList.AddBefore(node2, node.Value);
+				moveUpTestItem = true;
+            }
+            return moveUpTestItem;
+        }
+		[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+        public Boolean moveDownTestItem(TestItem p_TestItem)
+        {
+			LinkedListNode<TestItem> node = null;
+			Boolean moveDownTestItem;
+			LinkedListNode<TestItem> node2 = null;
+            node = m_TestList.Find(p_TestItem);
+
+            if (node == null || node.Value == null) {
+				moveDownTestItem = false;        // can't find the specify TestItem
+            }
+            else if (node.Next == null) {
+				moveDownTestItem = false;        // this TestItem has been place on the last place
+            }
+            else {
+                node2 = node.Next;
+                m_TestList.Remove(node.Value);
+                m_TestList.AddAfter(node2, node.Value);
+				moveDownTestItem = true;
+            }
+            return moveDownTestItem;
+        }
+
+		/// <summary>
+		/// After clearing, the event subscriptions to this program held by the removed items are
+		/// still in place.
+		/// </summary>
+		public void clearTestList()
+		{
+			TestItem m_TestItem;
+            if ((this.getItemCount() > 0)) {
+                this.m_TestList.Clear();
+            }
+			m_TestItem = new TestItem(0);
+		}
+
+		/// <summary>
+		/// Returns a new list holding the same item references, so reordering the copy does not
+		/// change the program, but changing an item does.
+		/// </summary>
+		public LinkedList<TestItem> getTestList()
+		{
+			LinkedList<TestItem> getTestList;
+			TestItem m_TestItem;
+			getTestList = null;
+			m_TestItem = null;
+			getTestList = new LinkedList<TestItem>();
+			LinkedList<TestItem>.Enumerator itemEnum = m_TestList.GetEnumerator();
+            while (itemEnum.MoveNext()) {
+                m_TestItem = itemEnum.Current;
+                getTestList.AddLast(m_TestItem);
+            }
+            return getTestList;
+        }
+		/// <summary>
+		/// Keeps the caller's list itself, not a copy. Items in it are not bound to the device and
+		/// their events are not connected here.
+		/// </summary>
+		public void setTestList(LinkedList<TestItem> p_TestList)
+        {
+			m_TestList = p_TestList;
+        }
+		/// <summary>
+		/// When no item has the position, a new placeholder item is returned, never null, so
+		/// callers cannot tell "not found" apart by checking for null.
+		/// </summary>
+		public TestItem getTestItem(Int32 p_Position)
+		{
+			TestItem cur_TestItem;
+			TestItem m_TestItem;
+			cur_TestItem = null;
+			m_TestItem = null;
+			if (m_TestList.Count > 0) {
+				LinkedList<TestItem>.Enumerator itemEnum = m_TestList.GetEnumerator();
+				while( itemEnum.MoveNext())
+				{
+					cur_TestItem = itemEnum.Current;
+					if (cur_TestItem.Position == p_Position) {
+						return cur_TestItem;
+					}
+				}
+			}
+			m_TestItem = new TestItem(0);
+			return m_TestItem;
+        }
+		/// <summary>
+		/// Builds one item from compact utool parameters. Mode 0 is firmware flash, 2 is a
+		/// touch-panel function, 3 is an XML flash, and anything else is a draw test. Items are
+		/// added directly, without updatePositions or start/stop event wiring.
+		/// </summary>
+		public void addUtoolItem(Int32 Mode, Int32 SubType, String FileName, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] Boolean keepList)
+		{
+			TouchPanel m_TouchPanel;
+			Int32 fExtCRC32;
+			String m_TouchPanelName;
+			Int32 SubSubType;
+			String[] NoiseTestParameterArray;
+			String[] ShowRawParameterArray;
+			ProgFlash m_ProgFlash;
+			m_TouchPanel = null;
+			ShowRawParameterArray = null;
+			NoiseTestParameterArray = null;
+			SetupConfig m_SetupConfig;
+			Int32 NoiseTest_FrameCount;
+			Int32 NoiseTest_ScanCount;
+			DrawBar m_DrawBar;
+            if (!keepList) {
+                clearTestList();
+            }
+			if(Mode == 0) // For Flash only
+            {
+				SubSubType = SubType;
+                // SubType values below 10 mean program and 10 or more mean compare. The units
+                // digit picks the limits: 0 gives 0/0, 1 gives 1/0, 2 gives 0/1, and anything else
+                // gives 1/1. For example, 12 becomes compare with limits 0/1.
+                if (SubType < 10) {
+                    m_TouchPanelName = "Program Firmware";
+                    SubType = 0;
+                }
+                else {
+                    m_TouchPanelName = "Compare Firmware";
+                    SubType = 1;
+                }
+				m_ProgFlash = new ProgFlash(Convert.ToUInt32(SubType), 0, m_TouchPanelName, m_SelsatiaDevice);
+                m_ProgFlash.EventMonitorReset += CatchMonitorReset;
+				m_ProgFlash.setEnConsole(false);
+                m_ProgFlash.setEnLog(false);
+                if (SubSubType == 0 || SubSubType == 10) {
+                    m_ProgFlash.setLowLimit(0);
+                    m_ProgFlash.setHighLimit(0);
+                }
+                else if (SubSubType == 1 || SubSubType == 11) {
+                    m_ProgFlash.setLowLimit(1);
+                    m_ProgFlash.setHighLimit(0);
+                }
+                else if (SubSubType == 2 || SubSubType == 12) {
+                    m_ProgFlash.setLowLimit(0);
+                    m_ProgFlash.setHighLimit(1);
+                }
+                else {
+                    m_ProgFlash.setLowLimit(1);
+                    m_ProgFlash.setHighLimit(1);
+                }
+                m_ProgFlash.setStrValue(FileName);
+                m_TestList.AddLast(m_ProgFlash);
+			}
+			else if(Mode == 2)
+			{
+				if (SubType == 0) {
+					m_TouchPanelName = "Calibration";
+				}
+				else if (SubType == 1) {
+					m_TouchPanelName = "Show Touch Data";
+				}
+				else if (SubType == 2) {
+					m_TouchPanelName = "Get X/Y Value";
+				}
+                else if (SubType == 3) {
+                    m_TouchPanelName = "Show Gaussian";
+                }
+                else {
+                    m_TouchPanelName = "Show Ref Image";
+                }
+				m_TouchPanel = new TouchPanel((UInt32)SubType, 0, m_TouchPanelName, m_SelsatiaDevice, m_WindowHandle);
+				m_TouchPanel.setEnConsole(false);
+				m_TouchPanel.setLowLimit(0);
+				m_TouchPanel.setHighLimit(0);
+				m_TouchPanel.setEnLog(false);
+				if (SubType == 0) {
+					// For calibration, FileName holds "flag,bool". The flag sets the low limit and
+					// the bool turns logging on. Any other text keeps logging off and the limit at
+					// 0.
+					if (FileName == "1,True") {
+						m_TouchPanel.setEnLog(true);
+						m_TouchPanel.setLowLimit(1);
+					}
+					else if (FileName == "1,False") {
+						m_TouchPanel.setEnLog(false);
+						m_TouchPanel.setLowLimit(1);
+					}
+					else if (FileName == "0,True") {
+						m_TouchPanel.setEnLog(true);
+						m_TouchPanel.setLowLimit(0);
+					}
+					else if (FileName == "0,False") {
+						m_TouchPanel.setEnLog(false);
+						m_TouchPanel.setLowLimit(0);
+					}
+					m_TouchPanel.setStrValue("");
+				}
+                else if (SubType == 3) 
+                {                
+                    m_TouchPanel.setEnLog(true);
+                    // The Gaussian parameters are "log,low,high,frames,scans". The low limit is
+                    // 1..15 with a default of 9, and the high limit is 0..2. Frames have a floor
+                    // of 3 and scans a floor of 10. For example, "True,5,1,2,50" gives limits 5/1
+                    // and StrValue "3,50".
+                    NoiseTestParameterArray = FileName.Split(',');
+
+                    if (NoiseTestParameterArray.Length > 0 && NoiseTestParameterArray[0].Length > 0)
+                    {
+                        if (NoiseTestParameterArray[0] == "True")
+                        {
+                            m_TouchPanel.setEnLog(true);
+                        }
+                        else
+                        {
+                            m_TouchPanel.setEnLog(false);
+                        }
+                    }
+                    else
+                    {
+                        m_TouchPanel.setEnLog(false);
+                        m_TouchPanel.setLowLimit(9);
+                        m_TouchPanel.setHighLimit(2);
+                        m_TouchPanel.setStrValue("10,100");
+                    }
+
+                    if (NoiseTestParameterArray.Length > 1 && NoiseTestParameterArray[1].Length > 0)
+                    {
+                        // Convert.ToUInt32 throws on text that is not a number. Values above
+                        // Int32.MaxValue become negative after the cast and then fall back to the
+                        // default.
+                        fExtCRC32 = (Int32)Convert.ToUInt32(NoiseTestParameterArray[1]);
+                        if (fExtCRC32 < 1 || fExtCRC32 > 15)
+                        {
+                            fExtCRC32 = 9;
+                        }
+                        m_TouchPanel.setLowLimit(fExtCRC32);
+                    }
+                    else
+                    {
+                        m_TouchPanel.setLowLimit(9);
+                        m_TouchPanel.setHighLimit(2);
+                        m_TouchPanel.setStrValue("10,100");
+                    }
+
+                    if (NoiseTestParameterArray.Length > 2 && NoiseTestParameterArray[2].Length > 0)
+                    {
+                        fExtCRC32 = (Int32)Convert.ToUInt32(NoiseTestParameterArray[2]);
+                        if (fExtCRC32 < 0 || fExtCRC32 > 2)
+                        {
+                            fExtCRC32 = 0;
+                        }
+                        m_TouchPanel.setHighLimit(fExtCRC32);
+                    }
+                    else
+                    {
+                        m_TouchPanel.setHighLimit(2);
+                        m_TouchPanel.setStrValue("10,100");
+                    }
+
+                    NoiseTest_FrameCount = 10;
+                    NoiseTest_ScanCount = 100;
+                    if (NoiseTestParameterArray.Length > 3 && NoiseTestParameterArray[3].Length > 0)
+                    {
+                        NoiseTest_FrameCount = (Int32)Convert.ToUInt32(NoiseTestParameterArray[3]);
+                        if (NoiseTest_FrameCount < 3)
+                        {
+                            NoiseTest_FrameCount = 3;
+                        }
+                    }
+
+                    if (NoiseTestParameterArray.Length > 4 && NoiseTestParameterArray[4].Length > 0)
+                    {
+                        NoiseTest_ScanCount = (Int32)Convert.ToUInt32(NoiseTestParameterArray[4]);
+                        if (NoiseTest_ScanCount < 10)
+                        {
+                            NoiseTest_ScanCount = 10;
+                        }
+                    }
+                    // The frame/scan pair is written at the end, so it replaces any "10,100"
+                    // default set by the branches above.
+                    m_TouchPanelName = NoiseTest_FrameCount + "," + NoiseTest_ScanCount;
+                    m_TouchPanel.setStrValue(m_TouchPanelName);
+                }
+                else if (SubType == 5)
+                {
+                    m_TouchPanel.setEnLog(true);
+                    // Same layout as the Gaussian parameters, with a default low limit of 3. Both
+                    // raw values have a floor of 10000 and default to 50000 and 30000.
+                    ShowRawParameterArray = FileName.Split(',');
+
+                    if (ShowRawParameterArray.Length > 0 && ShowRawParameterArray[0].Length > 0)
+                    {
+                        if (ShowRawParameterArray[0] == "True")
+                        {
+                            m_TouchPanel.setEnLog(true);
+                        }
+                        else
+                        {
+                            m_TouchPanel.setEnLog(false);
+                        }
+                    }
+                    else
+                    {
+                        m_TouchPanel.setEnLog(false);
+                        m_TouchPanel.setLowLimit(3);
+                        m_TouchPanel.setHighLimit(2);
+                        m_TouchPanel.setStrValue("50000,30000");
+                    }
+
+                    if (ShowRawParameterArray.Length > 1 && ShowRawParameterArray[1].Length > 0)
+                    {
+                        fExtCRC32 = (Int32)Convert.ToUInt32(ShowRawParameterArray[1]);
+                        if (fExtCRC32 < 1 || fExtCRC32 > 15)
+                        {
+                            fExtCRC32 = 3;
+                        }
+                        m_TouchPanel.setLowLimit(fExtCRC32);
+                    }
+                    else
+                    {
+                        m_TouchPanel.setLowLimit(3);
+                        m_TouchPanel.setHighLimit(2);
+                        m_TouchPanel.setStrValue("50000,30000");
+                    }
+
+                    if (ShowRawParameterArray.Length > 2 && ShowRawParameterArray[2].Length > 0)
+                    {
+                        fExtCRC32 = (Int32)Convert.ToUInt32(ShowRawParameterArray[2]);
+                        if (fExtCRC32 < 0 || fExtCRC32 > 2)
+                        {
+                            fExtCRC32 = 0;
+                        }
+                        m_TouchPanel.setHighLimit(fExtCRC32);
+                    }
+                    else
+                    {
+                        m_TouchPanel.setHighLimit(2);
+                        m_TouchPanel.setStrValue("50000,30000");
+                    }
+
+                    NoiseTest_FrameCount = 50000;
+                    NoiseTest_ScanCount = 30000;
+                    if (ShowRawParameterArray.Length > 3 && ShowRawParameterArray[3].Length > 0)
+                    {
+                        NoiseTest_FrameCount = (Int32)Convert.ToUInt32(ShowRawParameterArray[3]);
+                        if (NoiseTest_FrameCount < 10000)
+                        {
+                            NoiseTest_FrameCount = 10000;
+                        }
+                    }
+
+                    if (ShowRawParameterArray.Length > 4 && ShowRawParameterArray[4].Length > 0)
+                    {
+                        NoiseTest_ScanCount = (Int32)Convert.ToUInt32(ShowRawParameterArray[4]);
+                        if (NoiseTest_ScanCount < 10000)
+                        {
+                            NoiseTest_ScanCount = 10000;
+                        }
+                    }
+                    m_TouchPanelName = NoiseTest_FrameCount + "," + NoiseTest_ScanCount;
+                    m_TouchPanel.setStrValue(m_TouchPanelName);
+                }
+                else {
+                    m_TouchPanel.setStrValue("");
+                }
+                this.m_TestList.AddLast(m_TouchPanel);
+			}
+			else if(Mode == 3)
+			{
+                SubSubType = SubType;
+                if (SubType < 10) {
+                    m_TouchPanelName = "Program Flash (XML)";
+                    SubType = 0;
+                }
+                else {
+                    m_TouchPanelName = "Compare Flash (XML)";
+                    SubType = 1;
+                }
+
+                // Checked after the split at 10 above, so values above 30 replace both the name
+                // and the subtype with 3. Exactly 30 stays a compare flash.
+                if (SubSubType > 30)
+				{
+					m_TouchPanelName = "Program Flash New (XML)";
+					SubType = 3;
+				}
+				m_SetupConfig = new SetupConfig(Convert.ToUInt32(SubType), 0, 
+				m_TouchPanelName, m_SelsatiaDevice);
+                m_SetupConfig.EventMonitorReset += CatchMonitorReset;
+				(m_SetupConfig.m_MainFormHandle) = m_MainFormHandle;
+
+				m_SetupConfig.setEnConsole(false);
+				m_SetupConfig.setEnLog(false);
+                switch (SubSubType)
+				{
+						case 0:
+						case 10:
+						case 20:
+						case 30:
+							m_SetupConfig.setLowLimit(0);
+							break;
+						case 1:
+						case 11:
+						case 21:
+						case 31:
+							m_SetupConfig.setLowLimit(1);
+							break;
+						default:
+							m_SetupConfig.setLowLimit(2);
+							break;
+				}
+                m_SetupConfig.setHighLimit(0);
+
+				// Only sub-subtypes 20 and 21 set the high limit to 1. All other values keep it at
+				// 0.
+				if (SubSubType == 20 || SubSubType == 21)
+				{
+					m_SetupConfig.setHighLimit(1);
+				}
+                
+                m_SetupConfig.setStrValue(FileName);
+                m_TestList.AddLast(m_SetupConfig);
+			}
+			else
+			{
+				m_TouchPanelName = "Draw Test";
+				m_DrawBar = new DrawBar(0, 0, m_TouchPanelName, m_SelsatiaDevice);
+				m_DrawBar.setEnConsole(false);
+				m_DrawBar.setEnLog(false);
+				m_DrawBar.setHighLimit(300);
+				m_DrawBar.setLowLimit(10);
+				m_DrawBar.setStrValue(FileName);
+                m_TestList.AddLast(m_DrawBar);
+			}
+
+			// Once set, this flag is never cleared in the code shown, so later runs keep the short
+			// utool result display.
+			m_IsUtoolMode = true;
+		}
+
+        /// <summary>
+        /// Writes one TestItem element for each item in list order, with type, name and console/log
+        /// flags. The subtype, limits and StrValue are added only for the listed known type names.
+        /// </summary>
+        public void saveProgram(FileStream p_File)
+		{
+			XmlElement m_XmlElement;
+			TestItem m_TestItem;
+			XmlDocument m_Document = null;
+			XmlElement root = null;
+			String[] m_Types;
+			XmlTextWriter xmlWriter;
+			char[] m_charArray;
+			String m_TestItemType;
+			XmlElement m_title = null;
+			m_TestItem = null;
+			m_XmlElement = null;
+			m_TestItemType = null;
+			m_Types = null;
+			xmlWriter = null;
+			m_Document = new XmlDocument();
+			// The program name is put into the attribute by string concatenation, so a quote or
+			// '<' in the name makes LoadXml throw.
+			m_Document.LoadXml("<?xml version=\"1.0\" encoding=\"utf-8\"?>" + "<TestProgram name=\"" + 
+			getProgramName() + "\"" + "></TestProgram>");
+			root = m_Document.DocumentElement;
+
+            m_title = m_Document.CreateElement("Title");
+
+			Boolean enConsoleValue;
+			Double limitValue;
+			UInt32 subTypeValue;
+			Boolean enLogValue;
+			LinkedList<TestItem>.Enumerator itemEnum = m_TestList.GetEnumerator();
+            while (itemEnum.MoveNext()) {
+                m_TestItem = itemEnum.Current;
+                m_XmlElement = m_Document.CreateElement("TestItem");
+                root = m_Document.DocumentElement;
+                root.AppendChild(m_XmlElement);
+                root = m_Document.DocumentElement;
+
+                m_TestItemType = m_TestItem.GetType().ToString();
+                // Hardcoded m_Types for OpenShort, NoiseTest
+                m_charArray = new char[] { '.' };
+                m_Types = m_TestItemType.Split(m_charArray);
+                // Index 2 assumes a type name with three dot-separated parts, namespace.sub.Class.
+                // A type in a namespace with a different depth either throws here or writes the
+                // wrong part.
+                if (m_Types[2] == "OpenShort" || m_Types[2] == "NoiseTest" || m_Types[2] == "ShortCheck") {
+                    // These types write their own XML type name, so one class can stand for
+                    // several saved test types.
+                    m_Types[2] = m_TestItem.getXmlTestType();
+                }
+
+                m_XmlElement = m_Document.CreateElement("TestType");
+                m_XmlElement.InnerText = m_Types[2];
+                root.LastChild.AppendChild(m_XmlElement);
+
+                m_XmlElement = m_Document.CreateElement("TestName");
+                m_XmlElement.InnerText = m_TestItem.getTestName();
+                root.LastChild.AppendChild(m_XmlElement);
+
+                m_XmlElement = m_Document.CreateElement("EnableConsole");
+				enConsoleValue = m_TestItem.enConsole;
+				m_XmlElement.InnerText = enConsoleValue.ToString();
+                root.LastChild.AppendChild(m_XmlElement);
+
+                m_XmlElement = m_Document.CreateElement("EnableLog");
+				enLogValue = m_TestItem.enLog;
+				m_XmlElement.InnerText = enLogValue.ToString();
+                root.LastChild.AppendChild(m_XmlElement);
+
+                if (String.Compare(m_TestItem.GetType().Name, "ConnectDevice") == 0 || String.Compare(m_TestItem.GetType().Name, "DeviceInfo") == 0 || String.Compare(m_TestItem.GetType().Name, "OpenShort") == 0 || String.Compare(m_TestItem.GetType().Name, "OpenShort_Adv") == 0 || String.Compare(m_TestItem.GetType().Name, "OpenShort_Cell") == 0 || String.Compare(m_TestItem.GetType().Name, "NoiseTest") == 0 || String.Compare(m_TestItem.GetType().Name, "NoiseTest_Adv") == 0 || String.Compare(m_TestItem.GetType().Name, "ProgFlash") == 0 || String.Compare(m_TestItem.GetType().Name, "SetupConfig") == 0 || String.Compare(m_TestItem.GetType().Name, "DrawBar") == 0 || String.Compare(m_TestItem.GetType().Name, "SetupPIDVID") == 0 || String.Compare(m_TestItem.GetType().Name, "TouchPanel") == 0 || String.Compare(m_TestItem.GetType().Name, "PanelShift") == 0 || String.Compare(m_TestItem.GetType().Name, "ShortCheck") == 0) {
+                    m_XmlElement = m_Document.CreateElement("SubType");
+					subTypeValue = m_TestItem.SubType;
+					m_XmlElement.InnerText = subTypeValue.ToString();
+                    root.LastChild.AppendChild(m_XmlElement);
+
+                    m_XmlElement = m_Document.CreateElement("LowLimit");
+					limitValue = m_TestItem.LowLimit;
+					// Double.ToString uses the current culture, so the saved limits may contain a
+					// comma as the decimal separator on some systems.
+					m_XmlElement.InnerText = limitValue.ToString();
+                    root.LastChild.AppendChild(m_XmlElement);
+
+                    m_XmlElement = m_Document.CreateElement("HighLimit");
+					limitValue = m_TestItem.HighLimit;
+					m_XmlElement.InnerText = limitValue.ToString();
+                    root.LastChild.AppendChild(m_XmlElement);
+
+                    m_XmlElement = m_Document.CreateElement("StrValue");
+                    m_XmlElement.InnerText = m_TestItem.StrValue;
+                    root.LastChild.AppendChild(m_XmlElement);
+
+
+                }
+
+            }
+            // The writer is left open so the caller's stream is not closed. A null encoding lets
+            // the writer use its default encoding.
+            xmlWriter = new XmlTextWriter(p_File, null);
+            xmlWriter.Formatting = System.Xml.Formatting.Indented;
+            m_Document.Save( xmlWriter);
+        }
+        #endregion
+        #region "General Properties Methods"
+        public SelsatiaDevice SelsatiaDevice
+        {
+            get { return m_SelsatiaDevice; }
+            set { m_SelsatiaDevice = value; }
+        }
+        public ProgressBar progressBar
+        {
+            get { return m_progressBar; }
+            set { m_progressBar = value; }
+        }
+        public RichTextBox richTextBox
+        {
+            get { return m_richTextBox; }
+            set { m_richTextBox = value; }
+        }
+        public Button startAlgo
+        {
+            get { return m_startAlgo; }
+            set { m_startAlgo = value; }
+        }
+        public UInt16 Tested
+        {
+            get { return m_Tested; }
+            set { m_Tested = value; }
+        }
+        public UInt16 Passed
+        {
+            get { return m_Passed; }
+            set { m_Passed = value; }
+        }
+        public UInt16 Failed
+        {
+            get { return m_Failed; }
+            set { m_Failed = value; }
+        }
+        public IntPtr WindowHandle
+        {
+            get { return m_WindowHandle; }
+            set { m_WindowHandle = value; }
+        }
+
+		/// <summary>
+		/// Runs the noise and open/short golden captures and writes their limits to
+		/// ptool_golden_limit.ini in the application path. It returns false and writes nothing if
+		/// the model check reports a nonzero value or either capture fails.
+		/// </summary>
+		[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+		public Boolean SaveGoldenFile()
+		{
+			Int32 j;
+			Int32 k;
+			String my_string;
+			Int32 i;
+			String console_string;
+			StreamWriter wFile;
+			OpenShort m_OpenShort;
+			NoiseTest m_NoiseTest;
+			m_OpenShort = null;
+			Boolean result;
+			String my_open_string;
+			StreamWriter wOpenFile;
+			String golden_folder_and_file_name = null;
+			UInt16 golden_value;
+			wOpenFile = null;
+			wFile = null;
+			my_string = null;
+			my_open_string = null;
+			console_string = null;
+			result = false;
+            m_ProgramState = tPState.StateRunning;
+            if ((this.m_Console.Length > 0)) {
+                m_Console = "";
+            }
+            m_NoiseTest = new NoiseTest(0, 0, "", m_SelsatiaDevice);
+            m_OpenShort = new OpenShort(0, 1, "", m_SelsatiaDevice);
+			if (m_NoiseTest.CheckModel() > 0) {
+				return false;
+			}
+			result = m_NoiseTest.NoiseGolden();
+			if (result != true) {
+				if ((m_NoiseTest != null)) {
+					 m_NoiseTest.Dispose();
+				}
+				return false;
+			}
+			m_Console += m_NoiseTest.getConsole();
+			result = m_OpenShort.OpenShortGolden();
+			if (result != true) {
+				if ((m_NoiseTest != null)) {
+					 m_NoiseTest.Dispose();
+				}
+				if ((m_OpenShort != null)) {
+					 m_OpenShort.Dispose();
+				}
+				return false;
+			}
+			m_Console += m_OpenShort.getConsole();
+			golden_folder_and_file_name = Module1.AppendCurrentPath("ptool_golden_limit.ini");
+			// CreateText is called first to create or truncate the file, then a second writer
+			// opens it again. Only the second writer is used to write.
+			wOpenFile = File.CreateText(golden_folder_and_file_name);
+			if ((wOpenFile != null)) {
+				 wOpenFile.Dispose();
+			}
+			wFile = new StreamWriter(golden_folder_and_file_name);
+			// Array dimensions used by the file layout: 127 CS values and 79 CD values per line.
+			Int32 report_num1 = 127;
+			Int32 report_num2 = 79;
+			if (wFile != null) {
+				my_string = "[OPEN_SHORT]";
+				wFile.WriteLine(my_string);
+				// Index 0 writes the averages and index 1 the standard deviations. Each line is a
+				// key followed by comma-separated values without a trailing comma.
+				for (i = 0; i < 2; i++) {
+					if (i == 0) {
+						my_string = "CS_AVG=";
+						my_open_string = "CD_AVG=";
+					}
+					else {
+						my_string = "CS_STD=";
+						my_open_string = "CD_STD=";
+					}
+					for (j = 0; j < report_num1; j++) {
+						golden_value = m_OpenShort.get_CS_Golden(i, j);
+						console_string = golden_value.ToString("d");
+						if (j < report_num1 - 1) {
+							console_string += ",";
+						}
+						my_string += console_string;
+					}
+					wFile.WriteLine(my_string);
+					for (j = 0; j < report_num2; j++) {
+						golden_value = m_OpenShort.get_CD_Golden(i, j);
+						console_string = golden_value.ToString("d");
+						if (j < report_num2 - 1) {
+							console_string += ",";
+						}
+						my_open_string += console_string;
+					}
+					wFile.WriteLine(my_open_string);
+				}
+				my_string = "[NOISE]";
+				wFile.WriteLine(my_string);
+				for (i = 0; i < 2; i++) {
+					if (i == 0) {
+						my_string = "CS_MIN=";
+					}
+					else {
+						my_string = "CS_MAX=";
+					}
+					for (j = 0; j < report_num1; j++) {
+						golden_value = m_NoiseTest.get_CS_Golden(i, j);
+						console_string = golden_value.ToString("d");
+						if (j < report_num1 - 1) {
+							console_string += ",";
+						}
+						my_string += console_string;
+					}
+					wFile.WriteLine(my_string);
+				}
+				// The raw tables write one line for each of the 79 CD indexes, and each line holds
+				// 127 CS values.
+				for (j = 0; j < 2; j++) {
+					if (j == 0) {
+						my_string = "[RAW_AVG]";
+					}
+					else {
+						my_string = "[RAW_STD]";
+					}
+					wFile.WriteLine(my_string);
+					for (i = 0; i < report_num2; i++) {
+						my_string = "CD_" + i.ToString("d") + "=";
+						for (k = 0; k < report_num1; k++) {
+							golden_value = m_OpenShort.get_Raw_Golden(j, k, i);
+							console_string = golden_value.ToString("d");
+							// This test uses the row index i, not the column index k, so whether
+							// commas appear depends on the row.
+							if (i < report_num1 - 1) {
+								console_string += ",";
+							}
+							my_string += console_string;
+						}
+						wFile.WriteLine(my_string);
+					}
+				}
+				wFile.Close();
+                result = true;
+                m_ProgramState = tPState.StatePass;
+                m_Console += ">> PASS <<";
+			}
+			else {
+                result = false;
+                m_ProgramState = tPState.StateFail;
+                m_Console += ">> FAIL <<";
+            }
+			if ((m_OpenShort != null)) {
+				 m_OpenShort.Dispose();
+			}
+			if ((m_NoiseTest != null)) {
+				 m_NoiseTest.Dispose();
+			}
+			return result;
+        }
+        #endregion
+        #region "Thread Methods"
+        /// <summary>
+        /// Runs on the thread started by Execute and executes the items in list order. On a failed
+        /// item it stops after logging that item, unless the no-stop batch flag is set. The final
+        /// PASS/FAIL depends on allPass, not on the state of the last item.
+        /// </summary>
+        private void WorkerThread()
+        {
+			Boolean m_DisconnectWhenDone;
+			Boolean RunBatchFile;
+			Boolean BatchFile_NoStop;
+			Boolean abortFlag;
+			Boolean allPass;
+			Boolean BatchFile_Prt;
+			String stateStr;
+			String detail_info;
+			String err_value;
+			String err_msg;
+			String timenow;
+			TestItem m_TestItem;
+			Int32 num;
+			String my_string;
+			abortFlag = false;
+			m_TestItem = null;
+			my_string = null;
+			timenow = null;
+			err_msg = null;
+			err_value = null;
+			stateStr = null;
+			// The run options are copied into locals at the start, so later calls to Execute that
+			// change the fields do not affect a run already in progress.
+			m_DisconnectWhenDone = this.m_DisconnectWhenDone;
+			RunBatchFile = m_RunBatchFile;
+			BatchFile_NoStop = this.m_RunBatch_NoStop;
+			abortFlag = false;
+			allPass = true;
+			BatchFile_Prt = false;
+			this.m_ProgramState = tPState.StateRunning;
+			// Reset sets the state back to StateStopped and calls Reset on every item, so the
+			// state must be set to running again by code that follows. The Tested counter is
+			// increased only after the reset.
+			this.Reset();
+            m_Tested = (ushort)(m_Tested + 1);
+			this.m_Console = "";
+			// The rich text box is written from this worker thread, not from the UI thread that
+			// owns the control.
+			m_richTextBox.Text = "";
+			m_richTextBox.Refresh();
+            // The batch start marker is written only when a datalog already exists, which means
+            // StartLot must have been called. A successful open also sets BatchFile_Prt, so the
+            // end marker is written later as well.
+            if ((RunBatchFile == true)) {
+				if ((this.m_Datalog != null)) {
+					if (this.m_Datalog.Open()) {
+                        BatchFile_Prt = true; 
+						this.m_Datalog.Write("##Batch File Start##");
+						m_Datalog.Close();
+					}
+				}
+            }
+            num = 0;
+            UInt32 errorCode;
+            LinkedList<TestItem>.Enumerator itemEnum = this.m_TestList.GetEnumerator();
+            while (itemEnum.MoveNext()) {
+                m_TestItem = itemEnum.Current;
+                // The device is woken before every item, not only once, because an earlier item
+                // may have left it asleep or reset.
+                this.m_SelsatiaDevice.m_HidTouch.WakeUp_Device();
+                // The defined VID and PID stay 0 unless getPIDVID has run earlier and found a
+                // "customer pid/vid" item.
+                m_TestItem.GetVidPid(m_DefinedVID, m_DefinedPID);
+                m_TestItem.Execute();
+                timenow = Module1.GetTimeNow(true, 1);
+                // Any state other than TestPass counts as a failure here, including TestInitial
+                // and TestIdle.
+                if (m_TestItem.getState() != t_TState.TestPass) {
+					allPass = false;
+                    stateStr = "FAIL";
+					errorCode = m_TestItem.Errorcode;
+					// The error code is formatted as four digits, so code 7 becomes "0007".
+					// Passing items log "0000".
+					err_value = errorCode.ToString("D4");
+					err_msg = m_TestItem.ErrorMsg;
+                    // Failed and Passed are UInt16 and are never reset by a run, only by StartLot.
+                    // After 65535 they wrap to 0.
+                    m_Failed = (ushort)(m_Failed + 1);
+                    if (BatchFile_NoStop == false) {
+						abortFlag = true;
+                    }
+                }
+                else {
+                    stateStr = "PASS";
+                    err_value = "0000"; err_msg = "(null)";
+                    m_Passed = (ushort)(m_Passed + 1);
+                }
+                detail_info = ">>" + m_TestItem.XML_TestType + ", " + m_TestItem.XML_TestName + ", " + stateStr + ", " + err_value + ", " + err_msg + ", " + timenow;
+                // The datalog is opened and closed for each logged item, so everything written
+                // before a crash is already on disk.
+                if (m_TestItem.enLog) {
+                    if ((m_Datalog != null)) {
+						if (m_Datalog.Open()) {
+							BatchFile_Prt = true;
+							m_Datalog.Write(m_TestItem.getLogContent() + detail_info);
+							m_Datalog.Close();
+						}
+                    }
+                }
+                if (m_TestItem.enConsole) {
+					m_Console += m_TestItem.getConsole();
+					m_Console += detail_info;
+					m_Console += System.Environment.NewLine;
+				}
+                // The program state follows the item that just ran. It is overwritten by the
+                // overall result after the loop ends.
+                switch (m_TestItem.getState()) {
+                    case t_TState.TestInitial:
+                        this.m_ProgramState = tPState.StateStopped;
+                        break;
+					case t_TState.TestPass:
+						this.m_ProgramState = tPState.StatePass;
+						break;
+					case t_TState.TestFail:
+						this.m_ProgramState = tPState.StateFail;
+						break;
+					case t_TState.TestIdle:
+						this.m_ProgramState = tPState.StateIdle;
+						break;
+                }
+                if (m_TestItem.enConsole) {
+                    m_richTextBox.Text = m_Console;
+                    m_richTextBox.Refresh();
+                }
+                num++;
+                // The abort check comes after logging and console output, so the failing item is
+                // still recorded before the loop stops.
+                if (abortFlag == true) {
+                    break;
+                }
+            }
+
+            if (allPass == true) {
+				my_string = ">> PASS <<";
+				this.m_ProgramState = tPState.StatePass;
+			}
+			else {
+				my_string = ">> FAIL <<";
+				this.m_ProgramState = tPState.StateFail;
+			}
+            if (RunBatchFile == true) {
+				my_string += "\r\n##Batch File End##";
+            }
+
+			// The summary is written to the datalog only if something was written earlier in this
+			// run, so a run with nothing logged adds no stray PASS/FAIL line.
+			if ((BatchFile_Prt == true)) {
+				if ((m_Datalog != null)) {
+					if (m_Datalog.Open()){
+						m_Datalog.Write(my_string);
+						m_Datalog.Close();
+					}
+				}
+			}
+			this.m_Console += System.Environment.NewLine;
+			this.m_Console += my_string;
+			this.m_Console += System.Environment.NewLine;
+			// In utool mode only the summary is shown. On failure it also shows the error code and
+			// message of the last failing item.
+			if (m_IsUtoolMode == false) {
+				m_richTextBox.Text = this.m_Console;
+			} 
+			else {
+				if (allPass == true) {
+					m_richTextBox.Text = my_string;
+				}
+				else {
+					m_richTextBox.Text = my_string;
+					m_richTextBox.Text += ", ";
+					m_richTextBox.Text += err_value;
+					m_richTextBox.Text += ", ";
+					m_richTextBox.Text += err_msg;
+				}
+			}
+			m_richTextBox.Refresh();
+        }
+        #endregion
+
+        #region Dispose
+		/// <summary>
+		/// Disposing only releases the test list. The items and the device are not disposed here.
+		/// </summary>
+		protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] Boolean disposing)
+		{
+			if (disposing) {
+						TestProgram_Destroy();
+			}
+		}
+		public void Dispose()
+		{
+			Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+		#endregion
+    }
+}
