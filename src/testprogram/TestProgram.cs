@@ -4,10 +4,7 @@ using System.Windows.Forms;
 using System.IO;
 using System.Xml;
 using System.Threading;
-using testprogram.control;        
-using testprogram.algorithm;
 using testprogram.testitem;
-using testprogram.win32;
 using testprogram.datalog;
 using ct_device;
 using System.Drawing;
@@ -1710,9 +1707,7 @@ namespace testprogram
 						for (k = 0; k < report_num1; k++) {
 							golden_value = m_OpenShort.get_Raw_Golden(j, k, i);
 							console_string = golden_value.ToString("d");
-							// This test uses the row index i, not the column index k, so whether
-							// commas appear depends on the row.
-							if (i < report_num1 - 1) {
+							if (k < report_num1 - 1) {
 								console_string += ",";
 							}
 							my_string += console_string;

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using ct_device;
 using BriteFen;
-using testprogram.EventArgs;
 using testprogram.testitem;
 
 namespace testprogram.testitem

@@ -17,7 +17,7 @@ using ct_device;
 
 namespace testprogram.testitem
 {
-    public class DeviceInfo : TestItem
+    public partial class DeviceInfo : TestItem
     {
         public DeviceInfo(TestItem p_TestItem) : base(p_TestItem)
         {
@@ -284,7 +284,7 @@ namespace testprogram.testitem
         } // End getFWID()
     } // End of Class DeviceInfo
 
-    public class NoiseTest : TestItem
+    public partial class NoiseTest : TestItem
     {
         private UInt16[] m_CS_Golden_Min;
         private UInt16[] m_CS_Golden_Max;
@@ -474,7 +474,7 @@ namespace testprogram.testitem
 
    
 
-    public class ProgFlash : TestItem
+    public partial class ProgFlash : TestItem
     {
         public ProgFlash(TestItem p_TestItem)
             : base(p_TestItem)
@@ -671,7 +671,7 @@ namespace testprogram.testitem
     }
 
     // Write All Config into Flash
-    public class SetupConfig : TestItem
+    public partial class SetupConfig : TestItem
     {
         public SetupConfig(TestItem p_TestItem)
             : base(p_TestItem)

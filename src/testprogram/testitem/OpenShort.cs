@@ -14,7 +14,7 @@ namespace testprogram.testitem
     /// Test item for the open/short check on the CS and CD lines. SubType picks the test family and
     /// the statistic: 0/10/20 use the average, 1/11 and any other value use the standard deviation.
     /// </summary>
-    public class OpenShort : TestItem
+    public partial class OpenShort : TestItem
     {
         public Panel m_BarTouches;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using ct_device;
-using testprogram.EventArgs;
 using testprogram.testitem;
 
 namespace testprogram.testitem

@@ -13,7 +13,7 @@ namespace testprogram.testitem
     /// Test item that checks for shorted pins. SubType 0 checks CS pins by standard deviation, and
     /// any other value checks CD pins by average.
     /// </summary>
-    public class ShortCheck : TestItem
+    public partial class ShortCheck : TestItem
     {
         public Panel m_BarTouches;
 
@@ -37,7 +37,7 @@ namespace testprogram.testitem
         private int m_CD_CHNSEL5;
 
         /// <summary>
-        /// Along with the register fields above, these have no assignment in this class.
+        /// The register fields above have no assignment in this class.
         /// </summary>
         private int m_SampleChannel;
         private int m_SaveData2Log;

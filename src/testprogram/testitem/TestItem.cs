@@ -9,7 +9,7 @@ namespace testprogram.testitem
 {
     #region TestItem
 
-    public class TestItem : IDisposable
+    public partial class TestItem : IDisposable
     {
 
         public DataGridView[] m_arrayDGV;

@@ -7,7 +7,6 @@ using System.Runtime.InteropServices;
 
 using ct_device;
 using testprogram;
-using efuse;
 using testprogram.modules;
 
 namespace testprogram.testitem
