@@ -1,0 +1,110 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using BriteFen;
+using ct_device;
+using testprogram;
+using testprogram.testitem;
+using Xunit;
+
+namespace PTool.Tests
+{
+    public class EditorTests
+    {
+        private static PTool_Params Editor(SelsatiaDevice p_Device, string p_File)
+        {
+            PTool_Params editor = new PTool_Params(p_Device, new RichTextBox(), new ProgressBar());
+            editor.Preset(p_File);
+            editor.Show();
+            return editor;
+        }
+
+        // Picks entry p_Entry of the item list and inserts it as the Insert button does.
+        private static void Insert(TestProgram p_Program, int p_Entry, int p_Position)
+        {
+            PTool_ItemList list = new PTool_ItemList(p_Program);
+            list.setPosition(p_Position);
+            Bench.Field<ListBox>(list, "listBox1").SelectedIndex = p_Entry;
+            Bench.Call(list, "button_add_Click", null, EventArgs.Empty);
+        }
+
+        private static void Select(PTool_Params p_Editor, int p_Row)
+        {
+            Bench.Field<ListView>(p_Editor, "listView1").Items[p_Row].Selected = true;
+        }
+
+        private static string Describe(TestProgram p_Program)
+        {
+            return string.Join("|", p_Program.getTestList().Select(i => i.getXmlTestType() + "/" + i.getTestName() + "/" + i.SubType + "/" + i.LowLimit + "/" + i.HighLimit + "/" + i.StrValue + "/" + i.enLog));
+        }
+
+        [Fact]
+        public void ProgramBuiltInTheEditorIsSavedAndReopenedUnchanged()
+        {
+            SelsatiaDevice device = Bench.Connect();
+            string file = Path.Combine(Path.GetTempPath(), "editor_test.ptp");
+            PTool_Params editor = Editor(device, "");
+            TestProgram program = Bench.Field<TestProgram>(editor, "m_TestProgram");
+            Insert(program, 0, 0);
+            Insert(program, 8, 1);
+            Insert(program, 23, 2);
+            Bench.Call(editor, "refreshWindow");
+
+            Select(editor, 1);
+            DataGridView grid = Bench.Field<DataGridView[]>(editor, "arrayDGV")[0];
+            grid.Rows[1].Cells["Value"].Value = "False";
+            grid.Rows[2].Cells["Value"].Value = "2500";
+            grid.Rows[3].Cells["Value"].Value = "3500";
+            grid.Rows[4].Cells["Value"].Value = "4";
+            Bench.Call(editor, "button_Update_Click", null, EventArgs.Empty);
+            Bench.Call(editor, "button_moveUp_Click", null, EventArgs.Empty);
+            Select(editor, 2);
+            Bench.Call(editor, "button_delItem_Click", null, EventArgs.Empty);
+            Assert.Equal("OpenShort/Open Short - Avg/0/2500/3500/4;0;0/False|SetupPIDVID/Program PID/VID/0/0/0//True", Describe(program));
+
+            Bench.Field<TextBox>(editor, "textBox_FileName").Text = "Line 3";
+            editor.setNewFileName(file);
+            Bench.Call(editor, "button_save_Click", null, EventArgs.Empty);
+            Assert.DoesNotContain("<TestProgram", File.ReadAllText(file));
+
+            PTool_Params reopened = Editor(device, file);
+            TestProgram loaded = Bench.Field<TestProgram>(reopened, "m_TestProgram");
+            Assert.Equal(Describe(program), Describe(loaded));
+            Assert.Equal("Line 3", loaded.getProgramName());
+            Assert.Equal(2, Bench.Field<ListView>(reopened, "listView1").Items.Count);
+            Assert.False(File.Exists(Module1.Dec_fileName(file)));
+        }
+
+        [Fact]
+        public void InsertAsksThePasswordAndAWrongOneInsertsNothing()
+        {
+            SelsatiaDevice device = Bench.Connect();
+            foreach (string password in new[] { "wrongpsw", "ptoolpsw" })
+            {
+                PTool_Params editor = Editor(device, "");
+                Timer answer = new Timer { Interval = 200 };
+                answer.Tick += (sender, e) =>
+                {
+                    foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
+                    {
+                        if (form is PasswordForm)
+                        {
+                            Bench.Field<TextBox>(form, "textBox_password").Text = password;
+                            Bench.Field<Button>(form, "button_ok").PerformClick();
+                        }
+                        else if (form.GetType().Name == "MessageBoxForm")
+                            form.Close();
+                    }
+                };
+                answer.Start();
+                Bench.Call(editor, "button_addItem_Click", null, EventArgs.Empty);
+                answer.Stop();
+                PTool_ItemList list = Bench.Field<PTool_ItemList>(editor, "PTool_ItemList_wnd");
+                Assert.Equal(password == "ptoolpsw", list != null);
+                if (list != null)
+                    list.Close();
+            }
+        }
+    }
+}
