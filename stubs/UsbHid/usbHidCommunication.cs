@@ -230,7 +230,7 @@ namespace UsbHid
 			}
 
 			// Raw counts: a baseline per panel cell, low counts on IC channels the panel does not
-			// use, small noise, and a dip under the finger.
+			// use, near none on an open CS line, small noise, and a dip under the finger.
 			private ushort[] Raw(Point? p_Finger)
 			{
 				ushort[] frame = new ushort[Width * Height];
@@ -246,7 +246,7 @@ namespace UsbHid
 					for (int x = 0; x < Width; x++)
 					{
 						bool panel = x >= FirstCS && x <= LastCS && y >= FirstCD && y <= LastCD && x != OpenCS;
-						double value = panel ? 3000 + 2 * x + 3 * y : 200;
+						double value = panel ? 3000 + 2 * x + 3 * y : x == OpenCS ? 20 : 200;
 						double d2 = (x - fx) * (x - fx) + (y - fy) * (y - fy);
 						if (panel && d2 < 25)
 							value -= 600 * Math.Exp(-d2 / 4.5);

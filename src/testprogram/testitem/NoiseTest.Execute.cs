@@ -11,7 +11,8 @@ namespace testprogram.testitem
         /// <summary>
         /// ADC level: the minimum (0/10) or maximum (1/11) of each CS column over the frames,
         /// against the low or high limit, or for _Adv against the golden CS_MIN - low limit or
-        /// CS_MAX + high limit. The string is the channel mode.
+        /// CS_MAX + high limit (taken over every IC channel, as the golden is). The string is the
+        /// channel mode: the columns judged.
         /// </summary>
         public override void Execute()
         {
@@ -53,7 +54,9 @@ namespace testprogram.testitem
             }
             else
             {
-                double[] level = ColumnLevel(frames, m_SelsatiaDevice.FrameWidth, firstCS, lastCS, firstCD, lastCD, max);
+                double[] level = m_SubType >= 10
+                    ? ColumnLevel(frames, m_SelsatiaDevice.FrameWidth, 0, lastCS, 0, m_SelsatiaDevice.FrameHeight - 1, max)
+                    : ColumnLevel(frames, m_SelsatiaDevice.FrameWidth, firstCS, lastCS, firstCD, lastCD, max);
                 m_Console += MOD_FormatLine(max ? "CS Max" : "CS Min", level, firstCS, lastCS);
                 for (int i = firstCS; i <= lastCS; i++)
                 {

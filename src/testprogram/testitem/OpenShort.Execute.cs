@@ -27,7 +27,8 @@ namespace testprogram.testitem
         /// Reads the frames, then judges per CS column and CD row the average (0/10/20) or
         /// standard deviation: against the low/high limits, against the golden values with the CD
         /// (low) and CS (high) limits for _Adv, or per cell within golden - low .. golden + high
-        /// for _Cell.
+        /// for _Cell. The golden lines are taken over every IC channel, so _Adv takes its lines
+        /// the same way; the channel mode picks the channels judged.
         /// </summary>
         public override void Execute()
         {
@@ -71,8 +72,11 @@ namespace testprogram.testitem
             }
             else if (m_SubType < 20)
             {
-                double[] cs = MOD_LineStats(frames, width, firstCS, lastCS, firstCD, lastCD, true, std);
-                double[] cd = MOD_LineStats(frames, width, firstCS, lastCS, firstCD, lastCD, false, std);
+                int fromCS = firstCS, toCS = lastCS, fromCD = firstCD, toCD = lastCD;
+                if (m_SubType >= 10)
+                    MOD_GetChannels(0, out fromCS, out toCS, out fromCD, out toCD);
+                double[] cs = MOD_LineStats(frames, width, fromCS, toCS, fromCD, toCD, true, std);
+                double[] cd = MOD_LineStats(frames, width, fromCS, toCS, fromCD, toCD, false, std);
                 m_Console += MOD_FormatLine("CS" + stat, cs, firstCS, lastCS) + MOD_FormatLine("CD" + stat, cd, firstCD, lastCD);
                 for (int i = firstCS; i <= lastCS; i++)
                 {
