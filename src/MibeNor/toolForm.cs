@@ -92,7 +92,10 @@ namespace MibeNor
 			program.m_SelsatiaDevice = m_SelsatiaDevice;
 			program.WindowHandle = Handle;
 			program.m_MainFormHandle = Handle;
-			program.addUtoolItem(int.Parse(comboBox_mode.Text.Substring(0, 1)), (int)numericUpDown_subType.Value, textBox_fileName.Text, false);
+			int subType;
+			if (!int.TryParse(numericUpDown_subType.Text, out subType))
+				subType = (int)numericUpDown_subType.Value;
+			program.addUtoolItem(int.Parse(comboBox_mode.Text.Substring(0, 1)), subType, textBox_fileName.Text, false);
 			button_execute.Enabled = false;
 			program.PrepareEnv(panel_touches, this, Module1.GetSystemMetrics(0), Module1.GetSystemMetrics(1));
 			program.DefProgress(progressBar1, richTextBox_result);

@@ -61,6 +61,15 @@ namespace testprogram.modules
 			FormClosed += DxDyEntry_FormClosed;
 		}
 
+		// The items call this from the program's worker thread; the window runs on the thread of
+		// its owner, the main window.
+		public new DialogResult ShowDialog()
+		{
+			if (Owner != null && Owner.InvokeRequired)
+				return (DialogResult)Owner.Invoke(new Func<DialogResult>(base.ShowDialog));
+			return base.ShowDialog();
+		}
+
 		private void DxDyEntry_Shown(object sender, EventArgs e)
 		{
 			numericUpDown_width.Minimum = (decimal)Min_Width;

@@ -62,6 +62,11 @@ namespace testprogram.modules
 			label_stats = new Label();
 			label_stats.Dock = DockStyle.Bottom;
 			label_stats.Height = 36;
+			Button button_close = new Button();
+			button_close.Text = "CLOSE";
+			button_close.Dock = DockStyle.Right;
+			button_close.Click += (sender, e) => Close();
+			label_stats.Controls.Add(button_close);
 			timer_refresh = new Timer();
 			timer_refresh.Interval = 50;
 			timer_refresh.Tick += timer_refresh_Tick;
@@ -71,6 +76,16 @@ namespace testprogram.modules
 			StartPosition = FormStartPosition.CenterScreen;
 			Text = "P-Tool - Touch Data";
 			FormClosing += ShowTouchData_FormClosing;
+			Shown += ShowTouchData_Shown;
+		}
+
+		// The items call this from the program's worker thread; the window runs on the thread of
+		// its owner, the main window.
+		public new DialogResult ShowDialog()
+		{
+			if (Owner != null && Owner.InvokeRequired)
+				return (DialogResult)Owner.Invoke(new Func<DialogResult>(base.ShowDialog));
+			return base.ShowDialog();
 		}
 
 		// Clears the results and selects the image to read.
@@ -94,6 +109,10 @@ namespace testprogram.modules
 			m_SelsatiaDevice.currentImgSrc = (ushort)(m_Gaussian_Mode == 1 ? 1 : 2);
 			if (m_Display)
 				m_SelsatiaDevice.ControllerSendCommand(0x00, 0x00ff);
+		}
+
+		private void ShowTouchData_Shown(object sender, EventArgs e)
+		{
 			m_StartTick = Environment.TickCount;
 			timer_refresh.Start();
 		}
