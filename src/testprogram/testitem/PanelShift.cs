@@ -251,11 +251,13 @@ namespace testprogram.testitem
         private bool MeasureTarget(int p_Index, Point p_Target, int p_PrepareTime, ref PointF p_Touch)
         {
             Font font = new Font("Arial", 20);
+            // The panel reports screen positions: the cross is drawn where that is in the window.
+            Point cross = m_SelsatiaDevice.m_FullScreen.TrackedTouches.PointToClient(p_Target);
             for (int second = p_PrepareTime; second >= 0; second--)
             {
                 trackedTouchesGfx.Clear(Color.Black);
-                trackedTouchesGfx.DrawLine(Pens.Yellow, p_Target.X - 20, p_Target.Y, p_Target.X + 20, p_Target.Y);
-                trackedTouchesGfx.DrawLine(Pens.Yellow, p_Target.X, p_Target.Y - 20, p_Target.X, p_Target.Y + 20);
+                trackedTouchesGfx.DrawLine(Pens.Yellow, cross.X - 20, cross.Y, cross.X + 20, cross.Y);
+                trackedTouchesGfx.DrawLine(Pens.Yellow, cross.X, cross.Y - 20, cross.X, cross.Y + 20);
                 trackedTouchesGfx.DrawString("Target " + (p_Index + 1) + (second > 0 ? ": touch in " + second + " s" : ": touch the cross"), font, Brushes.Yellow, 20, 20);
                 if (second > 0 && !Wait(1000))
                     return Cancel();

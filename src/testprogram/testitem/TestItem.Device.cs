@@ -154,27 +154,27 @@ namespace testprogram.testitem
 
         /// <summary>
         /// Draws the judged cells (p_Fail indexed CD * p_Columns + CS) green or red on the full
-        /// screen window, then waits 3 s or until Esc.
+        /// screen window, again every half second while it waits 3 s or until Esc.
         /// </summary>
         public void MOD_ShowMatrix(Graphics p_Gfx, bool[] p_Fail, int p_Columns, int p_Rows, int p_FirstCS, int p_LastCS, int p_FirstCD, int p_LastCD)
         {
             BriteFen.FullScreen screen = m_SelsatiaDevice.m_FullScreen;
             float w = (float)screen.Width / p_Columns, h = (float)(screen.Height - 40) / p_Rows;
-            bool pass = true;
-            for (int cd = p_FirstCD; cd <= p_LastCD; cd++)
-            {
-                for (int cs = p_FirstCS; cs <= p_LastCS; cs++)
-                {
-                    pass &= !p_Fail[cd * p_Columns + cs];
-                    p_Gfx.FillRectangle(p_Fail[cd * p_Columns + cs] ? Brushes.Red : Brushes.Green, cs * w + 1, 40 + cd * h + 1, w - 2, h - 2);
-                }
-            }
-            p_Gfx.DrawString(m_XML_TestType + " / " + m_XML_TestName + (pass ? " : PASS" : " : FAIL"), new Font("Arial", 16), Brushes.Yellow, 10, 8);
+            bool pass = Array.IndexOf(p_Fail, true) < 0;
+            Font font = new Font("Arial", 16);
             int start = Module1.clock();
-            while (Module1.clock() - start < 3000 && !screen.IsDisposed && !screen.m_PressEsc)
+            for (int drawn = -1; Module1.clock() - start < 3000 && !screen.IsDisposed && !screen.m_PressEsc; Module1.Sleep(30))
             {
-                Module1.Sleep(30);
                 Application.DoEvents();
+                if ((Module1.clock() - start) / 500 == drawn)
+                    continue;
+                drawn = (Module1.clock() - start) / 500;
+                for (int cd = p_FirstCD; cd <= p_LastCD; cd++)
+                {
+                    for (int cs = p_FirstCS; cs <= p_LastCS; cs++)
+                        p_Gfx.FillRectangle(p_Fail[cd * p_Columns + cs] ? Brushes.Red : Brushes.Green, cs * w + 1, 40 + cd * h + 1, w - 2, h - 2);
+                }
+                p_Gfx.DrawString(m_XML_TestType + " / " + m_XML_TestName + (pass ? " : PASS" : " : FAIL"), font, Brushes.Yellow, 10, 8);
             }
         }
 
