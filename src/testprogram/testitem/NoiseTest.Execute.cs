@@ -17,18 +17,8 @@ namespace testprogram.testitem
         public override void Execute()
         {
             Module1.ConsoleShow("NoiseTest::Execute()");
-            ResetProgress(1, 5);
-            m_ErrorCode = 0;
-            m_ErrorMsg = "";
-            SetProgress(1, 100);
-            if (CheckModel() > 0)
-            {
-                m_ErrorCode = 1001;
-                m_ErrorMsg = "Open Device Error";
-                FullProgress();
+            if (!MOD_StartItem())
                 return;
-            }
-            raise_EventStartRun(this, EventArgs.Empty);
 
             if (!int.TryParse(m_StrValue, out m_ChannelMode))
                 m_ChannelMode = 0;
@@ -76,13 +66,7 @@ namespace testprogram.testitem
             }
             MOD_ListFailed(failed, 2201, "ADC Level Is Error");
 
-            if (m_Result == 100)
-                m_TestState = t_TState.PASS;
-            else
-                m_TestState = t_TState.FAIL;
-            m_Result = 0;
-            FullProgress();
-            raise_EventStopRun(this, EventArgs.Empty);
+            MOD_EndItem();
         }
 
         // Minimum, or maximum, of each CS column over the frames and the CD rows in range.

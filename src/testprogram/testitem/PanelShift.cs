@@ -101,19 +101,8 @@ namespace testprogram.testitem
         public override void Execute()
         {
             Module1.ConsoleShow("PanelShift::Execute()");
-            ResetProgress(1, 12);
-            m_ErrorCode = 0;
-            m_ErrorMsg = "";
-            SetProgress(1, 100);
-
-            if (CheckModel() > 0)
-            {
-                m_ErrorCode = 1001;
-                m_ErrorMsg = "Open Device Error";
-                FullProgress();
+            if (!MOD_StartItem())
                 return;
-            }
-            raise_EventStartRun(this, EventArgs.Empty);
 
             string[] fields = m_StrValue.Split(';');
             int width = Module1.GetSystemMetrics(0);
@@ -180,13 +169,7 @@ namespace testprogram.testitem
                 }
             }
 
-            if (m_Result == 100)
-                m_TestState = t_TState.PASS;
-            else
-                m_TestState = t_TState.FAIL;
-            m_Result = 0;
-            FullProgress();
-            raise_EventStopRun(this, EventArgs.Empty);
+            MOD_EndItem();
         }
 
         /// <summary>

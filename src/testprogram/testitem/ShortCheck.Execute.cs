@@ -15,18 +15,8 @@ namespace testprogram.testitem
         public override void Execute()
         {
             Module1.ConsoleShow("ShortCheck::Execute()");
-            ResetProgress(1, 5);
-            m_ErrorCode = 0;
-            m_ErrorMsg = "";
-            SetProgress(1, 100);
-            if (CheckModel() > 0)
-            {
-                m_ErrorCode = 1001;
-                m_ErrorMsg = "Open Device Error";
-                FullProgress();
+            if (!MOD_StartItem())
                 return;
-            }
-            raise_EventStartRun(this, EventArgs.Empty);
 
             int[] field = new int[5];
             string[] fields = m_StrValue.Split(';');
@@ -98,13 +88,7 @@ namespace testprogram.testitem
                 close_matrix();
             }
 
-            if (m_Result == 100)
-                m_TestState = t_TState.PASS;
-            else
-                m_TestState = t_TState.FAIL;
-            m_Result = 0;
-            FullProgress();
-            raise_EventStopRun(this, EventArgs.Empty);
+            MOD_EndItem();
         }
     }
 }

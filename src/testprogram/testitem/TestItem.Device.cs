@@ -8,6 +8,39 @@ namespace testprogram.testitem
 {
     public partial class TestItem
     {
+        /// <summary>
+        /// The start of a measuring item's Execute: progress, errors cleared, the model check
+        /// (error 1001 when it fails, and false) and the start event.
+        /// </summary>
+        public bool MOD_StartItem()
+        {
+            ResetProgress(1, 5);
+            m_ErrorCode = 0;
+            m_ErrorMsg = "";
+            SetProgress(1, 100);
+            if (CheckModel() > 0)
+            {
+                m_ErrorCode = 1001;
+                m_ErrorMsg = "Open Device Error";
+                FullProgress();
+                return false;
+            }
+            raise_EventStartRun(this, EventArgs.Empty);
+            return true;
+        }
+
+        // The end: the verdict from m_Result (100 passes), progress and the stop event.
+        public void MOD_EndItem()
+        {
+            if (m_Result == 100)
+                m_TestState = t_TState.PASS;
+            else
+                m_TestState = t_TState.FAIL;
+            m_Result = 0;
+            FullProgress();
+            raise_EventStopRun(this, EventArgs.Empty);
+        }
+
         // Reads the parameter flash: 0, 8 when nothing is stored, or the flash's error.
         public int MOD_ReadParameters()
         {
