@@ -215,7 +215,7 @@ namespace UsbHid
 				bool stored = PFlash[0] == 0x5AA5;
 				Vid = stored ? PFlash[2] : DefaultVid;
 				Pid = stored ? PFlash[3] : DefaultPid;
-				DebugOpen = FlashMode = false;
+				DebugOpen = FlashMode = AutoCalArmed = false;
 				TouchOn = true;
 				ImageSource = 0;
 				Reference = SavedReference != null ? (ushort[])SavedReference.Clone() : Capture();
