@@ -105,6 +105,9 @@ namespace ct_device
 		public void readFeatureReport()
 		{
 			Module1.ConsoleShow("SelsatiaDevice::readFeatureReport()");
+			// The flash reads and writes the parameter holders of this device.
+			m_Flash.m_Parameters = m_Parameters;
+			m_Flash.m_HeadedParameters = m_HeadedParameters;
 			firmwareId = 0;
 			byte[] data = ReadBuffer(BUF_IDENTITY, 0, 32);
 			if (data == null || data.Length < 32)
@@ -122,9 +125,6 @@ namespace ct_device
 			m_NBytesTouch = data[26];
 			nTouchesMax = data[27];
 			m_Parameters.setMyUsbIds(BitConverter.ToUInt16(data, 28), BitConverter.ToUInt16(data, 30));
-			// The flash reads and writes the parameter holders of this device.
-			m_Flash.m_Parameters = m_Parameters;
-			m_Flash.m_HeadedParameters = m_HeadedParameters;
 		}
 
 		/// <summary>
