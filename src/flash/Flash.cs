@@ -134,7 +134,8 @@ namespace flash
 			return Write(p_Hid, BUF_PFLASH, bytes, 0, bytes.Length);
 		}
 
-		// Writes (address, value) records for the words that differ from p_Stored.
+		// Writes (address, value) records for the words that differ from p_Stored; a request's
+		// 56 data bytes hold 14 whole records.
 		private int WriteRecords(usbHidCommunication p_Hid, ushort[] p_Block, ushort[] p_Stored)
 		{
 			System.IO.MemoryStream records = new System.IO.MemoryStream();
@@ -145,15 +146,7 @@ namespace flash
 				ushort address = (ushort)(Parameters.BASE_ADDRESS + i);
 				records.Write(new byte[] { (byte)address, (byte)(address >> 8), (byte)p_Block[i], (byte)(p_Block[i] >> 8) }, 0, 4);
 			}
-			int chunk = (p_Hid.getFeatureByteLength() - 9) / 4 * 4;
-			byte[] data = records.ToArray();
-			for (int offset = 0; offset < data.Length; offset += chunk)
-			{
-				int ret = Write(p_Hid, BUF_PRECORDS, data, offset, Math.Min(chunk, data.Length - offset));
-				if (ret != 0)
-					return ret;
-			}
-			return 0;
+			return Write(p_Hid, BUF_PRECORDS, records.ToArray(), 0, (int)records.Length);
 		}
 
 		/// <summary>
@@ -163,14 +156,13 @@ namespace flash
 		private int Write(usbHidCommunication p_Hid, byte p_Buffer, byte[] p_Data, int p_Offset, int p_Length)
 		{
 			int chunk = p_Hid.getFeatureByteLength() - 9;
-			uint address = p_Buffer == BUF_PRECORDS ? 0 : (uint)p_Offset;
 			for (int done = 0; done < p_Length; done += chunk)
 			{
 				int status = -1;
 				int count = Math.Min(chunk, p_Length - done);
 				byte[] part = new byte[count];
 				Array.Copy(p_Data, p_Offset + done, part, 0, count);
-				if (!SelsatiaDevice.SendRequest(p_Hid, 2, p_Buffer, address + (uint)done, part, count))
+				if (!SelsatiaDevice.SendRequest(p_Hid, 2, p_Buffer, (uint)(p_Offset + done), part, count))
 					return ERR_NO_ANSWER;
 				SelsatiaDevice.GetReply(p_Hid, ref status);
 				if (status != 0)

@@ -36,7 +36,7 @@ namespace testprogram.testitem
                 m_ErrorMsg = "Golden File Error";
                 m_Result = 999;
             }
-            else if ((frames = MOD_GetFrames(NOISE_FRAMES)) == null)
+            else if ((frames = MOD_GetFrames(NOISE_FRAMES, 0)) == null)
             {
                 m_ErrorCode = 2203;
                 m_ErrorMsg = "Read Frame Error";
@@ -89,7 +89,7 @@ namespace testprogram.testitem
         public bool NoiseGolden()
         {
             Module1.ConsoleShow("NoiseTest::NoiseGolden()");
-            ushort[][] frames = MOD_GetFrames(NOISE_FRAMES);
+            ushort[][] frames = MOD_GetFrames(NOISE_FRAMES, 0);
             if (frames == null)
             {
                 m_Console += "Noise golden: can't read the frames." + Environment.NewLine;

@@ -54,7 +54,7 @@ namespace testprogram.testitem
                 m_ErrorMsg = "Golden File Error";
                 m_Result = 999;
             }
-            else if ((frames = MOD_GetFrames(sample)) == null)
+            else if ((frames = MOD_GetFrames(sample, 0)) == null)
             {
                 m_ErrorCode = 2003;
                 m_ErrorMsg = "Read Frame Error";
@@ -127,7 +127,7 @@ namespace testprogram.testitem
         {
             Module1.ConsoleShow("OpenShort::OpenShortGolden()");
             int sample = ParseStrValue();
-            ushort[][] frames = MOD_GetFrames(sample);
+            ushort[][] frames = MOD_GetFrames(sample, 0);
             if (frames == null)
             {
                 m_Console += "Open Short golden: can't read the frames." + Environment.NewLine;

@@ -33,7 +33,7 @@ namespace testprogram.testitem
             MOD_GetChannels(m_ChannelMode, out firstCS, out lastCS, out firstCD, out lastCD);
             bool[] fail = new bool[width * m_SelsatiaDevice.FrameHeight];
             List<string> failed = new List<string>();
-            ushort[][] frames = MOD_GetFrames(sample);
+            ushort[][] frames = MOD_GetFrames(sample, 0);
 
             m_Result = 100;
             if (frames == null)

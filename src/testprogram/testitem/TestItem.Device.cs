@@ -108,19 +108,24 @@ namespace testprogram.testitem
             return ret;
         }
 
-        // Reads p_Count raw frames (FrameWidth x FrameHeight, row by CD); null when one fails.
-        public ushort[][] MOD_GetFrames(int p_Count)
+        /// <summary>
+        /// Reads p_Count frames (FrameWidth x FrameHeight, row by CD) of an image source (0 raw,
+        /// 1 processed, 2 reference), then selects raw again; null when one fails.
+        /// </summary>
+        public ushort[][] MOD_GetFrames(int p_Count, ushort p_Source)
         {
             Module1.ConsoleShow("ExecItem::MOD_GetFrames(" + p_Count + ")");
             ushort[][] frames = new ushort[p_Count][];
-            m_SelsatiaDevice.currentImgSrc = 0;
-            for (int n = 0; n < p_Count; n++)
+            m_SelsatiaDevice.currentImgSrc = p_Source;
+            for (int n = 0; n < p_Count && frames != null; n++)
             {
-                if (!m_SelsatiaDevice.updateImageData())
-                    return null;
                 frames[n] = new ushort[m_SelsatiaDevice.FrameWidth * m_SelsatiaDevice.FrameHeight];
-                m_SelsatiaDevice.ControllerGetImg(frames[n], false);
+                if (m_SelsatiaDevice.updateImageData())
+                    m_SelsatiaDevice.ControllerGetImg(frames[n], false);
+                else
+                    frames = null;
             }
+            m_SelsatiaDevice.currentImgSrc = 0;
             return frames;
         }
 

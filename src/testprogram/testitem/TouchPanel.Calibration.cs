@@ -102,45 +102,37 @@ namespace testprogram.testitem
             if (!Path.IsPathRooted(fileName))
                 fileName = Module1.AppendCurrentPath(fileName);
             StringBuilder csv = new StringBuilder();
-            ushort[] frame = new ushort[m_SelsatiaDevice.FrameWidth * m_SelsatiaDevice.FrameHeight];
-            m_SelsatiaDevice.currentImgSrc = (ushort)m_HighLimit;
-            int result = 100;
-            for (int n = 0; n < frames && result == 100; n++)
+            ushort[][] images = MOD_GetFrames(frames, (ushort)m_HighLimit);
+            if (images == null)
             {
-                if (!m_SelsatiaDevice.updateImageData())
-                {
-                    m_ErrorCode = 2719;
-                    m_ErrorMsg = "Read Frame Error";
-                    result = 999;
-                    break;
-                }
-                m_SelsatiaDevice.ControllerGetImg(frame, false);
+                m_ErrorCode = 2719;
+                m_ErrorMsg = "Read Frame Error";
+                return 999;
+            }
+            for (int n = 0; n < frames; n++)
+            {
                 csv.Append("Frame," + (n + 1) + Environment.NewLine);
                 for (int cd = 0; cd < m_SelsatiaDevice.FrameHeight; cd++)
                 {
                     for (int cs = 0; cs < m_SelsatiaDevice.FrameWidth; cs++)
-                        csv.Append((cs > 0 ? "," : "") + frame[cd * m_SelsatiaDevice.FrameWidth + cs]);
+                        csv.Append((cs > 0 ? "," : "") + images[n][cd * m_SelsatiaDevice.FrameWidth + cs]);
                     csv.Append(Environment.NewLine);
                 }
             }
-            m_SelsatiaDevice.currentImgSrc = 0;
-            if (result == 100)
+            try
             {
-                try
-                {
-                    File.WriteAllText(fileName, csv.ToString());
-                    m_Console += frames + " frame(s) saved to " + fileName + Environment.NewLine;
-                    m_LogContent += "Raw data file=" + fileName + Environment.NewLine;
-                }
-                catch (Exception e)
-                {
-                    m_Console += "Can't write " + fileName + ": " + e.Message + Environment.NewLine;
-                    m_ErrorCode = 2718;
-                    m_ErrorMsg = "Save Raw Data Error";
-                    result = 999;
-                }
+                File.WriteAllText(fileName, csv.ToString());
             }
-            return result;
+            catch (Exception e)
+            {
+                m_Console += "Can't write " + fileName + ": " + e.Message + Environment.NewLine;
+                m_ErrorCode = 2718;
+                m_ErrorMsg = "Save Raw Data Error";
+                return 999;
+            }
+            m_Console += frames + " frame(s) saved to " + fileName + Environment.NewLine;
+            m_LogContent += "Raw data file=" + fileName + Environment.NewLine;
+            return 100;
         }
     }
 }
