@@ -19,6 +19,18 @@ public static class Module1
 		Trace.WriteLine(GetTimeNow(false, 1) + " " + p_Text);
 	}
 
+	// Writes a console box on the thread that owns it: the test writes it from its worker thread.
+	public static void SetBoxText(RichTextBox p_Box, string p_Text)
+	{
+		if (p_Box.InvokeRequired && p_Box.IsHandleCreated)
+		{
+			p_Box.Invoke(new Action<RichTextBox, string>(SetBoxText), p_Box, p_Text);
+			return;
+		}
+		p_Box.Text = p_Text;
+		p_Box.Refresh();
+	}
+
 	public static void Sleep(uint p_Milliseconds)
 	{
 		System.Threading.Thread.Sleep((int)p_Milliseconds);

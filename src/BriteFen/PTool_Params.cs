@@ -485,6 +485,7 @@ namespace BriteFen
             if (this.PTool_ItemList_wnd == null || this.PTool_ItemList_wnd.IsDisposed)
             {
                 this.PTool_ItemList_wnd = new PTool_ItemList(this.m_TestProgram);
+                this.PTool_ItemList_wnd.FormClosed += delegate { this.PTool_Params_Activated(this, EventArgs.Empty); };
             }
 
             // The new step goes at the selected position, or at the end when nothing is selected.
@@ -610,7 +611,8 @@ namespace BriteFen
         }
         /// <summary>
         /// m_UpdateStatus is set outside this form when the program changes, for example after an
-        /// insert in the item list window. The list is rebuilt when this window regains focus.
+        /// insert in the item list window. The list is rebuilt when this window regains focus or
+        /// the item list window closes.
         /// </summary>
         private void PTool_Params_Activated(object sender, EventArgs e)
         {

@@ -144,6 +144,8 @@ namespace MibeNor
 			if (openFileDlg.ShowDialog() == DialogResult.OK)
 				SetProgramFile(openFileDlg.FileName);
 			openFileDlg.Dispose();
+			// Without a window manager nothing gives the focus back, and the console can't be selected.
+			Focus();
 		}
 
 		private void button_edit_Click(object sender, EventArgs e)

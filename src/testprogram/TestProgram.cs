@@ -1778,10 +1778,8 @@ namespace testprogram
 			this.Reset();
             m_Tested = (ushort)(m_Tested + 1);
 			this.m_Console = "";
-			// The rich text box is written from this worker thread, not from the UI thread that
-			// owns the control.
-			m_richTextBox.Text = "";
-			m_richTextBox.Refresh();
+			// The rich text box is written on the UI thread that owns the control.
+			Module1.SetBoxText(m_richTextBox, "");
             // The batch start marker is written only when a datalog already exists, which means
             // StartLot must have been called. A successful open also sets BatchFile_Prt, so the
             // end marker is written later as well.
@@ -1863,8 +1861,7 @@ namespace testprogram
 						break;
                 }
                 if (m_TestItem.enConsole) {
-                    m_richTextBox.Text = m_Console;
-                    m_richTextBox.Refresh();
+                    Module1.SetBoxText(m_richTextBox, m_Console);
                 }
                 num++;
                 // The abort check comes after logging and console output, so the failing item is
@@ -1902,21 +1899,16 @@ namespace testprogram
 			// In utool mode only the summary is shown. On failure it also shows the error code and
 			// message of the last failing item.
 			if (m_IsUtoolMode == false) {
-				m_richTextBox.Text = this.m_Console;
+				Module1.SetBoxText(m_richTextBox, this.m_Console);
 			} 
 			else {
 				if (allPass == true) {
-					m_richTextBox.Text = my_string;
+					Module1.SetBoxText(m_richTextBox, my_string);
 				}
 				else {
-					m_richTextBox.Text = my_string;
-					m_richTextBox.Text += ", ";
-					m_richTextBox.Text += err_value;
-					m_richTextBox.Text += ", ";
-					m_richTextBox.Text += err_msg;
+					Module1.SetBoxText(m_richTextBox, my_string + ", " + err_value + ", " + err_msg);
 				}
 			}
-			m_richTextBox.Refresh();
         }
         #endregion
 

@@ -20,13 +20,37 @@ namespace PTool.Tests
             return editor;
         }
 
-        // Picks entry p_Entry of the item list and inserts it as the Insert button does.
-        private static void Insert(TestProgram p_Program, int p_Entry, int p_Position)
+        // Answers the editor's password dialog with p_Password while the returned timer runs.
+        private static Timer AnswerPassword(string p_Password)
         {
-            PTool_ItemList list = new PTool_ItemList(p_Program);
-            list.setPosition(p_Position);
+            Timer answer = new Timer { Interval = 200 };
+            answer.Tick += (sender, e) =>
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
+                {
+                    if (form is PasswordForm)
+                    {
+                        Bench.Field<TextBox>(form, "textBox_password").Text = p_Password;
+                        Bench.Field<Button>(form, "button_ok").PerformClick();
+                    }
+                    else if (form.GetType().Name == "MessageBoxForm")
+                        form.Close();
+                }
+            };
+            answer.Start();
+            return answer;
+        }
+
+        // Inserts entry p_Entry of the item list as the user does: Insert Item, the entry, Insert; the list closes.
+        private static void Insert(PTool_Params p_Editor, int p_Entry)
+        {
+            Timer answer = AnswerPassword("ptoolpsw");
+            Bench.Call(p_Editor, "button_addItem_Click", null, EventArgs.Empty);
+            answer.Stop();
+            PTool_ItemList list = Bench.Field<PTool_ItemList>(p_Editor, "PTool_ItemList_wnd");
             Bench.Field<ListBox>(list, "listBox1").SelectedIndex = p_Entry;
-            Bench.Call(list, "button_add_Click", null, EventArgs.Empty);
+            Bench.Field<Button>(list, "button_add").PerformClick();
+            Application.DoEvents();
         }
 
         private static void Select(PTool_Params p_Editor, int p_Row)
@@ -46,10 +70,11 @@ namespace PTool.Tests
             string file = Path.Combine(Path.GetTempPath(), "editor_test.ptp");
             PTool_Params editor = Editor(device, "");
             TestProgram program = Bench.Field<TestProgram>(editor, "m_TestProgram");
-            Insert(program, 0, 0);
-            Insert(program, 8, 1);
-            Insert(program, 23, 2);
-            Bench.Call(editor, "refreshWindow");
+            Insert(editor, 0);
+            Insert(editor, 8);
+            Insert(editor, 23);
+            string rows = string.Join("|", Bench.Field<ListView>(editor, "listView1").Items.Cast<ListViewItem>().Select(row => row.SubItems[1].Text + "/" + row.SubItems[2].Text));
+            Assert.Equal("SetupPIDVID/Program PID/VID|OpenShort/Open Short - Avg|ConnectDevice/Connect", rows);
 
             Select(editor, 1);
             DataGridView grid = Bench.Field<DataGridView[]>(editor, "arrayDGV")[0];
@@ -83,21 +108,7 @@ namespace PTool.Tests
             foreach (string password in new[] { "wrongpsw", "ptoolpsw" })
             {
                 PTool_Params editor = Editor(device, "");
-                Timer answer = new Timer { Interval = 200 };
-                answer.Tick += (sender, e) =>
-                {
-                    foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
-                    {
-                        if (form is PasswordForm)
-                        {
-                            Bench.Field<TextBox>(form, "textBox_password").Text = password;
-                            Bench.Field<Button>(form, "button_ok").PerformClick();
-                        }
-                        else if (form.GetType().Name == "MessageBoxForm")
-                            form.Close();
-                    }
-                };
-                answer.Start();
+                Timer answer = AnswerPassword(password);
                 Bench.Call(editor, "button_addItem_Click", null, EventArgs.Empty);
                 answer.Stop();
                 PTool_ItemList list = Bench.Field<PTool_ItemList>(editor, "PTool_ItemList_wnd");

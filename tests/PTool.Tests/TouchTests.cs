@@ -75,6 +75,9 @@ namespace PTool.Tests
             device.ControllerGetStatus();
             Assert.True(device.Status_UpdateRefImg);
 
+            WhenOpen<FullScreen>(form => form.Close());
+            Assert.Equal(2712u, Run(device, new TouchPanel(0, 0, "Calibration"), 1, 0, "0").Errorcode);
+
             TouchPanel feedback = Run(device, new TouchPanel(0, 0, "Calibration"), 0, 1, "0");
             Assert.Equal(t_TState.TestPass, feedback.getState());
             Assert.Contains("AUTOCAL_GEN_CONF(H)=0003", feedback.getLogContent());

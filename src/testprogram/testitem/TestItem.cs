@@ -332,8 +332,7 @@ namespace testprogram.testitem
             m_Console += value;
             if (newline == newlineflag)
                 m_Console += Environment.NewLine;
-            m_richTextBox.Text = m_Console;
-            m_richTextBox.Refresh();
+            Module1.SetBoxText(m_richTextBox, m_Console);
             System.Windows.Forms.Application.DoEvents();
         }
 

@@ -398,6 +398,7 @@ namespace testprogram.testitem
           while ((Module1.GetTickCount() - LastTime) < (WaitTime * 1000))
           {
             Module1.Sleep (400);
+            System.Windows.Forms.Application.DoEvents();
             // Closing the full-screen window counts as a cancel: result 999 and error 2712.
             if (m_SelsatiaDevice.m_FullScreen.IsDisposed || trackedTouchesGfx == null)
             {
