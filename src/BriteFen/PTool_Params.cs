@@ -512,6 +512,7 @@ namespace BriteFen
             this.m_TestProgram.m_SelsatiaDevice = this.m_SelsatiaDevice; // for XML select files ...
             this.m_TestProgram.m_UpdateStatus = false;
 
+            this.m_FileName = this.m_NewFileName = "";
             this.listView1.Items.Clear();
             this.textBox_FileName.Text = "defaultProgram";
             this.UpdateButton();

@@ -60,7 +60,7 @@ namespace parameters
 			return Array.FindIndex(m_Parameters, p => p.Name == p_Name);
 		}
 
-		// Sets the value of a named entry, adding it when it is not there.
+		// Sets a named entry to the given address, size and value, adding it when it is not there.
 		public void Set(HeadedParameter p_Parameter)
 		{
 			int index = IndexOf(p_Parameter.Name);
@@ -68,9 +68,8 @@ namespace parameters
 			{
 				Array.Resize(ref m_Parameters, m_Parameters.Length + 1);
 				index = m_Parameters.Length - 1;
-				m_Parameters[index] = new HeadedParameter { Name = p_Parameter.Name, Address = p_Parameter.Address, Size = p_Parameter.Size };
 			}
-			m_Parameters[index].Value = p_Parameter.Value;
+			m_Parameters[index] = new HeadedParameter { Name = p_Parameter.Name, Address = p_Parameter.Address, Size = p_Parameter.Size, Value = p_Parameter.Value };
 		}
 
 		/// <summary>

@@ -99,6 +99,15 @@ namespace PTool.Tests
             Assert.Equal("Line 3", loaded.getProgramName());
             Assert.Equal(2, Bench.Field<ListView>(reopened, "listView1").Items.Count);
             Assert.False(File.Exists(Module1.Dec_fileName(file)));
+
+            byte[] saved = File.ReadAllBytes(file);
+            Bench.Call(reopened, "button_new_Click", null, EventArgs.Empty);
+            Timer cancel = new Timer { Interval = 300 };
+            cancel.Tick += (sender, e) => Application.OpenForms.Cast<Form>().Where(form => form.Modal).ToList().ForEach(form => form.Close());
+            cancel.Start();
+            Bench.Call(reopened, "button_save_Click", null, EventArgs.Empty);
+            cancel.Stop();
+            Assert.Equal(saved, File.ReadAllBytes(file));
         }
 
         [Fact]

@@ -56,6 +56,9 @@ namespace PTool.Tests
             Assert.Equal(1604u, compare.Errorcode);
             Assert.Contains("Section 2 @002000", compare.getConsole());
             Assert.Equal(1601u, Run(device, Firmware(0, file + ".none", 0)).Errorcode);
+            File.WriteAllBytes(file + ".big", new byte[0x20001]);
+            Assert.Equal(1603u, Run(device, Firmware(0, file + ".big", 2)).Errorcode);
+            Assert.Equal(t_TState.TestPass, Run(device, Config(1, Module1.AppendCurrentPath("sample_config.xml"), 0)).getState());
 
             Assert.Equal(t_TState.TestPass, Run(device, Firmware(0, file, 0)).getState());
             Assert.Equal(1806u, Run(device, Config(1, Module1.AppendCurrentPath("sample_config.xml"), 0)).Errorcode);
@@ -70,6 +73,12 @@ namespace PTool.Tests
             string copy = Path.GetTempFileName();
             File.Copy(xml, copy, true);
             Assert.True(new TestItem(0).encrypt_XMLSFile_Crypto(copy, xmls));
+            string cut = Path.Combine(Path.GetTempPath(), "config_cut.xmls");
+            byte[] bytes = File.ReadAllBytes(xmls);
+            Array.Resize(ref bytes, bytes.Length - 3);
+            File.WriteAllBytes(cut, bytes);
+            Assert.Equal(1801u, Run(device, Config(1, cut, 0)).Errorcode);
+            Assert.False(File.Exists(Module1.Dec_fileName(cut)));
 
             SetupConfig compare = Run(device, Config(1, xml, 0));
             Assert.Equal(1806u, compare.Errorcode);
@@ -87,11 +96,16 @@ namespace PTool.Tests
             Assert.Contains("GAIN(H)=0004 (0005)", compare.getConsole());
             Assert.Contains("CALIBRATION_A[0](H)=0100 (0101)", compare.getConsole());
 
-            Assert.Equal(t_TState.TestPass, Run(device, Config(0, changed, 2)).getState());
+            Assert.Contains("11 parameter(s) of Sample 15.6 inch panel written.", Run(device, Config(0, changed, 2)).getConsole());
             compare = Run(device, Config(1, changed, 0));
             Assert.DoesNotContain("GAIN", compare.getConsole());
             Assert.Contains("CALIBRATION_A[0](H)=0100 (0101)", compare.getConsole());
-            Assert.Equal(t_TState.TestPass, Run(device, Config(1, changed, 1)).getState());
+            Assert.Contains("12 parameter(s) compared, 0 differ.", Run(device, Config(1, changed, 1)).getConsole());
+
+            string moved = Path.Combine(Path.GetTempPath(), "config_moved.xml");
+            File.WriteAllText(moved, File.ReadAllText(xml).Replace("0x0640", "0x0650").Replace("value=\"3\"", "value=\"9\""));
+            Assert.Equal(t_TState.TestPass, Run(device, Config(0, moved, 0)).getState());
+            Assert.Equal(t_TState.TestPass, Run(device, Config(1, moved, 0)).getState());
         }
     }
 }

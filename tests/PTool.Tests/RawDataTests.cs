@@ -64,6 +64,9 @@ namespace PTool.Tests
             Assert.Contains("CS[7] Avg=", adv.getConsole());
             Assert.Contains("Cell[CS7,CD1]", Run(device, new OpenShort(20, 0, "cell"), 30, 30, "4;1;0").getConsole());
             Assert.Equal(2201u, Run(device, new NoiseTest(10, 0, "adc"), 20, 0, "1").Errorcode);
+
+            File.WriteAllLines(Module1.AppendCurrentPath("ptool_golden_limit.ini"), lines.Select(l => l.StartsWith("CS_MAX=") ? string.Join(",", l.Split(',').Take(10)) : l));
+            Assert.Contains("CS[10] Max=", Run(device, new NoiseTest(11, 0, "adc"), 0, 20, "1").getConsole());
         }
 
         [Fact]

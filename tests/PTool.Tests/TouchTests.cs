@@ -159,6 +159,8 @@ namespace PTool.Tests
             Assert.Equal(10, fingers.Length);
             Assert.StartsWith("X_coord[1]=819", fingers[0]);
             Assert.Contains("Y_coord[2]=0", fingers[1]);
+            int max = int.Parse(touch.getLogContent().Split('\n').Single(l => l.StartsWith("Processing_Max=")).Substring(15).Trim());
+            Assert.InRange(max, 300, 1000);
         }
     }
 }

@@ -26,7 +26,7 @@ namespace testprogram.modules
 		public int m_Min_Limit;
 		public int m_Avg_Limit;
 		public int m_StdDev_Limit;
-		public int m_Gaussian_Mode;     // 1 processed image, 0 reference image
+		public int m_Gaussian_Mode = 1; // 1 processed image (Show Touch Data leaves it), 0 reference image
 
 		// Results over what was shown.
 		public int m_reg_max;

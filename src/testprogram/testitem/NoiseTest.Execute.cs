@@ -120,10 +120,9 @@ namespace testprogram.testitem
             }
             CreateGolden();
             for (int i = 0; i < Math.Min(min.Length, 128); i++)
-            {
                 set_CS_Golden(0, i, min[i]);
+            for (int i = 0; i < Math.Min(max.Length, 128); i++)
                 set_CS_Golden(1, i, max[i]);
-            }
             m_LoadGoldenFile = true;
             return true;
         }

@@ -35,7 +35,7 @@ namespace testprogram.testitem
         /// <summary>
         /// Writes the .bin to the firmware flash section by section and verifies each checksum.
         /// Low limit 1 reboots the device after; high limit 2 reads the parameter flash before,
-        /// writes it back after, and reboots.
+        /// writes it back after (also when programming failed), and reboots.
         /// </summary>
         public int UpdateFirmware()
         {
@@ -87,10 +87,10 @@ namespace testprogram.testitem
             }
             if (m_Result == 100)
                 m_Console += sections.Length + " section(s), " + image.Length + " bytes programmed." + Environment.NewLine;
-            if (m_Result == 100 && keepParameters)
+            if (keepParameters)
             {
                 ErrorCode = m_SelsatiaDevice.PFlashOperation(SetupConfigOpCode.Mod_WRITE);
-                if (ErrorCode != 0)
+                if (ErrorCode != 0 && m_Result == 100)
                 {
                     m_Console += "Error in restoring the parameters. Error code = " + ErrorCode + Environment.NewLine;
                     m_Result = 999;

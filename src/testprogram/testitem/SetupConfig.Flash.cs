@@ -57,6 +57,7 @@ namespace testprogram.testitem
             if (config == null)
                 return 999;
             m_Result = 100;
+            int written = 0;
             MOD_DisableTouch();
             int ErrorCode = MOD_EnableFlash();
             if (ErrorCode != 0)
@@ -74,7 +75,10 @@ namespace testprogram.testitem
                     foreach (HeadedParameter parameter in config.m_Parameters)
                     {
                         if (UpdateAll || !(IsCalibration(parameter.Name) || parameter.Name == "AUTOCAL_GEN_CONF"))
+                        {
                             m_SelsatiaDevice.m_HeadedParameters.Set(parameter);
+                            written++;
+                        }
                     }
                     ErrorCode = m_SelsatiaDevice.PFlashOperation(p_Operation);
                 }
@@ -87,7 +91,7 @@ namespace testprogram.testitem
                     m_ErrorMsg = "Writing Parameters Error";
                 }
                 else
-                    m_Console += config.m_Parameters.Length + " parameter(s) of " + config.m_Name + " written." + Environment.NewLine;
+                    m_Console += written + " parameter(s) of " + config.m_Name + " written." + Environment.NewLine;
             }
             MOD_DisableFlash();
             MOD_EnableTouch();
@@ -125,11 +129,12 @@ namespace testprogram.testitem
                 return 999;
             }
             ushort[] block = m_SelsatiaDevice.m_Parameters.Block;
-            int differ = 0;
+            int differ = 0, compared = 0;
             foreach (HeadedParameter parameter in p_Config.m_Parameters)
             {
                 if ((p_SkipCalibration && IsCalibration(parameter.Name)) || (p_SkipAutoCal && parameter.Name == "AUTOCAL_GEN_CONF"))
                     continue;
+                compared++;
                 int word = parameter.Address - Parameters.BASE_ADDRESS;
                 uint value = block[word];
                 uint expected = parameter.getUInt() & 0xFFFF;
@@ -148,7 +153,7 @@ namespace testprogram.testitem
                 else if (p_Log)
                     m_LogContent += desc_string;
             }
-            m_Console += p_Config.m_Parameters.Length + " parameter(s) compared, " + differ + " differ." + Environment.NewLine;
+            m_Console += compared + " parameter(s) compared, " + differ + " differ." + Environment.NewLine;
             if (differ > 0)
             {
                 m_ErrorCode = 1803;

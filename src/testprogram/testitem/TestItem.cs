@@ -839,6 +839,7 @@ namespace testprogram.testitem
                     }
                     catch (Exception ex)
                     {
+                        w.Close();
                         throw new Exception("Read failed with error: " + ex.Message);
                     }
                     if (iBufferLength == 0)
@@ -849,13 +850,12 @@ namespace testprogram.testitem
                 // Close the output file.
                 w.Close();
                 outFile.Close();
+                decStream.Close();
             }
             catch (Exception e)
             {
                 string msg = e.Message;
             }
-            if (decStream != null)
-                decStream.Close();
             return fileToDecompress;
         }
 
