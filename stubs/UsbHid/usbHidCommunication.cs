@@ -47,7 +47,6 @@ namespace UsbHid
 		private readonly int m_FeatureLength;
 		private bool m_Detached;
 		private bool m_Streaming;
-		private IntPtr m_Window;
 		private byte[] m_Input;
 
 		public usbHidCommunication(int p_Interface, int p_Usage, int p_InputLength, int p_FeatureLength, int p_Collection)
@@ -111,9 +110,9 @@ namespace UsbHid
 			m_Detached = true;
 		}
 
+		// The stand-in needs no window to send its reports to.
 		public void RegisterIF0(IntPtr p_Window)
 		{
-			m_Window = p_Window;
 		}
 
 		public int getFeatureByteLength()

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using ct_device;
@@ -20,7 +19,7 @@ namespace PTool.Tests
         {
             usbHidCommunication.ResetController();
             SelsatiaDevice device = new SelsatiaDevice();
-            device.m_DefinedPSW = System.Text.Encoding.ASCII.GetBytes("ptoolpsw");
+            device.m_DefinedPSW = (byte[])typeof(MibeNor.ProductForm).GetMethod("ReadPassword", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
             device.MonitorDevice();
             Assert.True(device.DeviceBootReady);
             return device;
@@ -34,7 +33,6 @@ namespace PTool.Tests
         // PrepareEnv, DefProgress, getPIDVID, StartLot, Execute, StopLot, with the device monitor ticking.
         public static void Execute(TestProgram p_Program, bool p_NoStop = false)
         {
-            File.Delete(Module1.AppendCurrentPath("ptool_testlog.txt"));
             Timer monitor = new Timer { Interval = 100 };
             monitor.Tick += (sender, e) => p_Program.m_SelsatiaDevice.MonitorDevice();
             monitor.Start();
@@ -45,11 +43,6 @@ namespace PTool.Tests
             p_Program.Execute(false, false, p_NoStop);
             p_Program.StopLot();
             monitor.Stop();
-        }
-
-        public static string Log()
-        {
-            return File.ReadAllText(Module1.AppendCurrentPath("ptool_testlog.txt"));
         }
 
         public static T Field<T>(object p_Object, string p_Name)

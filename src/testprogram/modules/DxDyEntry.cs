@@ -10,7 +10,7 @@ namespace testprogram.modules
 	/// Entry of the DX/DY shift: width and height between Min_ and Max_. OK gives
 	/// Input_Width/Input_Height, Cancel gives 999999 in both. The device is its caller's.
 	/// </summary>
-	public class DxDyEntry : Form
+	public class DxDyEntry : OwnedDialog
 	{
 		public double Max_Width;
 		public double Max_Height;
@@ -59,15 +59,6 @@ namespace testprogram.modules
 			Text = "P-Tool - DX/DY";
 			Shown += DxDyEntry_Shown;
 			FormClosed += DxDyEntry_FormClosed;
-		}
-
-		// The items call this from the program's worker thread; the window runs on the thread of
-		// its owner, the main window.
-		public new DialogResult ShowDialog()
-		{
-			if (Owner != null && Owner.InvokeRequired)
-				return (DialogResult)Owner.Invoke(new Func<DialogResult>(base.ShowDialog));
-			return base.ShowDialog();
 		}
 
 		private void DxDyEntry_Shown(object sender, EventArgs e)

@@ -11,7 +11,7 @@ namespace testprogram.modules
 	/// touches. It keeps statistics over what it showed and closes by itself after
 	/// m_TimeoutExit seconds when that is above 0.
 	/// </summary>
-	public class ShowTouchData : Form
+	public class ShowTouchData : OwnedDialog
 	{
 		private const int HISTORY = 8;
 
@@ -77,15 +77,6 @@ namespace testprogram.modules
 			Text = "P-Tool - Touch Data";
 			FormClosing += ShowTouchData_FormClosing;
 			Shown += ShowTouchData_Shown;
-		}
-
-		// The items call this from the program's worker thread; the window runs on the thread of
-		// its owner, the main window.
-		public new DialogResult ShowDialog()
-		{
-			if (Owner != null && Owner.InvokeRequired)
-				return (DialogResult)Owner.Invoke(new Func<DialogResult>(base.ShowDialog));
-			return base.ShowDialog();
 		}
 
 		// Clears the results and selects the image to read.

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 using System.IO;
-using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
 using ct_device;
@@ -18,46 +17,13 @@ namespace testprogram.testitem
     public class PanelShift : TestItem
     {
         public IntPtr m_WindowHandle;
-        // The target being measured, in screen pixels; null between targets.
-        public Point? m_CurrentTarget;
 
         private const int TOUCH_TIMEOUT = 60000;
         private Graphics trackedTouchesGfx;
         private TouchesContainer m_Touches;
 
-        public PanelShift(TestItem p_TestItem)
-            : base(p_TestItem)
-        {
-            SetupDesc(p_TestItem.SubType);
-        }
-
-        public PanelShift(uint p_SubType, TestItem p_TestItem)
-            : base(p_SubType, p_TestItem)
-        {
-            SetupDesc(p_SubType);
-        }
-
-        public PanelShift(uint p_SubType, int p_Position, string p_TestName, SelsatiaDevice p_SelsatiaDevice, IntPtr p_WindowHandle)
-            : base(p_SubType, p_Position, p_TestName, p_SelsatiaDevice)
-        {
-            SetupDesc(p_SubType);
-            m_WindowHandle = p_WindowHandle;
-        }
-
-        public PanelShift(uint p_SubType, int p_Position, string p_TestName, SelsatiaDevice p_SelsatiaDevice)
-            : base(p_SubType, p_Position, p_TestName, p_SelsatiaDevice)
-        {
-            SetupDesc(p_SubType);
-        }
-
         public PanelShift(uint p_SubType, int p_Position, string p_TestName)
             : base(p_SubType, p_Position, p_TestName)
-        {
-            SetupDesc(p_SubType);
-        }
-
-        public PanelShift(uint p_SubType, int p_Position)
-            : base(p_SubType, p_Position)
         {
             SetupDesc(p_SubType);
         }
@@ -147,26 +113,20 @@ namespace testprogram.testitem
                     }
                     SetProgress(1, 0);
                 }
-                m_CurrentTarget = null;
                 MOD_DisableTouch();
                 if (!m_SelsatiaDevice.m_FullScreen.IsDisposed)
                     m_SelsatiaDevice.m_FullScreen.Close();
             }
+            else
+                m_SelsatiaDevice.m_FullScreen.Dispose();
 
             if (m_Result == 100 && m_SubType == 2)
             {
                 // DX/DY are fractions of the screen size in Q15, as TouchPanel's DX/DY Manual writes them.
                 short iDX = (short)(int)(-sumX / targets.Count / (width * mmPerPixelX) * 0x8000);
                 short iDY = (short)(int)(-sumY / targets.Count / (height * mmPerPixelY) * 0x8000);
-                string sMsg = "DX(H)=" + ((ushort)iDX).ToString("X4") + ", DY(H)=" + ((ushort)iDY).ToString("X4") + Environment.NewLine;
-                m_Console += sMsg;
-                m_LogContent += sMsg;
-                if (MOD_WriteParameters(new string[] { "DX", "DY" }, new uint[] { (ushort)iDX, (ushort)iDY }) != 0)
-                {
+                if (MOD_WriteDxDy(iDX, iDY, 2905) != 100)
                     m_Result = 999;
-                    m_ErrorCode = 2905;
-                    m_ErrorMsg = "Write DX/DY Error";
-                }
             }
 
             MOD_EndItem();
@@ -207,6 +167,8 @@ namespace testprogram.testitem
                         if (line.Trim().Length > 0)
                             targets.Add(new PointF(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture)));
                     }
+                    if (targets.Count == 0)
+                        throw new FormatException("the file holds no target");
                 }
                 catch (Exception e)
                 {
@@ -238,24 +200,23 @@ namespace testprogram.testitem
             Point cross = m_SelsatiaDevice.m_FullScreen.TrackedTouches.PointToClient(p_Target);
             for (int second = p_PrepareTime; second >= 0; second--)
             {
-                trackedTouchesGfx.Clear(Color.Black);
-                trackedTouchesGfx.DrawLine(Pens.Yellow, cross.X - 20, cross.Y, cross.X + 20, cross.Y);
-                trackedTouchesGfx.DrawLine(Pens.Yellow, cross.X, cross.Y - 20, cross.X, cross.Y + 20);
-                trackedTouchesGfx.DrawString("Target " + (p_Index + 1) + (second > 0 ? ": touch in " + second + " s" : ": touch the cross"), font, Brushes.Yellow, 20, 20);
+                DrawTarget(p_Index, cross, second, font);
                 if (second > 0 && !Wait(1000))
                     return Cancel();
             }
             while (m_SelsatiaDevice.ControllerGetTouches(m_Touches))
             {
             }
-            m_CurrentTarget = p_Target;
             double sumX = 0, sumY = 0;
-            int count = 0;
+            int count = 0, pass = 0;
             int start = Module1.clock();
             while (true)
             {
                 if (!Wait(0))
                     return Cancel();
+                // A paint of the window wipes the target: it is drawn again until it is touched.
+                if (count == 0 && pass++ % 25 == 0)
+                    DrawTarget(p_Index, cross, 0, font);
                 if (m_SelsatiaDevice.ControllerGetTouches(m_Touches))
                 {
                     if (m_Touches.touches[0].ID == 1 && m_Touches.touches[0].tipsw)
@@ -269,7 +230,6 @@ namespace testprogram.testitem
                 }
                 if (count == 0 && Module1.clock() - start > TOUCH_TIMEOUT)
                 {
-                    m_CurrentTarget = null;
                     m_Result = 999;
                     m_ErrorCode = 2903;
                     m_ErrorMsg = "Touch Timeout";
@@ -277,9 +237,16 @@ namespace testprogram.testitem
                 }
                 Module1.Sleep(10);
             }
-            m_CurrentTarget = null;
             p_Touch = new PointF((float)(sumX / count), (float)(sumY / count));
             return true;
+        }
+
+        private void DrawTarget(int p_Index, Point p_Cross, int p_Second, Font p_Font)
+        {
+            trackedTouchesGfx.Clear(Color.Black);
+            trackedTouchesGfx.DrawLine(Pens.Yellow, p_Cross.X - 20, p_Cross.Y, p_Cross.X + 20, p_Cross.Y);
+            trackedTouchesGfx.DrawLine(Pens.Yellow, p_Cross.X, p_Cross.Y - 20, p_Cross.X, p_Cross.Y + 20);
+            trackedTouchesGfx.DrawString("Target " + (p_Index + 1) + (p_Second > 0 ? ": touch in " + p_Second + " s" : ": touch the cross"), p_Font, Brushes.Yellow, 20, 20);
         }
 
         // Pumps messages for p_Milliseconds; false when the operator closed the window or pressed Esc.
@@ -300,7 +267,6 @@ namespace testprogram.testitem
 
         private bool Cancel()
         {
-            m_CurrentTarget = null;
             m_Console += "User cancel action, panel shift is fail." + Environment.NewLine;
             m_Result = 999;
             m_ErrorCode = 2901;
@@ -312,11 +278,6 @@ namespace testprogram.testitem
         {
             get { return m_WindowHandle; }
             set { m_WindowHandle = value; }
-        }
-
-        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
-        {
-            base.Dispose(disposing);
         }
     }
 }

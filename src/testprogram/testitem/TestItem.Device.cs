@@ -108,6 +108,24 @@ namespace testprogram.testitem
             return ret;
         }
 
+        // Logs DX and DY (Q15 fractions of the panel size) and writes them into the parameter flash;
+        // a failed write sets p_ErrorCode.
+        public int MOD_WriteDxDy(short p_DX, short p_DY, uint p_ErrorCode)
+        {
+            string sMsg = "DX(H)=" + ((ushort)p_DX).ToString("X4") + ", DY(H)=" + ((ushort)p_DY).ToString("X4") + Environment.NewLine;
+            m_Console += sMsg;
+            m_LogContent += sMsg;
+            int ErrorCode = MOD_WriteParameters(new string[] { "DX", "DY" }, new uint[] { (ushort)p_DX, (ushort)p_DY });
+            if (ErrorCode != 0)
+            {
+                m_Console += "Error in writing DX/DY. Error code = " + ErrorCode + Environment.NewLine;
+                m_ErrorCode = p_ErrorCode;
+                m_ErrorMsg = "Write DX/DY Error";
+                return 999;
+            }
+            return 100;
+        }
+
         /// <summary>
         /// Reads p_Count frames (FrameWidth x FrameHeight, row by CD) of an image source (0 raw,
         /// 1 processed, 2 reference), then selects raw again; null when one fails.

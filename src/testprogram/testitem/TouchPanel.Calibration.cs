@@ -76,18 +76,7 @@ namespace testprogram.testitem
         public int Ctrl_DxDy(short p_DX, short p_DY)
         {
             Module1.ConsoleShow("TouchPanel::Ctrl_DxDy()");
-            string sMsg = "DX(H)=" + ((ushort)p_DX).ToString("X4") + ", DY(H)=" + ((ushort)p_DY).ToString("X4") + Environment.NewLine;
-            m_Console += sMsg;
-            m_LogContent += sMsg;
-            int ErrorCode = MOD_WriteParameters(new string[] { "DX", "DY" }, new uint[] { (ushort)p_DX, (ushort)p_DY });
-            if (ErrorCode != 0)
-            {
-                m_Console += "Error in writing DX/DY. Error code = " + ErrorCode + Environment.NewLine;
-                m_ErrorCode = 2812;
-                m_ErrorMsg = "Write DX/DY Error";
-                return 999;
-            }
-            return 100;
+            return MOD_WriteDxDy(p_DX, p_DY, 2812);
         }
 
         /// <summary>
