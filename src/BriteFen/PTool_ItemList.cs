@@ -82,12 +82,13 @@ namespace BriteFen
 		}
 
 		/// <summary>
-		/// This overload binds the same list but never sets m_TestProgram or clears the initial
-		/// selection.
+		/// This overload binds the same list to an empty program of its own and does not clear the
+		/// initial selection.
 		/// </summary>
 		public PTool_ItemList()
 		{
 			InitializeComponent();
+			m_TestProgram = new testprogram.TestProgram();
 
 			// Fill ListBox
 			System.Collections.ArrayList l_ItemList = new System.Collections.ArrayList();

@@ -328,8 +328,23 @@ namespace BriteFen
             this.button_moveUp.Enabled = false;
             // Clearing the tab removes the grid from view. UPDATE is disabled because no step's
             // parameters are shown.
-            this.tabControl1.Controls.Clear();
+            this.ClearTabPages();
             this.button_Update.Enabled = false;
+        }
+        /// <summary>
+        /// Removes the parameter tab pages and releases each page with its grid and its font.
+        /// </summary>
+        void ClearTabPages()
+        {
+            Control[] l_Pages = new Control[this.tabControl1.Controls.Count];
+            this.tabControl1.Controls.CopyTo(l_Pages, 0);
+            this.tabControl1.Controls.Clear();
+            foreach (Control l_Page in l_Pages)
+            {
+                Font l_Font = l_Page.Font;
+                l_Page.Dispose();
+                l_Font.Dispose();
+            }
         }
         public void Preset(string filename)
         {
@@ -354,10 +369,16 @@ namespace BriteFen
             {
                 decpath = Module1.Dec_fileName(this.m_FileName);
                 fs = new FileStream(decpath, FileMode.Open);
-                this.m_TestProgram.loadProgram(fs);
-                fs.Close();
-                Module1.Sleep((uint)100);
-                File.Delete(decpath);
+                try
+                {
+                    this.m_TestProgram.loadProgram(fs);
+                }
+                finally
+                {
+                    fs.Close();
+                    Module1.Sleep((uint)100);
+                    File.Delete(decpath);
+                }
             }            
 
             this.textBox_FileName.Text = this.m_TestProgram.getProgramName();
@@ -805,6 +826,8 @@ namespace BriteFen
             OpenFileDialog openFileDlg = null;
             string tstr = null;
 
+            if (e.RowIndex < 0)
+                return;
             tstr = this.arrayDGV[this.tabControl1.SelectedIndex].Rows[e.RowIndex].Cells["Min"].Value.ToString();
 
             if (tstr == "xml")
@@ -1065,7 +1088,7 @@ namespace BriteFen
                 //-------------
                 this.arrayDGV = null;
                 this.arrayDGV = new DataGridView[10]; // 10=TabPage.MaxCount
-                this.tabControl1.Controls.Clear();
+                this.ClearTabPages();
 
                 try
                 {
@@ -1443,13 +1466,11 @@ namespace BriteFen
                     this.setItemDetail("Test Finger", valueStr, "1", "10");
 
                     intValue = (int)(m_FocusItem.getHighLimit());
-                    if (intValue > 60)
-                        intValue = 60;
+                    if (intValue > 300)
+                        intValue = 300;
                     else if (intValue < 1)
                         intValue = 1;
                     valueStr = ((UInt32)intValue).ToString();
-                    // Values read back are capped at 60, while the row allows up to 300 when
-                    // edited, so a stored 200 shows as 60.
                     this.setItemDetail("Test Time(sec)", valueStr, "1", "300"); // 1 up to 300 sec ...
 
                     tempValue = m_FocusItem.getStrValue(); // "draw_bar_mode;free_test;thickness;"
@@ -2239,7 +2260,7 @@ namespace BriteFen
             else if (this.getTestIndex(srcString, srcName) == 2002)
             { // Check RefImg Status
                 this.m_FocusItem.setTestType("DeviceInfo");
-                this.m_FocusItem.setTestName("AUTOCAL_GEN_CONF (HEX)");
+                this.m_FocusItem.setTestName("Check RefImg Status");
 
                 this.m_FocusItem.setSubType(200);
 

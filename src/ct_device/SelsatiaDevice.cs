@@ -215,10 +215,14 @@ namespace ct_device
 
 		/// <summary>
 		/// Managed members are released only on explicit Dispose; the finalizer path passes false
-		/// and skips this. m_HidParams and m_PalmWaters are not touched here.
+		/// and skips this. m_PalmWaters is not touched here.
 		/// </summary>
 		private void SelsatiaDevice_Dispose(bool p_undocumented)
 		{
+			if (m_HidParams != null)
+			{
+				m_HidParams.Dispose();
+			}
 			if (m_HidTouch != null)
 			{
 				m_HidTouch?.Dispose();

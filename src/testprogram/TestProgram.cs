@@ -382,9 +382,9 @@ namespace testprogram
             else {
 				cur_TestItem = getTestItem(p_Position);
                 // Find compares by equality and returns the first match. It returns null if the
-                // item is not in the list, and reading node.Value would then throw.
+                // item is not in the list, as for the placeholder of a position nothing holds.
                 node = m_TestList.Find(cur_TestItem);
-                if (node.Value != null) {
+                if (node != null && node.Value != null) {
                     m_TestList.AddAfter(node, p_ShortCheck);
                 }
                 else {
@@ -410,7 +410,7 @@ namespace testprogram
             else {
 				cur_TestItem = getTestItem(p_Position);
                 node = m_TestList.Find(cur_TestItem);
-                if (node.Value != null) {
+                if (node != null && node.Value != null) {
                     m_TestList.AddAfter(node, p_PanelShift);
                 }
                 else {
@@ -433,7 +433,7 @@ namespace testprogram
 			else {
 				cur_TestItem = getTestItem(p_Position);
                 node = m_TestList.Find(cur_TestItem);
-                if (node.Value != null) {
+                if (node != null && node.Value != null) {
                     m_TestList.AddAfter(node, p_TouchPanel);
                 }
                 else {
@@ -456,7 +456,7 @@ namespace testprogram
 			else {
 				cur_TestItem = getTestItem(p_Position);
                 node = m_TestList.Find(cur_TestItem);
-                if (node.Value != null) {
+                if (node != null && node.Value != null) {
                     m_TestList.AddAfter(node, p_SetupPIDVID);
                 }
                 else {
@@ -479,7 +479,7 @@ namespace testprogram
 			else {
 				cur_TestItem = getTestItem(p_Position);
                 node = m_TestList.Find(cur_TestItem);
-                if (node.Value != null) {
+                if (node != null && node.Value != null) {
                     m_TestList.AddAfter(node, p_ConnectDevice);
                 }
                 else {
@@ -503,7 +503,7 @@ namespace testprogram
 			else {
 				cur_TestItem = getTestItem(p_Position);
 				node = m_TestList.Find(cur_TestItem);
-                if (node.Value != null) {
+                if (node != null && node.Value != null) {
                     m_TestList.AddAfter(node, p_DrawBar);
                 }
                 else {
@@ -528,7 +528,7 @@ namespace testprogram
             else {
 				cur_TestItem = getTestItem(p_Position);
                 node = m_TestList.Find(cur_TestItem);
-                if (node.Value != null) {
+                if (node != null && node.Value != null) {
                     m_TestList.AddAfter(node, p_OpenShort);
                 }
                 else {
@@ -555,7 +555,7 @@ namespace testprogram
 			else {
 				cur_TestItem = getTestItem(p_Position);
                 node = m_TestList.Find(cur_TestItem);
-                if (node.Value != null) {
+                if (node != null && node.Value != null) {
                     m_TestList.AddAfter(node, p_SetupConfig);
                 }
                 else {
@@ -578,7 +578,7 @@ namespace testprogram
 			else {
 				cur_TestItem = getTestItem(p_Position);
                 node = m_TestList.Find(cur_TestItem);
-                if (node.Value != null) {
+                if (node != null && node.Value != null) {
                     m_TestList.AddAfter(node, p_ProgFlash);
                 }
                 else {
@@ -601,7 +601,7 @@ namespace testprogram
 			else {
 				cur_TestItem = getTestItem(p_Position);
                 node = m_TestList.Find(cur_TestItem);
-                if (node.Value != null) {
+                if (node != null && node.Value != null) {
                     m_TestList.AddAfter(node, p_NoiseTest);
                 }
                 else {
@@ -624,7 +624,7 @@ namespace testprogram
 			else {
 				cur_TestItem = getTestItem(p_Position);
                 node = m_TestList.Find(cur_TestItem);
-                if (node.Value != null) {
+                if (node != null && node.Value != null) {
                     m_TestList.AddAfter(node, p_DeviceInfo);
                 }
                 else {
@@ -650,7 +650,7 @@ namespace testprogram
 			else {
 				cur_TestItem = getTestItem(p_Position);
 				node = m_TestList.Find(cur_TestItem);
-				if (node.Value != null) {
+				if (node != null && node.Value != null) {
 					m_TestList.AddAfter(node, p_Testitem);
 				}
 				else {
@@ -678,7 +678,7 @@ namespace testprogram
 			else {
 				cur_TestItem = getTestItem(p_Position);
                 node = m_TestList.Find(cur_TestItem);
-                if (node.Value != null) {
+                if (node != null && node.Value != null) {
                     m_TestList.AddBefore(node, p_ShortCheck);
                 }
                 else {
@@ -702,7 +702,7 @@ namespace testprogram
 			else {
 				cur_TestItem = getTestItem(p_Position);
                 node = m_TestList.Find(cur_TestItem);
-                if (node.Value != null) {
+                if (node != null && node.Value != null) {
                     m_TestList.AddBefore(node, p_PanelShift);
                 }
                 else {
@@ -725,7 +725,7 @@ namespace testprogram
 			else {
 				cur_TestItem = getTestItem(p_Position);
                 node = m_TestList.Find(cur_TestItem);
-                if (node.Value != null) {
+                if (node != null && node.Value != null) {
                     m_TestList.AddBefore(node, p_TouchPanel);
                 }
                 else {
@@ -748,7 +748,7 @@ namespace testprogram
 			else {
 				cur_TestItem = getTestItem(p_Position);
                 node = m_TestList.Find(cur_TestItem);
-                if (node.Value != null) {
+                if (node != null && node.Value != null) {
                     m_TestList.AddBefore(node, p_SetupPIDVID);
                 }
                 else {
@@ -771,7 +771,7 @@ namespace testprogram
 			else {
 				cur_TestItem = getTestItem(p_Position);
                 node = m_TestList.Find(cur_TestItem);
-                if (node.Value != null) {
+                if (node != null && node.Value != null) {
                     m_TestList.AddBefore(node, p_ConnectDevice);
                 }
                 else {
@@ -795,7 +795,7 @@ namespace testprogram
 			else {
 				cur_TestItem = getTestItem(p_Position);
                 node = m_TestList.Find(cur_TestItem);
-                if (node.Value != null) {
+                if (node != null && node.Value != null) {
                     m_TestList.AddBefore(node, p_DrawBar);
                 }
                 else {
@@ -818,7 +818,7 @@ namespace testprogram
 			else {
 				cur_TestItem = getTestItem(p_Position);
                 node = m_TestList.Find(cur_TestItem);
-                if (node.Value != null) {
+                if (node != null && node.Value != null) {
                     m_TestList.AddBefore(node, p_OpenShort);
                 }
                 else {
@@ -841,7 +841,7 @@ namespace testprogram
 			else {
 				cur_TestItem = getTestItem(p_Position);
                 node = m_TestList.Find(cur_TestItem);
-                if (node.Value != null) {
+                if (node != null && node.Value != null) {
                     m_TestList.AddBefore(node, p_SetupConfig);
                 }
                 else {
@@ -865,7 +865,7 @@ namespace testprogram
 			else {
 				cur_TestItem = getTestItem(p_Position);
                 node = m_TestList.Find(cur_TestItem);
-                if (node.Value != null) {
+                if (node != null && node.Value != null) {
                     m_TestList.AddBefore(node, p_ProgFlash);
                 }
                 else {
@@ -888,7 +888,7 @@ namespace testprogram
 			else {
 				cur_TestItem = getTestItem(p_Position);
                 node = m_TestList.Find(cur_TestItem);
-                if (node.Value != null) {
+                if (node != null && node.Value != null) {
                     m_TestList.AddBefore(node, p_NoiseTest);
                 }
                 else {
@@ -911,7 +911,7 @@ namespace testprogram
 			else {
 				cur_TestItem = getTestItem(p_Position);
                 node = m_TestList.Find(cur_TestItem);
-                if (node.Value != null) {
+                if (node != null && node.Value != null) {
                     m_TestList.AddBefore(node, p_DeviceInfo);
                 }
                 else {
@@ -935,7 +935,7 @@ namespace testprogram
 			else {
 				cur_TestItem = getTestItem(p_Position);
 				node = m_TestList.Find(cur_TestItem);
-				if (node.Value != null) {
+				if (node != null && node.Value != null) {
 					m_TestList.AddBefore(node, p_Testitem);
 				}
 				else {
@@ -1447,11 +1447,10 @@ namespace testprogram
 			m_Types = null;
 			xmlWriter = null;
 			m_Document = new XmlDocument();
-			// The program name is put into the attribute by string concatenation, so a quote or
-			// '<' in the name makes LoadXml throw.
-			m_Document.LoadXml("<?xml version=\"1.0\" encoding=\"utf-8\"?>" + "<TestProgram name=\"" + 
-			getProgramName() + "\"" + "></TestProgram>");
+			// The program name is set as an attribute value, so a quote or '<' in it is escaped.
+			m_Document.LoadXml("<?xml version=\"1.0\" encoding=\"utf-8\"?>" + "<TestProgram></TestProgram>");
 			root = m_Document.DocumentElement;
+			root.SetAttribute("name", getProgramName());
 
             m_title = m_Document.CreateElement("Title");
 
@@ -1608,12 +1607,17 @@ namespace testprogram
             m_NoiseTest = new NoiseTest(0, 0, "", m_SelsatiaDevice);
             m_OpenShort = new OpenShort(0, 1, "", m_SelsatiaDevice);
 			if (m_NoiseTest.CheckModel() > 0) {
+				m_NoiseTest.Dispose();
+				m_OpenShort.Dispose();
 				return false;
 			}
 			result = m_NoiseTest.NoiseGolden();
 			if (result != true) {
 				if ((m_NoiseTest != null)) {
 					 m_NoiseTest.Dispose();
+				}
+				if ((m_OpenShort != null)) {
+					 m_OpenShort.Dispose();
 				}
 				return false;
 			}
@@ -1752,6 +1756,7 @@ namespace testprogram
 			String detail_info;
 			String err_value;
 			String err_msg;
+			String fail_info = null;
 			String timenow;
 			TestItem m_TestItem;
 			Int32 num;
@@ -1771,11 +1776,11 @@ namespace testprogram
 			abortFlag = false;
 			allPass = true;
 			BatchFile_Prt = false;
-			this.m_ProgramState = tPState.StateRunning;
 			// Reset sets the state back to StateStopped and calls Reset on every item, so the
-			// state must be set to running again by code that follows. The Tested counter is
-			// increased only after the reset.
+			// state is set to running after it. The Tested counter is increased only after the
+			// reset.
 			this.Reset();
+			this.m_ProgramState = tPState.StateRunning;
             m_Tested = (ushort)(m_Tested + 1);
 			this.m_Console = "";
 			// The rich text box is written on the UI thread that owns the control.
@@ -1815,6 +1820,7 @@ namespace testprogram
 					// Passing items log "0000".
 					err_value = errorCode.ToString("D4");
 					err_msg = m_TestItem.ErrorMsg;
+					fail_info = err_value + ", " + err_msg;
                     // Failed and Passed are UInt16 and are never reset by a run, only by StartLot.
                     // After 65535 they wrap to 0.
                     m_Failed = (ushort)(m_Failed + 1);
@@ -1906,7 +1912,7 @@ namespace testprogram
 					Module1.SetBoxText(m_richTextBox, my_string);
 				}
 				else {
-					Module1.SetBoxText(m_richTextBox, my_string + ", " + err_value + ", " + err_msg);
+					Module1.SetBoxText(m_richTextBox, my_string + ", " + fail_info);
 				}
 			}
         }

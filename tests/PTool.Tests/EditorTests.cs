@@ -111,6 +111,41 @@ namespace PTool.Tests
         }
 
         [Fact]
+        public void UpdateKeepsTheStepsNameAndTimeAndHeadersAreNoCells()
+        {
+            SelsatiaDevice device = Bench.Connect();
+            PTool_Params editor = Editor(device, "");
+            TestProgram program = Bench.Field<TestProgram>(editor, "m_TestProgram");
+            Insert(editor, 5);
+            Insert(editor, 22);
+            Select(editor, 1);
+            DataGridView grid = Bench.Field<DataGridView[]>(editor, "arrayDGV")[0];
+            grid.Rows[2].Cells["Value"].Value = "0003";
+            Bench.Call(editor, "button_Update_Click", null, EventArgs.Empty);
+            Assert.Equal("Check RefImg Status", program.getTestItem(1).getTestName());
+            Assert.Equal(3, program.getTestItem(1).LowLimit);
+
+            Select(editor, 0);
+            grid = Bench.Field<DataGridView[]>(editor, "arrayDGV")[0];
+            Bench.Call(editor, "dataGridView_CellDoubleClick", grid, new DataGridViewCellEventArgs(1, -1));
+            grid.Rows[3].Cells["Value"].Value = "120";
+            Bench.Call(editor, "button_Update_Click", null, EventArgs.Empty);
+            Select(editor, 1);
+            Select(editor, 0);
+            Assert.Equal("120", Bench.Field<DataGridView[]>(editor, "arrayDGV")[0].Rows[3].Cells["Value"].Value);
+
+            // The list built without a program closes on Cancel and on Insert.
+            foreach (string button in new[] { "button_cancel", "button_add" })
+            {
+                PTool_ItemList list = new PTool_ItemList();
+                list.Show();
+                Bench.Field<ListBox>(list, "listBox1").SelectedIndex = 1;
+                Bench.Field<Button>(list, button).PerformClick();
+                Assert.True(list.IsDisposed);
+            }
+        }
+
+        [Fact]
         public void InsertAsksThePasswordAndAWrongOneInsertsNothing()
         {
             SelsatiaDevice device = Bench.Connect();

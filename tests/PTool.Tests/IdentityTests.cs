@@ -124,6 +124,15 @@ namespace PTool.Tests
             Bench.Execute(program, true);
             Assert.Equal(1902u, compare.Errorcode);
             Assert.Equal(1505u, refImg.Errorcode);
+
+            // An interface an earlier step left open stays open for the steps after.
+            device.ControllerStartDebugInterface();
+            compare.setLowLimit(0x0DEF);
+            program = Bench.Program(device);
+            program.addAfterTestItem(-1, compare);
+            Bench.Execute(program);
+            Assert.Equal(t_TState.TestPass, compare.getState());
+            Assert.True(device.DebugInterfaceOpen);
         }
     }
 }

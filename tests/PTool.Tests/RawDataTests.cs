@@ -86,6 +86,23 @@ namespace PTool.Tests
         }
 
         [Fact]
+        public void ResultMatrixIsShownAgainWhileItsWindowIsOpen()
+        {
+            SelsatiaDevice device = Bench.Connect();
+            OpenShort open = new OpenShort(0, 0, "avg") { m_SelsatiaDevice = device };
+            open.PrepareEnv(Bench.PanelBar, Bench.MainForm, 640, 480);
+            open.show_matrix();
+            open.show_matrix();
+            open.close_matrix();
+            ShortCheck check = new ShortCheck(0, 0, "cs") { m_SelsatiaDevice = device };
+            check.PrepareEnv(Bench.PanelBar, Bench.MainForm, 640, 480);
+            check.show_matrix();
+            check.show_matrix();
+            check.close_matrix();
+            Assert.True(device.m_FullScreen.IsDisposed);
+        }
+
+        [Fact]
         public void AdcLevelJudgesColumnMinimumAndMaximum()
         {
             SelsatiaDevice device = Bench.Connect();

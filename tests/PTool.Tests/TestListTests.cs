@@ -38,6 +38,12 @@ namespace PTool.Tests
             Assert.False(program.moveUpTestItem(program.getTestItem(0)));
             Assert.Equal("0:B,1:A,2:D,3:C", Names(program));
             Assert.Equal("Default", program.getTestItem(7).getTestName());
+
+            // Without renumbering no item holds position 0: nothing is inserted there.
+            program.removeTestItem(0);
+            program.addAfterTestItem(0, new DeviceInfo(15, 0, "E"));
+            program.addBeforeTestItem(0, new DeviceInfo(15, 0, "E"));
+            Assert.Equal("1:A,2:D,3:C", Names(program));
         }
     }
 }

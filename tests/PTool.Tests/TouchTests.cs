@@ -113,6 +113,18 @@ namespace PTool.Tests
             Assert.Equal(0x4000u, device.m_HeadedParameters.m_Parameters[device.m_HeadedParameters.IndexOf("DX")].getUInt());
             Assert.Equal(0xE000u, device.m_HeadedParameters.m_Parameters[device.m_HeadedParameters.IndexOf("DY")].getUInt());
 
+            // A shift beyond the panel size writes the largest shift of its sign.
+            WhenOpen<DxDyEntry>(form =>
+            {
+                form.Controls.OfType<NumericUpDown>().First().Value = 50;
+                form.Controls.OfType<NumericUpDown>().Last().Value = -0.5M;
+                form.AcceptButton.PerformClick();
+            });
+            Assert.Equal(t_TState.TestPass, Run(device, new TouchPanel(4, 0, "DX/DY Manual"), 1, 1, "0").getState());
+            device.PFlashOperation(SetupConfigOpCode.Mod_READ);
+            Assert.Equal(0x7FFFu, device.m_HeadedParameters.m_Parameters[device.m_HeadedParameters.IndexOf("DX")].getUInt());
+            Assert.Equal(0xC000u, device.m_HeadedParameters.m_Parameters[device.m_HeadedParameters.IndexOf("DY")].getUInt());
+
             WhenOpen<DxDyEntry>(form => form.CancelButton.PerformClick());
             Assert.Equal(2811u, Run(device, new TouchPanel(4, 0, "DX/DY Manual"), 100, 100, "0").Errorcode);
         }
@@ -161,6 +173,9 @@ namespace PTool.Tests
             Assert.Contains("Y_coord[2]=0", fingers[1]);
             int max = int.Parse(touch.getLogContent().Split('\n').Single(l => l.StartsWith("Processing_Max=")).Substring(15).Trim());
             Assert.InRange(max, 300, 1000);
+
+            WhenOpen<ShowTouchData>(form => form.m_TimeoutExit = 1);
+            Assert.Equal(t_TState.TestPass, Run(device, new TouchPanel(1, 0, "Show Touch Data"), 1, 0, "").getState());
         }
     }
 }

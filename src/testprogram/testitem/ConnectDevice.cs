@@ -240,10 +240,9 @@ namespace testprogram.testitem
 		else
 			{
 			// == Check Debug Interface ==
-			m_SelsatiaDevice.DebugInterfaceOpen = false;
-			// The flag is cleared just before it is read, so this copy is always false and the
-			// debug interface is always stopped again after the flash is disabled.
+			// The state an earlier step left is kept; the flag is then cleared so the start is sent.
 			bool bDebugInterfaceOpen = m_SelsatiaDevice.DebugInterfaceOpen ;
+			m_SelsatiaDevice.DebugInterfaceOpen = false;
 			m_SelsatiaDevice.ControllerStartDebugInterface();
 			Module1.Sleep(1000);
             

@@ -120,16 +120,15 @@ namespace testprogram.testitem
         public void SetupDesc(UInt32 p_SubType)
         {
             Module1.ConsoleShow("DeviceInfo::SetupDesc()");
-            // This branch tests m_SubType, which still holds the value set by the base
-            // constructor. The argument is only stored at the end of the method.
-            if (m_SubType < 100)
+            // The names follow the argument, which is stored at the end of the method.
+            if (p_SubType < 100)
             {
                 m_XML_TestType = "DeviceInfo";
                 m_XML_TestName = "Check FWID";
                 m_Type = "DeviceInfo\t: Check FWID";
                 m_Description = "Device Info is intended to get identifiers of the SelsaTia device, or Panel Dimension";
             }
-            else if (m_SubType == 200)
+            else if (p_SubType == 200)
             {
                 m_XML_TestType = "DeviceInfo";
                 m_XML_TestName = "Check RefImg Status";
@@ -624,10 +623,9 @@ namespace testprogram.testitem
 
 
             // Enabline DI
-            m_SelsatiaDevice.DebugInterfaceOpen = false;
-            // ctdiState is read right after the flag is set to false, so it is always false here.
-            // The debug interface is therefore stopped at the end of every run.
+            // The state an earlier step left is kept; the flag is then cleared so the start is sent.
             ctdiState = m_SelsatiaDevice.DebugInterfaceOpen;
+            m_SelsatiaDevice.DebugInterfaceOpen = false;
             m_SelsatiaDevice.ControllerStartDebugInterface();
             raise_EventStartRun(this, EventArgs.Empty);
 
@@ -830,10 +828,9 @@ namespace testprogram.testitem
 			}
 
 			// Enabline DI
-			m_SelsatiaDevice.DebugInterfaceOpen = false;
-			// ctdiState is read right after the flag is set to false, so it is always false here.
-			// The debug interface is therefore stopped at the end of every run.
+			// The state an earlier step left is kept; the flag is then cleared so the start is sent.
 			ctdiState = m_SelsatiaDevice.DebugInterfaceOpen;
+			m_SelsatiaDevice.DebugInterfaceOpen = false;
 			m_SelsatiaDevice.ControllerStartDebugInterface();
 			raise_EventStartRun(this, EventArgs.Empty);
 
@@ -953,10 +950,9 @@ namespace testprogram.testitem
 
             // Starts at 100 (pass). Only the error paths below change it to 999.
             m_Result = 100;
-            m_SelsatiaDevice.DebugInterfaceOpen = false;
-            // ctdiState is read right after the flag is set to false, so it is always false here.
-            // The debug interface is therefore stopped before returning.
+            // The state an earlier step left is kept; the flag is then cleared so the start is sent.
             ctdiState = m_SelsatiaDevice.DebugInterfaceOpen;
+            m_SelsatiaDevice.DebugInterfaceOpen = false;
             m_SelsatiaDevice.ControllerStartDebugInterface();
 
             // Touch is disabled before flash access. It is re-enabled below on every path.

@@ -160,6 +160,9 @@ namespace testprogram.testitem
             touchWindowWidth = BarTouches.Width;
             touchWindowHeight = BarTouches.Height;
 
+            // What an earlier call made is released before it is made again.
+            if (trackedTouchesImg != null) trackedTouchesImg.Dispose();
+            if (trackedTouchesGfx != null) trackedTouchesGfx.Dispose();
             trackedTouchesImg = new Bitmap(BarTouches.Width, BarTouches.Height);
             trackedTouchesGfx = BarTouches.CreateGraphics();
             // makes it use faster and better antialias
@@ -252,8 +255,10 @@ namespace testprogram.testitem
             prevCoords = new PointF[10, NPOINTS_HISTORY];
 
             
-            // The full-screen form is built once here and hidden. open_touches shows it when the
-            // run starts.
+            // The full-screen form is built once here, replacing and disposing the previous one, and
+            // hidden. open_touches shows it when the run starts.
+            if (m_SelsatiaDevice.m_FullScreen != null)
+                m_SelsatiaDevice.m_FullScreen.Dispose();
             m_SelsatiaDevice.m_FullScreen = new BriteFen.FullScreen(ScreenWidth, ScreenHeight, PaintLines, PaintThickness);
             trackedTouchesGfx.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
             // Owning it by the main form keeps the canvas above the main GUI.
@@ -398,8 +403,6 @@ namespace testprogram.testitem
                     x_dummy = false;
 		        }else
 		        {
-                    m_FingerCount = (int)m_LowLimit;
-
                     if (m_FingerCount == m_LowLimit)
 			        {
 	                    // A timed run passes only on the operator's Yes. No records error 1702.
@@ -653,20 +656,23 @@ namespace testprogram.testitem
                                         if (PaintThickness == 1)
                                         {
                                             trackedTouchesGfx.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.None;
-                                            trackedTouchesGfx.DrawLine(new Pen(myColors[m_Touches.touches[idx].ID - 1], Convert.ToSingle(PaintThickness)),
+                                            using (Pen l_Pen = new Pen(myColors[m_Touches.touches[idx].ID - 1], Convert.ToSingle(PaintThickness)))
+                                                trackedTouchesGfx.DrawLine(l_Pen,
                                                 Convert.ToSingle(px) + Convert.ToSingle(0.5), Convert.ToSingle(py) + Convert.ToSingle(0.5),
                                                 Convert.ToSingle(ximage) + Convert.ToSingle(0.5), Convert.ToSingle(yimage) + Convert.ToSingle(0.5));
                                         }
                                         else if (PaintThickness == 2)
                                         {
                                             trackedTouchesGfx.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.None;
-                                            trackedTouchesGfx.DrawLine(new Pen(myColors[m_Touches.touches[idx].ID - 1], Convert.ToSingle(PaintThickness)), px, py, ximage, yimage);
+                                            using (Pen l_Pen = new Pen(myColors[m_Touches.touches[idx].ID - 1], Convert.ToSingle(PaintThickness)))
+                                                trackedTouchesGfx.DrawLine(l_Pen, px, py, ximage, yimage);
                                         }
                                         else
                                         {
                                             trackedTouchesGfx.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
                                             trackedTouchesGfx.FillPolygon(myColors[m_Touches.touches[idx].ID - 1], p1);
-                                            trackedTouchesGfx.DrawPolygon(new Pen(myColors[m_Touches.touches[idx].ID - 1], 1), p1);
+                                            using (Pen l_Pen = new Pen(myColors[m_Touches.touches[idx].ID - 1], 1))
+                                                trackedTouchesGfx.DrawPolygon(l_Pen, p1);
                                         }
                                     }
                                 }
@@ -748,6 +754,7 @@ namespace testprogram.testitem
 		        // Index 8 is the yellow brush of the basic set, which open_touches has just
 		        // selected.
 		        trackedTouchesGfx.DrawString("   Free  Drawing ....",tmpFontFree , myColors[8], (float)(touchWindowWidth/3.0), (float)(touchWindowHeight/3.0));
+		        tmpFontFree.Dispose();
 	        }
 	        else
 	        {
@@ -755,6 +762,7 @@ namespace testprogram.testitem
                 // The finger count shown comes from the lower limit.
                 double nFingers = LowLimit;
 		        trackedTouchesGfx.DrawString(nFingers.ToString() + "  Finger(s) Drawing ....", tmpFont , myColors[8], (float)(touchWindowWidth/3.0), (float)(touchWindowHeight/3.0));
+		        tmpFont.Dispose();
 	        }
         }
 

@@ -108,7 +108,7 @@ namespace testprogram.testitem
         }
         private void btn()
         {
-
+            MOD_ReleaseDrawing(trackedTouchesGfx, trackedTouchesImg, m_BarTouches);
         }
 
         //setup id and description for this test.
@@ -238,6 +238,7 @@ namespace testprogram.testitem
         public override void PrepareEnv(Panel BarTouches, Form myForm, int p_ScreenW, int p_ScreenH)
         {
             Module1.ConsoleShow("OpenShort::PrepareEnv()");
+            btn();
             // Stores the screen size so show_matrix can rebuild the full-screen window at the same
             // size later.
             ScreenWidth = p_ScreenW;
@@ -276,8 +277,10 @@ namespace testprogram.testitem
             myColors[5] = Brushes.Lime;
             myColors[8] = Brushes.Yellow;
 
-            // Each call replaces the device's shared full-screen window. It is created hidden and
-            // only becomes visible through show_matrix.
+            // Each call disposes and replaces the device's shared full-screen window. It is created
+            // hidden and only becomes visible through show_matrix.
+            if (m_SelsatiaDevice.m_FullScreen != null)
+                m_SelsatiaDevice.m_FullScreen.Dispose();
             m_SelsatiaDevice.m_FullScreen = new FullScreen(ScreenWidth, ScreenHeight, true, ScreenSize.ScreenType_3);
             trackedTouchesGfx.SmoothingMode = SmoothingMode.AntiAlias;
             // Setting the owner keeps the window tied to the main form, so it minimizes and closes
@@ -299,9 +302,9 @@ namespace testprogram.testitem
                 m_SelsatiaDevice.m_FullScreen = new FullScreen(ScreenWidth, ScreenHeight, true, ScreenSize.ScreenType_3);
 
             // Releases the panel Graphics created in PrepareEnv before this field switches to the
-            // full-screen window's Graphics. After this, the field points to a Graphics owned by
-            // the window.
-            if (trackedTouchesGfx != null)
+            // full-screen window's Graphics, unless an earlier call already switched it. After this,
+            // the field points to a Graphics owned by the window.
+            if (trackedTouchesGfx != null && trackedTouchesGfx != m_SelsatiaDevice.m_FullScreen.trackedTouchesGfx)
                 trackedTouchesGfx.Dispose();
 
             trackedTouchesGfx = m_SelsatiaDevice.m_FullScreen.trackedTouchesGfx;

@@ -173,10 +173,9 @@ namespace testprogram.testitem
 
 
         // == Check Debug Interface ==
-        m_SelsatiaDevice.DebugInterfaceOpen = false;
-        // The flag is cleared just before it is read, so this copy is always false and the
-        // interface is always stopped at the end.
+        // The state an earlier step left is kept; the flag is then cleared so the start is sent.
         bool bDebugInterfaceOpen = m_SelsatiaDevice.DebugInterfaceOpen;
+        m_SelsatiaDevice.DebugInterfaceOpen = false;
         m_SelsatiaDevice.ControllerStartDebugInterface();
 
 

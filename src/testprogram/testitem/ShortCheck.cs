@@ -113,7 +113,7 @@ namespace testprogram.testitem
         }
         private void bto()
         {
-
+            MOD_ReleaseDrawing(trackedTouchesGfx, trackedTouchesImg, m_BarTouches);
         }
         //setup id and description for this test.
         //to be display in the setting grid also the description for the
@@ -151,6 +151,7 @@ namespace testprogram.testitem
         public override void PrepareEnv(Panel BarTouches, Form myForm, int p_ScreenW, int p_ScreenH)
         {
             Module1.ConsoleShow("ShortCheck::PrepareEnv()");
+            bto();
             ScreenWidth = p_ScreenW;
             ScreenHeight = p_ScreenH;
             touchWindowWidth = BarTouches.Width;
@@ -185,8 +186,10 @@ namespace testprogram.testitem
             myColors[5] = Brushes.Lime;
             myColors[8] = Brushes.Yellow;
 
-            // Each call replaces the device's shared full-screen window, which stays hidden until
-            // show_matrix.
+            // Each call disposes and replaces the device's shared full-screen window, which stays
+            // hidden until show_matrix.
+            if (m_SelsatiaDevice.m_FullScreen != null)
+                m_SelsatiaDevice.m_FullScreen.Dispose();
             m_SelsatiaDevice.m_FullScreen = new FullScreen(ScreenWidth, ScreenHeight, true, ScreenSize.ScreenType_3);
             trackedTouchesGfx.SmoothingMode = SmoothingMode.AntiAlias;
             m_SelsatiaDevice.m_FullScreen.Owner = myForm;
@@ -207,9 +210,9 @@ namespace testprogram.testitem
             if (m_SelsatiaDevice.m_FullScreen.IsDisposed)
                 m_SelsatiaDevice.m_FullScreen = new FullScreen(ScreenWidth, ScreenHeight, true, ScreenSize.ScreenType_3);
 
-            // Disposes the panel Graphics from PrepareEnv. After this, the field holds the
-            // Graphics owned by the full-screen window.
-            if (trackedTouchesGfx != null)
+            // Disposes the panel Graphics from PrepareEnv, unless an earlier call already switched
+            // the field. After this, the field holds the Graphics owned by the full-screen window.
+            if (trackedTouchesGfx != null && trackedTouchesGfx != m_SelsatiaDevice.m_FullScreen.trackedTouchesGfx)
                 trackedTouchesGfx.Dispose();
 
             trackedTouchesGfx = m_SelsatiaDevice.m_FullScreen.trackedTouchesGfx;

@@ -208,6 +208,17 @@ namespace testprogram.testitem
             return line.Append(Environment.NewLine).ToString();
         }
 
+        // Releases the panel Graphics, the Bitmap and the Panel that a PrepareEnv made.
+        public static void MOD_ReleaseDrawing(Graphics p_Gfx, Image p_Img, Control p_Panel)
+        {
+            if (p_Gfx != null)
+                p_Gfx.Dispose();
+            if (p_Img != null)
+                p_Img.Dispose();
+            if (p_Panel != null)
+                p_Panel.Dispose();
+        }
+
         /// <summary>
         /// Draws the judged cells (p_Fail indexed CD * p_Columns + CS) green or red on the full
         /// screen window, again every half second while it waits 3 s or until Esc.

@@ -66,6 +66,9 @@ namespace testprogram.testitem
         // Copy
         public TestItem(TestItem p_TestItem)
         {
+            // The descriptions come first, so the copied flags are not set back to true.
+            SetupDesc(p_TestItem.m_SubType);
+
             // TestItem common paramters
             m_TestState = p_TestItem.m_TestState;
             m_Position = p_TestItem.m_Position;
@@ -91,12 +94,14 @@ namespace testprogram.testitem
 
             // Device
             m_SelsatiaDevice = p_TestItem.m_SelsatiaDevice;
-            SetupDesc(p_TestItem.m_SubType);
         }
 
         // Copy (only can change subtype)
         public TestItem(uint p_SubType, TestItem p_TestItem)
         {
+            // The descriptions come first, so the copied flags are not set back to true.
+            SetupDesc(p_SubType);
+
             // TestItem common paramters
             m_TestState = p_TestItem.m_TestState;
             m_Position = p_TestItem.m_Position;
@@ -119,7 +124,6 @@ namespace testprogram.testitem
 
             // Device
             m_SelsatiaDevice = p_TestItem.m_SelsatiaDevice;
-            SetupDesc(p_SubType);
         }
 
         public TestItem(uint p_SubType, int p_Position, string p_TestName, ct_device.SelsatiaDevice p_SelsatiaDevice)
@@ -690,7 +694,7 @@ namespace testprogram.testitem
             }
 
             // can't find existing pagename and not enough empty slot
-            if (emptyslot > 29)
+            if (emptyslot == -1)
             {
                 return -1;
             }

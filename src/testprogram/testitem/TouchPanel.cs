@@ -229,10 +229,10 @@ namespace testprogram.testitem
             {
                 bool LastDebugOpen;
 
-                // DebugInterfaceOpen is cleared just before it is read, so LastDebugOpen is always
-                // false and the debug interface is always stopped again after the subtest.
-                m_SelsatiaDevice.DebugInterfaceOpen = false;
+                // The state an earlier step left is kept; the flag is then cleared so the start is
+                // sent.
                 LastDebugOpen = m_SelsatiaDevice.DebugInterfaceOpen;
+                m_SelsatiaDevice.DebugInterfaceOpen = false;
                 // Controller type "S" uses the _WD start and stop calls; both steps must use the
                 // same variant.
                 if (m_SelsatiaDevice.ControllerType == "S")
@@ -325,11 +325,15 @@ namespace testprogram.testitem
           touchWindowWidth = BarTouches.Width;
           touchWindowHeight = BarTouches.Height;
 
+          if (trackedTouchesGfx != null)
+            trackedTouchesGfx.Dispose();
           trackedTouchesGfx = BarTouches.CreateGraphics();
           trackedTouchesGfx.SmoothingMode = SmoothingMode.AntiAlias;
 
-          // The full-screen window is created hidden now and shown only by open_window; closing it
-          // disposes it, so later users check IsDisposed.
+          // The full-screen window is created hidden now, the previous one disposed, and shown only
+          // by open_window; closing it disposes it, so later users check IsDisposed.
+          if (m_SelsatiaDevice.m_FullScreen != null)
+            m_SelsatiaDevice.m_FullScreen.Dispose();
           m_SelsatiaDevice.m_FullScreen = new BriteFen.FullScreen (ScreenWidth, ScreenHeight, true, 3);
           m_SelsatiaDevice.m_FullScreen.Owner = myForm;
           m_SelsatiaDevice.m_FullScreen.Width = ScreenWidth;
@@ -380,8 +384,8 @@ namespace testprogram.testitem
           }
           bool LastDebugOpen;
 
-          m_SelsatiaDevice.DebugInterfaceOpen = false;
           LastDebugOpen = m_SelsatiaDevice.DebugInterfaceOpen;
+          m_SelsatiaDevice.DebugInterfaceOpen = false;
           m_SelsatiaDevice.ControllerStartDebugInterface();
 
           MOD_RestartDevice();
@@ -464,8 +468,8 @@ namespace testprogram.testitem
                 trackedTouchesGfx.DrawString ("Calibrating ...", drawFont, myColorYellow, sx, sy);
                 trackedTouchesGfx.DrawString ("Save Image ...", drawFont, myColorRed, sx, sy + 200);
 
-                m_SelsatiaDevice.DebugInterfaceOpen = false;
                 LastDebugOpen = m_SelsatiaDevice.DebugInterfaceOpen;
+                m_SelsatiaDevice.DebugInterfaceOpen = false;
                 m_SelsatiaDevice.ControllerStartDebugInterface();
 
                 m_Result = Ctrl_AutoCal (0);
@@ -480,6 +484,7 @@ namespace testprogram.testitem
             close_window ();
           }
 
+          drawFont.Dispose();
           return ((int)(m_Result));
         }
 
@@ -514,6 +519,7 @@ namespace testprogram.testitem
           Font drawFont = new Font ("Arial", 50);
           trackedTouchesGfx.DrawString ("Calibrating ...", drawFont, myColorYellow, x, y);
           trackedTouchesGfx.DrawString ("Don't Touch", drawFont, myColorRed, x, y + 200);
+          drawFont.Dispose();
 
           showmessage = true;
         }
@@ -542,9 +548,10 @@ namespace testprogram.testitem
             // setting here.
             ShowTouchData_wnd.m_JetColor = (int)m_LowLimit; //Must be set before ShowTouchData_wnd.PreSetEnv();
             ShowTouchData_wnd.m_ShowType = (int)m_HighLimit;
-            // Convert.ToInt32 throws on an empty or non-numeric m_StrValue and returns 0 for null;
-            // unlike the other modes there is no TryParse fallback.
-            ShowTouchData_wnd.m_ShowRange = Convert.ToInt32(m_StrValue);
+            // An empty or non-numeric m_StrValue gives 0, as the other modes do.
+            int l_ShowRange;
+            Int32.TryParse(m_StrValue, out l_ShowRange);
+            ShowTouchData_wnd.m_ShowRange = l_ShowRange;
             
 
             ShowTouchData_wnd.PreSetEnv();
@@ -838,13 +845,13 @@ namespace testprogram.testitem
           }
           else
           {
-            // fDX is scaled by m_LowLimit into a signed Q15 fraction, so a value equal to the
-            // limit maps to 0x8000; with m_LowLimit set to 1 in SetupDesc, an entry of 0.5 gives
-            // 0x4000 (16384).
-            iDX = (short)((int)((fDX / m_LowLimit) * 0x8000));
+            // fDX is scaled by m_LowLimit into a signed Q15 fraction held to -0x8000..0x7FFF, so a
+            // value at or beyond the limit gives the largest shift of its sign; with m_LowLimit set
+            // to 1 in SetupDesc, an entry of 0.5 gives 0x4000 (16384).
+            iDX = (short)(int)Math.Max(-0x8000, Math.Min(0x7FFF, (fDX / m_LowLimit) * 0x8000));
             // fDY uses m_HighLimit as its divisor in the same way; both limits must be non-zero or
             // the division yields infinity or NaN before the casts.
-            iDY = (short)((int)((fDY / m_HighLimit) * 0x8000));
+            iDY = (short)(int)Math.Max(-0x8000, Math.Min(0x7FFF, (fDY / m_HighLimit) * 0x8000));
 
             // Adding 0x10000 to a negative short and casting back to short gives the same 16-bit
             // pattern, so -16384 stays -16384 (0xC000) and the value passed to Ctrl_DxDy is
