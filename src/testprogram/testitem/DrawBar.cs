@@ -161,8 +161,7 @@ namespace testprogram.testitem
             touchWindowHeight = BarTouches.Height;
 
             // What an earlier call made is released before it is made again.
-            if (trackedTouchesImg != null) trackedTouchesImg.Dispose();
-            if (trackedTouchesGfx != null) trackedTouchesGfx.Dispose();
+            MOD_ReleaseDrawing(trackedTouchesGfx, trackedTouchesImg, null);
             trackedTouchesImg = new Bitmap(BarTouches.Width, BarTouches.Height);
             trackedTouchesGfx = BarTouches.CreateGraphics();
             // makes it use faster and better antialias
