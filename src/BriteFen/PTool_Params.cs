@@ -76,7 +76,7 @@ namespace BriteFen
             }
         }
 
-        void bug()
+        void Cleanup()
         {
             if (this.components != null)
             {
@@ -2895,7 +2895,7 @@ namespace BriteFen
             {
                 try
                 {
-                    this.bug();
+                    this.Cleanup();
                 }
                 finally
                 {

@@ -217,7 +217,7 @@ namespace ct_device
 		/// Managed members are released only on explicit Dispose; the finalizer path passes false
 		/// and skips this. m_PalmWaters is not touched here.
 		/// </summary>
-		private void SelsatiaDevice_Dispose(bool p_undocumented)
+		private void SelsatiaDevice_Dispose(bool disposing)
 		{
 			if (m_HidParams != null)
 			{
@@ -1890,17 +1890,17 @@ namespace ct_device
         /// Only the disposing path does any work. There is no unmanaged cleanup for the finalizer
         /// path.
         /// </summary>
-        protected virtual void Dispose(bool p_undocumented)
+        protected virtual void Dispose(bool disposing)
         {
-            if (p_undocumented)
+            if (disposing)
             {
-                SelsatiaDevice_Dispose(p_undocumented);
+                SelsatiaDevice_Dispose(disposing);
             }
         }
 
         public void Dispose()
         {
-            Dispose(p_undocumented: true);
+            Dispose(disposing: true);
             GC.SuppressFinalize(this);
         }
     }

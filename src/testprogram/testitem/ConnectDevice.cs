@@ -341,9 +341,9 @@ namespace testprogram.testitem
         this.raise_EventStopRun(this, System.EventArgs.Empty);
         }//Execute
     //---------------------------------------------------------------
-        protected override void Dispose(bool c)
+        protected override void Dispose(bool disposing)
         {
-            if (c)
+            if (disposing)
             {
                 try
                 {

@@ -60,7 +60,7 @@ namespace testprogram.testitem
         public ct_device.TouchesContainer m_Touches = null;
         public ct_device.TouchesContainer m_prevTouches = null;
 
-        private void btp()
+        private void Cleanup()
         {
 
         }
@@ -774,13 +774,13 @@ namespace testprogram.testitem
         /// <summary>
         /// In the standard dispose pattern, base disposal runs even if the local cleanup throws.
         /// </summary>
-        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool e)
+        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            if (e)
+            if (disposing)
             {
                 try
                 {
-                    btp();
+                    Cleanup();
                 }
                 finally
                 {

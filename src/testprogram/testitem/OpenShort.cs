@@ -106,7 +106,7 @@ namespace testprogram.testitem
             SetupDesc(p_SubType);
 
         }
-        private void btn()
+        private void Cleanup()
         {
             MOD_ReleaseDrawing(trackedTouchesGfx, trackedTouchesImg, m_BarTouches);
         }
@@ -233,12 +233,12 @@ namespace testprogram.testitem
         /// </summary>
         /// <param name="BarTouches">bar touches</param>
         /// <param name="myForm">my form</param>
-        /// <param name="p_ScreenW">p_ scrfeen w</param>
-        /// <param name="p_ScreenH">p_ scrfeen h</param>
+        /// <param name="p_ScreenW">screen width</param>
+        /// <param name="p_ScreenH">screen height</param>
         public override void PrepareEnv(Panel BarTouches, Form myForm, int p_ScreenW, int p_ScreenH)
         {
             Module1.ConsoleShow("OpenShort::PrepareEnv()");
-            btn();
+            Cleanup();
             // Stores the screen size so show_matrix can rebuild the full-screen window at the same
             // size later.
             ScreenWidth = p_ScreenW;
@@ -419,8 +419,8 @@ namespace testprogram.testitem
             set { m_GoldenFilePath = value; }
         }
         /// <summary>
-        /// A false argument goes straight to the base class. A true argument runs btn first, and
-        /// the finally block makes sure base cleanup still runs if btn throws.
+        /// A false argument goes straight to the base class. A true argument runs Cleanup first, and
+        /// the finally block makes sure base cleanup still runs if Cleanup throws.
         /// </summary>
         protected override void Dispose(bool p_bDisposeAll)
         {
@@ -431,7 +431,7 @@ namespace testprogram.testitem
             }
             try
             {
-                btn();
+                Cleanup();
             }
             finally
             {

@@ -218,9 +218,9 @@ namespace testprogram.testitem
         }// SetPidVid
 
     //---------------------------------------------------------------
-    protected override void Dispose(bool c)
+    protected override void Dispose(bool disposing)
         {
-        if (c)
+        if (disposing)
             {
             try
                 {

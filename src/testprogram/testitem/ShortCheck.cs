@@ -111,7 +111,7 @@ namespace testprogram.testitem
             SetupDesc(p_SubType);
 
         }
-        private void bto()
+        private void Cleanup()
         {
             MOD_ReleaseDrawing(trackedTouchesGfx, trackedTouchesImg, m_BarTouches);
         }
@@ -151,7 +151,7 @@ namespace testprogram.testitem
         public override void PrepareEnv(Panel BarTouches, Form myForm, int p_ScreenW, int p_ScreenH)
         {
             Module1.ConsoleShow("ShortCheck::PrepareEnv()");
-            bto();
+            Cleanup();
             ScreenWidth = p_ScreenW;
             ScreenHeight = p_ScreenH;
             touchWindowWidth = BarTouches.Width;
@@ -239,7 +239,7 @@ namespace testprogram.testitem
         protected override void Dispose(bool p_bDisposeAll)
         {
             // A false argument goes straight to the base class. With true, base.Dispose(true)
-            // still runs even if bto throws.
+            // still runs even if Cleanup throws.
             if (!p_bDisposeAll)
             {
                 base.Dispose(false);
@@ -247,7 +247,7 @@ namespace testprogram.testitem
             }
             try
             {
-                bto();
+                Cleanup();
             }
             finally
             {

@@ -129,7 +129,7 @@ namespace testprogram.testitem
             }
         }
 
-        private void bts()
+        private void Cleanup()
         {
         }
         
@@ -910,7 +910,7 @@ namespace testprogram.testitem
         }
 
         /// <summary>
-        /// Managed cleanup runs through bts, and the finally block makes sure the base class is
+        /// Managed cleanup runs through Cleanup, and the finally block makes sure the base class is
         /// disposed even if that throws.
         /// </summary>
         protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
@@ -919,7 +919,7 @@ namespace testprogram.testitem
             {
                 try
                 {
-                    bts();
+                    Cleanup();
                 }
                 finally
                 {
