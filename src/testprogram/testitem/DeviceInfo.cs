@@ -213,14 +213,12 @@ namespace testprogram.testitem
                 // Everything below indexes fixed positions in this 8-digit upper-case hex string.
                 // Position 0 is the most significant digit.
                 hexfwid = m_SelsatiaDevice.firmwareId.ToString("X8");
-                UInt16 ng;
 
                 //get PCON AS/JS
                 string as_code;
                 // Digits 3-4 of the hex string must read "AS" or "JS" to build a coded name.
                 // Otherwise the name starts with "X".
                 as_code = hexfwid.Substring(3, 2);
-                ng = (UInt16)as_code.CompareTo("AS"); 
 
                 if ((as_code == "AS") || (as_code == "JS"))
                 {
@@ -250,9 +248,6 @@ namespace testprogram.testitem
 				
                 hexfwid = m_SelsatiaDevice.firmwareId.ToString("X8");
 
-                UInt16 ng;
-
-                ng = (UInt16)hexfwid[4].CompareTo('0');
                 // Hex digit 4 picks the prefix: '1' gives "T", '2' gives "S", and anything else
                 // gives "X".
                 if (hexfwid[4].CompareTo('1') == 0)
@@ -930,8 +925,7 @@ namespace testprogram.testitem
         {
             Module1.ConsoleShow("SetupConfig::UpdateConfig()");
             // Forwards to the two-argument overload with true as the second argument.
-            int returnValue = UpdateConfig(UpdateAll, true);
-            return returnValue;
+            return UpdateConfig(UpdateAll, true);
         }
 
         public int UpdateConfigTest(bool UpdateAll)
@@ -941,12 +935,6 @@ namespace testprogram.testitem
             string s;
             int ErrorCode;
             bool ctdiState;
-
-            bool en_touch = false;
-            bool en_flash = false;
-
-            en_flash = false;
-            en_touch = false;
 
             // Starts at 100 (pass). Only the error paths below change it to 999.
             m_Result = 100;
@@ -974,7 +962,7 @@ namespace testprogram.testitem
                     {
                         // Flash error 8 means no parameters are stored yet. It is reported as
                         // 1806, and every other nonzero code is reported as 1807.
-                        case 8:
+                        case flash.Flash.ERR_EMPTY:
                             m_Console += "There is no parameters in Flash. Please write them before." + System.Environment.NewLine;
                             m_Result = 999;
                             m_ErrorCode = 1806;

@@ -274,7 +274,7 @@ namespace testprogram.testitem
         {
   	        string[] xstring=null;
 
-            bool x_dummy;
+            bool testAgain;
             Module1.ConsoleShow("DrawBar::Execute()");
             
             ResetProgress(1, 5);
@@ -356,8 +356,8 @@ namespace testprogram.testitem
 
             MOD_EnableTouch();
 
-            x_dummy = true;
-	        while(x_dummy==true)
+            testAgain = true;
+	        while(testAgain==true)
 	        {
 
                 // TrackedTouches Full Screen
@@ -399,7 +399,7 @@ namespace testprogram.testitem
     	        if(m_FreeTest == true)
     	        {
                     m_Result = 100.0;
-                    x_dummy = false;
+                    testAgain = false;
 		        }else
 		        {
                     if (m_FingerCount == m_LowLimit)
@@ -424,7 +424,7 @@ namespace testprogram.testitem
                         m_ErrorCode = 1703;
                         m_ErrorMsg = "Test Fingers Is Error";
 		            }
-                    x_dummy = false;
+                    testAgain = false;
 		        }   
 	        }
             
@@ -465,8 +465,6 @@ namespace testprogram.testitem
             PointF[] p1 = null;
             int pidx, px, py;
 	        
-	        Exception ex = null;
-            PointF newp;
 
             if( m_SelsatiaDevice.ControllerGetTouches(m_Touches) == false)
 	        {
@@ -480,8 +478,7 @@ namespace testprogram.testitem
 			        {
 				        for (HistoryColumn = 0; HistoryColumn < NPOINTS_HISTORY; HistoryColumn++)
                         {
-                            newp = new PointF(0, 0);
-				            prevCoords[HistoryRow,HistoryColumn] = newp;
+				            prevCoords[HistoryRow,HistoryColumn] = new PointF(0, 0);
                         }
                     }
                 }
@@ -559,12 +556,10 @@ namespace testprogram.testitem
                                     Rectangle circleRect = new Rectangle(ximage - zimage / 2, yimage - zimage / 2, zimage, zimage);
                                     trackedTouchesGfx.FillEllipse(myColors[m_Touches.touches[idx].ID - 1], circleRect);
                                 }
-                                catch (Exception ex1)
+                                catch (Exception)
                                 {
                                     // A failed ellipse skips this touch's stroke segment but still
                                     // lets the other touches be drawn.
-                                    ex = ex1;
-                                    String stmpError = ex.Message;
                                     continue;
                                 }
                             }
@@ -601,8 +596,8 @@ namespace testprogram.testitem
                                         // so the segment has parallel sides.
                                         llength = zimage;
                                         double dy, dx;
-                                        dy = (double)(yimage - py);
-                                        dx = (double)(ximage - px);
+                                        dy = yimage - py;
+                                        dx = ximage - px;
                                         // A vertical move would divide by zero in dy/dx. Treating
                                         // dx as 1 keeps θ finite and near ±π/2, which is close
                                         // enough for a stroke one pixel wide.
@@ -621,22 +616,18 @@ namespace testprogram.testitem
                                         // -cos θ). Example: previous (0,0), current (10,0),
                                         // thickness 4 gives θ=0, so a=(0,-2), b=(10,-2),
                                         // c2=(10,2), d=(0,2).
-                                        newp = new PointF(
+                                        PointF a = new PointF(
                                                     (float)(Convert.ToSingle(px) + Convert.ToSingle(llength) / 2.0 * Convert.ToSingle(Math.Sin(theta))),
                                                     (float)(Convert.ToSingle(py) - Convert.ToSingle(llength) / 2.0 * Convert.ToSingle(Math.Cos(theta))));
-                                        PointF a = newp;
-                                        newp = new PointF(
+                                        PointF b = new PointF(
                                                     (float)(Convert.ToSingle(ximage) + Convert.ToSingle(zimage) / 2.0 * Convert.ToSingle(Math.Sin(theta))),
                                                     (float)(Convert.ToSingle(yimage) - Convert.ToSingle(zimage) / 2.0 * Convert.ToSingle(Math.Cos(theta))));
-                                        PointF b = newp;
-                                        newp = new PointF(
+                                        PointF c2 = new PointF(
                                                     (float)(Convert.ToSingle(ximage) - Convert.ToSingle(zimage) / 2.0 * Convert.ToSingle(Math.Sin(theta))),
                                                     (float)(Convert.ToSingle(yimage) + Convert.ToSingle(zimage) / 2.0 * Convert.ToSingle(Math.Cos(theta))));
-                                        PointF c2 = newp;
-                                        newp = new PointF(
+                                        PointF d = new PointF(
                                                     (float)(Convert.ToSingle(px) - Convert.ToSingle(llength) / 2.0 * Convert.ToSingle(Math.Sin(theta))),
                                                     (float)(Convert.ToSingle(py) + Convert.ToSingle(llength) / 2.0 * Convert.ToSingle(Math.Cos(theta))));
-                                        PointF d = newp;
 
                                         p1 = new PointF[4];
                                         p1[0] = a;
@@ -657,8 +648,8 @@ namespace testprogram.testitem
                                             trackedTouchesGfx.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.None;
                                             using (Pen l_Pen = new Pen(myColors[m_Touches.touches[idx].ID - 1], Convert.ToSingle(PaintThickness)))
                                                 trackedTouchesGfx.DrawLine(l_Pen,
-                                                Convert.ToSingle(px) + Convert.ToSingle(0.5), Convert.ToSingle(py) + Convert.ToSingle(0.5),
-                                                Convert.ToSingle(ximage) + Convert.ToSingle(0.5), Convert.ToSingle(yimage) + Convert.ToSingle(0.5));
+                                                Convert.ToSingle(px) + 0.5f, Convert.ToSingle(py) + 0.5f,
+                                                Convert.ToSingle(ximage) + 0.5f, Convert.ToSingle(yimage) + 0.5f);
                                         }
                                         else if (PaintThickness == 2)
                                         {

@@ -239,16 +239,14 @@ namespace testprogram.testitem
         [return: MarshalAs(UnmanagedType.U1)]
         public bool CheckDevice()
         {
-            bool communication_flag = true;
-
             if (m_SelsatiaDevice.ControllerType == "T" || m_SelsatiaDevice.ControllerType == "R")
             {
-                if (m_SelsatiaDevice.m_HidCustom.isDeviceAttached() && m_SelsatiaDevice.m_HidTouch.isDeviceAttached() && m_SelsatiaDevice.DeviceBootReady == communication_flag)
+                if (m_SelsatiaDevice.m_HidCustom.isDeviceAttached() && m_SelsatiaDevice.m_HidTouch.isDeviceAttached() && m_SelsatiaDevice.DeviceBootReady)
                     return true;
             }
             else if (m_SelsatiaDevice.ControllerType == "S" || m_SelsatiaDevice.ControllerType == "U")
             {
-                if (m_SelsatiaDevice.m_HidTouch.isDeviceAttached() && m_SelsatiaDevice.DeviceBootReady == communication_flag)
+                if (m_SelsatiaDevice.m_HidTouch.isDeviceAttached() && m_SelsatiaDevice.DeviceBootReady)
                     return true;
             }
             m_Console += "No SelsaTia device connected" + Environment.NewLine;
@@ -332,9 +330,8 @@ namespace testprogram.testitem
         /// <param name="newline">true : print newline</param>
         public virtual void SetRichText(string value, [MarshalAs(UnmanagedType.U1)] bool newline)
         {
-            bool newlineflag = true;
             m_Console += value;
-            if (newline == newlineflag)
+            if (newline)
                 m_Console += Environment.NewLine;
             Module1.SetBoxText(m_richTextBox, m_Console);
             System.Windows.Forms.Application.DoEvents();
@@ -596,13 +593,12 @@ namespace testprogram.testitem
 
         public int MOD_SetImageSrc(int Index, [MarshalAs(UnmanagedType.U1)]bool Updated)
         {
-            bool executeflag = true;
             Module1.ConsoleShow("ExecItem::MOD_SetImageSrc()");
             int ret = -1;
 
             if (m_SelsatiaDevice.ControllerType == "T" || m_SelsatiaDevice.ControllerType == "U")
             {
-                if (Updated == executeflag)
+                if (Updated)
                 {
                     m_SelsatiaDevice.currentImgSrc = (ushort)Index;
                 }

@@ -408,7 +408,7 @@ namespace testprogram.testitem
             {
               m_Console = m_Console + "User cancel action, calibration is fail." + Environment.NewLine;
               m_Result = 999;
-              m_ErrorCode = (uint)2712;
+              m_ErrorCode = 2712;
               m_ErrorMsg = "User Cancel Action";
               break;
             }
@@ -456,7 +456,7 @@ namespace testprogram.testitem
               {
                 m_Console = m_Console + "User cancel action, calibration is fail." + Environment.NewLine;
                 m_Result = 999;
-                m_ErrorCode = (uint)2712;
+                m_ErrorCode = 2712;
                 m_ErrorMsg = "User Cancel Action";
               }
               else
@@ -556,31 +556,28 @@ namespace testprogram.testitem
 
             ShowTouchData_wnd.PreSetEnv();
             ShowTouchData_wnd.ShowDialog();
-            // Lit_ShowData is fixed at 15, so all four statistics are always logged in this mode,
+            // l_ShowData is fixed at 15, so all four statistics are always logged in this mode,
             // whatever m_LowLimit is.
-            int Lit_ShowData = 15;
-            if ((Lit_ShowData & 1) == 1)
+            int l_ShowData = 15;
+            if ((l_ShowData & 1) == 1)
             {
                 sMsg = "Processing_Max=" + ShowTouchData_wnd.m_reg_max + Environment.NewLine;
                 m_Console = m_Console + sMsg;
                 m_LogContent = m_LogContent + sMsg;
             }
-            Lit_ShowData = 15;
-            if ((Lit_ShowData & 2) == 2)
+            if ((l_ShowData & 2) == 2)
             {
                 sMsg = "Processing_Min=" + ShowTouchData_wnd.m_reg_min + Environment.NewLine;
                 m_Console = m_Console + sMsg;
                 m_LogContent = m_LogContent + sMsg;
             }
-            Lit_ShowData = 15;
-            if ((Lit_ShowData & 4) == 4)
+            if ((l_ShowData & 4) == 4)
             {
                 sMsg = "Processing_Avg=" + ShowTouchData_wnd.m_reg_mean + Environment.NewLine;
                 m_Console = m_Console + sMsg;
                 m_LogContent = m_LogContent + sMsg;
             }
-            Lit_ShowData = 15;
-            if ((Lit_ShowData & 8) == 8)
+            if ((l_ShowData & 8) == 8)
             {
                 sMsg = "Processing_StdDev=" + ShowTouchData_wnd.m_reg_std + Environment.NewLine;
                 m_Console = m_Console + sMsg;
@@ -656,29 +653,26 @@ namespace testprogram.testitem
 
             // Here the statistics logged are chosen by the bits of m_LowLimit: 1 max, 2 min, 4
             // avg, 8 std dev. The value of 15 set in SetupDesc logs all four.
-            int Lit_ShowData = (int)m_LowLimit;
-            if ((Lit_ShowData & 1) == 1)
+            int l_ShowData = (int)m_LowLimit;
+            if ((l_ShowData & 1) == 1)
             {
                 sMsg = "Processing_Max=" + ShowTouchData_wnd.m_reg_max + Environment.NewLine;
                 m_Console = m_Console + sMsg;
                 m_LogContent = m_LogContent + sMsg;
             }
-            Lit_ShowData = (int)m_LowLimit;
-            if ((Lit_ShowData & 2) == 2)
+            if ((l_ShowData & 2) == 2)
             {
                 sMsg = "Processing_Min=" + ShowTouchData_wnd.m_reg_min + Environment.NewLine;
                 m_Console = m_Console + sMsg;
                 m_LogContent = m_LogContent + sMsg;
             }
-            Lit_ShowData = (int)m_LowLimit;
-            if ((Lit_ShowData & 4) == 4)
+            if ((l_ShowData & 4) == 4)
             {
                 sMsg = "Processing_Avg=" + ShowTouchData_wnd.m_reg_mean + Environment.NewLine;
                 m_Console = m_Console + sMsg;
                 m_LogContent = m_LogContent + sMsg;
             }
-            Lit_ShowData = (int)m_LowLimit;
-            if ((Lit_ShowData & 8) == 8)
+            if ((l_ShowData & 8) == 8)
             {
                 sMsg = "Processing_StdDev=" + ShowTouchData_wnd.m_reg_std + Environment.NewLine;
                 m_Console = m_Console + sMsg;
@@ -696,7 +690,7 @@ namespace testprogram.testitem
             {
                 m_ErrorCode = 2713;
                 m_ErrorMsg = "Noise is over range";
-                iTemp = (int)999;
+                iTemp = 999;
             }
             else if (((m_HighLimit == 0) || (m_HighLimit == 1)) && ((i32_Max > 0 && ShowTouchData_wnd.m_reg_max < i32_Max) ||
                 (i32_Min > 0 && ShowTouchData_wnd.m_reg_min < i32_Min) ||
@@ -705,11 +699,11 @@ namespace testprogram.testitem
             {
                 m_ErrorCode = 2713;
                 m_ErrorMsg = "Noise is over range";
-                iTemp = (int)999;
+                iTemp = 999;
             }
             else
             {
-              iTemp = (int)100; 
+              iTemp = 100; 
             }
             return (iTemp);
         }
@@ -755,29 +749,26 @@ namespace testprogram.testitem
             ShowTouchData_wnd.PreClrEnv();
 
 
-            int Lit_ShowData = (int)m_LowLimit;
-            if ((Lit_ShowData & 1) == 1)
+            int l_ShowData = (int)m_LowLimit;
+            if ((l_ShowData & 1) == 1)
             {
                 sMsg = "Processing_Max=" + ShowTouchData_wnd.m_reg_max + Environment.NewLine;
                 m_Console = m_Console + sMsg;
                 m_LogContent = m_LogContent + sMsg;
             }
-            Lit_ShowData = (int)m_LowLimit;
-            if ((Lit_ShowData & 2) == 2)
+            if ((l_ShowData & 2) == 2)
             {
                 sMsg = "Processing_Min=" + ShowTouchData_wnd.m_reg_min + Environment.NewLine;
                 m_Console = m_Console + sMsg;
                 m_LogContent = m_LogContent + sMsg;
             }
-            Lit_ShowData = (int)m_LowLimit;
-            if ((Lit_ShowData & 4) == 4)
+            if ((l_ShowData & 4) == 4)
             {
                 sMsg = "Processing_Avg=" + ShowTouchData_wnd.m_reg_mean + Environment.NewLine;
                 m_Console = m_Console + sMsg;
                 m_LogContent = m_LogContent + sMsg;
             }
-            Lit_ShowData = (int)m_LowLimit;
-            if ((Lit_ShowData & 8) == 8)
+            if ((l_ShowData & 8) == 8)
             {
                 sMsg = "Processing_StdDev=" + ShowTouchData_wnd.m_reg_std + Environment.NewLine;
                 m_Console = m_Console + sMsg;
@@ -794,16 +785,16 @@ namespace testprogram.testitem
             {
               m_ErrorCode = 2715;
               m_ErrorMsg = "Max Ref Image is too low";
-              iTemp = (int)999;
+              iTemp = 999;
             }
             else if ((i32_Min > 0 && ShowTouchData_wnd.m_reg_min < i32_Min)) {
                 m_ErrorCode = 2716;
                 m_ErrorMsg = "Min Ref Image is too low";
-                iTemp = (int)999;
+                iTemp = 999;
             }
             else
             {
-              iTemp = (int)100; 
+              iTemp = 100; 
             }
 
             return (iTemp);
@@ -839,9 +830,9 @@ namespace testprogram.testitem
           {
             m_Console = m_Console + "Warning: User cancel entry data !!" + Environment.NewLine;
             m_Result = 999;
-            m_ErrorCode = (uint)2811;
+            m_ErrorCode = 2811;
             m_ErrorMsg = "User cancel entry data";
-            iTemp = (int)999;
+            iTemp = 999;
           }
           else
           {
