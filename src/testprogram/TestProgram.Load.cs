@@ -18,56 +18,56 @@ namespace testprogram
         /// </summary>
         public void loadProgram(FileStream p_File)
         {
-            XmlDocument m_Document = new XmlDocument();
-            m_Document.Load(p_File);
+            XmlDocument l_Document = new XmlDocument();
+            l_Document.Load(p_File);
             clearTestList();
-            setProgramName(m_Document.DocumentElement.GetAttribute("name"));
-            foreach (XmlElement m_XmlElement in m_Document.DocumentElement.GetElementsByTagName("TestItem"))
+            setProgramName(l_Document.DocumentElement.GetAttribute("name"));
+            foreach (XmlElement l_XmlElement in l_Document.DocumentElement.GetElementsByTagName("TestItem"))
             {
-                String m_TestType = m_XmlElement["TestType"].InnerText;
-                String m_TestName = m_XmlElement["TestName"].InnerText;
-                UInt32 m_SubType = m_XmlElement["SubType"] != null ? Convert.ToUInt32(m_XmlElement["SubType"].InnerText) : 0;
+                String l_TestType = l_XmlElement["TestType"].InnerText;
+                String l_TestName = l_XmlElement["TestName"].InnerText;
+                UInt32 l_SubType = l_XmlElement["SubType"] != null ? Convert.ToUInt32(l_XmlElement["SubType"].InnerText) : 0;
                 Int32 position = getItemCount();
-                switch (m_TestType)
+                switch (l_TestType)
                 {
                     case "ConnectDevice":
-                        addAfterTestItem(-1, (ConnectDevice)setItem(new ConnectDevice(m_SubType, position, m_TestName), m_XmlElement));
+                        addAfterTestItem(-1, (ConnectDevice)setItem(new ConnectDevice(l_SubType, position, l_TestName), l_XmlElement));
                         break;
                     case "DeviceInfo":
-                        addAfterTestItem(-1, (DeviceInfo)setItem(new DeviceInfo(m_SubType, position, m_TestName), m_XmlElement));
+                        addAfterTestItem(-1, (DeviceInfo)setItem(new DeviceInfo(l_SubType, position, l_TestName), l_XmlElement));
                         break;
                     case "OpenShort":
                     case "OpenShort_Adv":
                     case "OpenShort_Cell":
-                        addAfterTestItem(-1, (OpenShort)setItem(new OpenShort(m_SubType, position, m_TestName), m_XmlElement));
+                        addAfterTestItem(-1, (OpenShort)setItem(new OpenShort(l_SubType, position, l_TestName), l_XmlElement));
                         break;
                     case "NoiseTest":
                     case "NoiseTest_Adv":
-                        addAfterTestItem(-1, (NoiseTest)setItem(new NoiseTest(m_SubType, position, m_TestName), m_XmlElement));
+                        addAfterTestItem(-1, (NoiseTest)setItem(new NoiseTest(l_SubType, position, l_TestName), l_XmlElement));
                         break;
                     case "ShortCheck":
-                        addAfterTestItem(-1, (ShortCheck)setItem(new ShortCheck(m_SubType, position, m_TestName), m_XmlElement));
+                        addAfterTestItem(-1, (ShortCheck)setItem(new ShortCheck(l_SubType, position, l_TestName), l_XmlElement));
                         break;
                     case "ProgFlash":
-                        addAfterTestItem(-1, (ProgFlash)setItem(new ProgFlash(m_SubType, position, m_TestName), m_XmlElement));
+                        addAfterTestItem(-1, (ProgFlash)setItem(new ProgFlash(l_SubType, position, l_TestName), l_XmlElement));
                         break;
                     case "SetupConfig":
-                        addAfterTestItem(-1, (SetupConfig)setItem(new SetupConfig(m_SubType, position, m_TestName), m_XmlElement));
+                        addAfterTestItem(-1, (SetupConfig)setItem(new SetupConfig(l_SubType, position, l_TestName), l_XmlElement));
                         break;
                     case "DrawBar":
-                        addAfterTestItem(-1, (DrawBar)setItem(new DrawBar(m_SubType, position, m_TestName), m_XmlElement));
+                        addAfterTestItem(-1, (DrawBar)setItem(new DrawBar(l_SubType, position, l_TestName), l_XmlElement));
                         break;
                     case "SetupPIDVID":
-                        addAfterTestItem(-1, (SetupPIDVID)setItem(new SetupPIDVID(m_SubType, position, m_TestName), m_XmlElement));
+                        addAfterTestItem(-1, (SetupPIDVID)setItem(new SetupPIDVID(l_SubType, position, l_TestName), l_XmlElement));
                         break;
                     case "TouchPanel":
-                        addAfterTestItem(-1, (TouchPanel)setItem(new TouchPanel(m_SubType, position, m_TestName), m_XmlElement));
+                        addAfterTestItem(-1, (TouchPanel)setItem(new TouchPanel(l_SubType, position, l_TestName), l_XmlElement));
                         break;
                     case "PanelShift":
-                        addAfterTestItem(-1, (PanelShift)setItem(new PanelShift(m_SubType, position, m_TestName), m_XmlElement));
+                        addAfterTestItem(-1, (PanelShift)setItem(new PanelShift(l_SubType, position, l_TestName), l_XmlElement));
                         break;
                     default:
-                        addAfterTestItem(-1, setItem(new TestItem(m_SubType, position, m_TestName), m_XmlElement));
+                        addAfterTestItem(-1, setItem(new TestItem(l_SubType, position, l_TestName), l_XmlElement));
                         break;
                 }
             }

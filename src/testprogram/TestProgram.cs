@@ -22,8 +22,7 @@ namespace testprogram
 		public event EventHandler EventTPMonitorReset;
 		protected void raise_EventTPMonitorReset(System.Object value0, System.EventArgs value1)
 		{
-			EventHandler eventTemp = null;
-			eventTemp = EventTPMonitorReset;
+			EventHandler eventTemp = EventTPMonitorReset;
 			if ((eventTemp != null))
 			{
 				eventTemp(value0, value1);
@@ -36,8 +35,7 @@ namespace testprogram
 		public event EventHandler EventStartRun;
 		protected void raise_EventStartRun(System.Object value0, System.EventArgs value1)
 		{
-			EventHandler eventTemp = null;
-			eventTemp = EventStartRun;
+			EventHandler eventTemp = EventStartRun;
 			if ((eventTemp != null))
 			{
 				eventTemp(value0, value1);
@@ -46,8 +44,7 @@ namespace testprogram
 		public event EventHandler EventStopRun;
 		protected void raise_EventStopRun(System.Object value0, System.EventArgs value1)
 		{
-			EventHandler eventTemp = null;
-			eventTemp = EventStopRun;
+			EventHandler eventTemp = EventStopRun;
 			if ((eventTemp != null))
 			{
 				eventTemp(value0, value1);
@@ -138,49 +135,49 @@ namespace testprogram
 		/// </summary>
 		public void PrepareEnv(Panel p_panelBar, Form p_formBar, Int32 p_ScreenW, Int32 p_ScreenH)
         {
-			String m_TestType;
-			TestItem m_TestItem;
-			m_TestType = null;
+			String l_TestType;
+			TestItem l_TestItem;
+			l_TestType = null;
 			LinkedList<TestItem>.Enumerator itemEnum = m_TestList.GetEnumerator();
             while (itemEnum.MoveNext()) {
-                m_TestItem = itemEnum.Current;
-                m_TestType = m_TestItem.GetType().ToString().ToLower();
+                l_TestItem = itemEnum.Current;
+                l_TestType = l_TestItem.GetType().ToString().ToLower();
                 // Because the match is by substring, any type whose name contains one of these
                 // words also matches, for example OpenShort_Adv.
-                if ((m_TestType.Contains("drawbar") == true || m_TestType.Contains("touchpanel") == true || m_TestType.Contains("openshort") == true || m_TestType.Contains("shortcheck") == true)) { 
-					if (m_TestType.Contains("touchpanel") == true) {
-						m_TestItem.PrepareEnv(p_panelBar, p_formBar, p_ScreenW, p_ScreenH);
+                if ((l_TestType.Contains("drawbar") == true || l_TestType.Contains("touchpanel") == true || l_TestType.Contains("openshort") == true || l_TestType.Contains("shortcheck") == true)) { 
+					if (l_TestType.Contains("touchpanel") == true) {
+						l_TestItem.PrepareEnv(p_panelBar, p_formBar, p_ScreenW, p_ScreenH);
 					}
 					else {
 						// Items other than touch-panel items are sized to the full primary screen
 						// instead of the size passed in. GetSystemMetrics indexes 0 and 1 are the
 						// screen width and height.
-						m_TestItem.PrepareEnv(p_panelBar, p_formBar, Module1.GetSystemMetrics(0), Module1.GetSystemMetrics(1));
+						l_TestItem.PrepareEnv(p_panelBar, p_formBar, Module1.GetSystemMetrics(0), Module1.GetSystemMetrics(1));
 					}
 				}
             }
         }
         public void DefProgress(ProgressBar p_progressBar, RichTextBox p_richTextBox)
 		{
-			TestItem m_TestItem;
-			m_TestItem = null;
+			TestItem l_TestItem;
+			l_TestItem = null;
             this.m_progressBar = p_progressBar;
             this.m_richTextBox = p_richTextBox;
 			LinkedList<TestItem>.Enumerator itemEnum = m_TestList.GetEnumerator();
             while (itemEnum.MoveNext()) {
-                m_TestItem = itemEnum.Current;
-                m_TestItem.DefProgress(p_progressBar, p_richTextBox);
+                l_TestItem = itemEnum.Current;
+                l_TestItem.DefProgress(p_progressBar, p_richTextBox);
             }
         }
         public void DefConnection(Button p_pStartAlgo)
         {
-			TestItem m_TestItem;
-			m_TestItem = null;
+			TestItem l_TestItem;
+			l_TestItem = null;
             this.m_startAlgo = p_pStartAlgo;
             LinkedList<TestItem>.Enumerator itemEnum = m_TestList.GetEnumerator();
             while (itemEnum.MoveNext()) {
-                m_TestItem = itemEnum.Current;
-                m_TestItem.DefConnection(p_pStartAlgo);
+                l_TestItem = itemEnum.Current;
+                l_TestItem.DefConnection(p_pStartAlgo);
             }
         }
         /// <summary>
@@ -225,14 +222,14 @@ namespace testprogram
         }
         public void Reset()
         {
-			TestItem m_TestItem;
-			m_TestItem = null;
+			TestItem l_TestItem;
+			l_TestItem = null;
             this.m_ProgramState = tPState.StateStopped;
             this.m_Console = "";
             LinkedList<TestItem>.Enumerator itemEnum = m_TestList.GetEnumerator();
             while (itemEnum.MoveNext()) {
-                m_TestItem = itemEnum.Current;
-                m_TestItem.Reset();
+                l_TestItem = itemEnum.Current;
+                l_TestItem.Reset();
             }
         }
         /// <summary>
@@ -242,36 +239,36 @@ namespace testprogram
         /// </summary>
         public void getPIDVID()
         {
-			TestItem m_TestItem;
-			String m_PIDVIDStrValue;
-			String[] m_PIDVIDArray;
-			m_PIDVIDStrValue = null;
-			m_PIDVIDArray = null;
+			TestItem l_TestItem;
+			String l_PIDVIDStrValue;
+			String[] l_PIDVIDArray;
+			l_PIDVIDStrValue = null;
+			l_PIDVIDArray = null;
             // All four values are cleared first, so when no matching item exists they stay 0.
             this.m_DefinedPID = 0;
             this.m_DefinedVID = 0;
             this.m_DefinedPID_DBG = 0;
             this.m_DefinedBootTime = 0;
-            String m_TestName;
+            String l_TestName;
             LinkedList<TestItem>.Enumerator itemEnum = m_TestList.GetEnumerator();
             while (itemEnum.MoveNext()) {
-                m_TestItem = itemEnum.Current;
-                m_TestName = m_TestItem.getTestName().ToString().ToLower();
-                if (m_TestName.Contains("customer pid/vid") == true) {
-                    m_DefinedPID = m_TestItem.getLowLimit();
-					m_DefinedVID = m_TestItem.getHighLimit();
-                    m_PIDVIDStrValue = m_TestItem.getStrValue();
-                    m_PIDVIDArray = m_PIDVIDStrValue.Split(';');
-                    if (m_PIDVIDArray.Length > 0 && m_PIDVIDArray[0].Length > 0) {
+                l_TestItem = itemEnum.Current;
+                l_TestName = l_TestItem.getTestName().ToString().ToLower();
+                if (l_TestName.Contains("customer pid/vid") == true) {
+                    m_DefinedPID = l_TestItem.getLowLimit();
+					m_DefinedVID = l_TestItem.getHighLimit();
+                    l_PIDVIDStrValue = l_TestItem.getStrValue();
+                    l_PIDVIDArray = l_PIDVIDStrValue.Split(';');
+                    if (l_PIDVIDArray.Length > 0 && l_PIDVIDArray[0].Length > 0) {
 						// Convert.ToUInt32 throws on text that is not a number or is negative. A
 						// blank field is handled by the length check.
-						m_DefinedPID_DBG = Convert.ToUInt32(m_PIDVIDArray[0]);
+						m_DefinedPID_DBG = Convert.ToUInt32(l_PIDVIDArray[0]);
                     }
                     else {
                         this.m_DefinedPID_DBG = 0;
                     }
-                    if (m_PIDVIDArray.Length > 1 && m_PIDVIDArray[1].Length > 0) {
-						m_DefinedBootTime = Convert.ToUInt32(m_PIDVIDArray[1]);
+                    if (l_PIDVIDArray.Length > 1 && l_PIDVIDArray[1].Length > 0) {
+						m_DefinedBootTime = Convert.ToUInt32(l_PIDVIDArray[1]);
                     }
                     else {
                         this.m_DefinedBootTime = 0;
@@ -286,9 +283,7 @@ namespace testprogram
 		/// </summary>
 		public void StartLot(String p_LotDescription)
 		{
-			String filename;
-			filename = null;
-			filename = "ptool_testlog";
+			String filename = "ptool_testlog";
             if ((this.m_Datalog != null)) {
                 this.m_Datalog.setFileName(filename + ".txt");
             }
@@ -308,41 +303,25 @@ namespace testprogram
         }
         public tPState getState()
         {
-			tPState getState = tPState.StateStopped;
-            getState = m_ProgramState;
-            return getState;
+            return m_ProgramState;
         }
         public String getProgramName()
         {
-			String getProgramName;
-
-			getProgramName = null;
-            getProgramName = m_ProgramName;
-            return getProgramName;
+            return m_ProgramName;
         }
         public String getDatalogName()
         {
-			String getDatalogName;
-
-			getDatalogName = null;
-			getDatalogName = m_Datalog.FileName;
-            return getDatalogName;
+			return m_Datalog.FileName;
         }
         public String getConsole()
         {
-			String getConsole;
-
-			getConsole = null;
-            getConsole = m_Console;
-            return getConsole;
+            return m_Console;
         }
 		[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
         public Boolean setProgramName(String p_ProgramName)
 		{
-			Boolean setProgramName;
-            setProgramName = true;
             m_ProgramName = p_ProgramName;
-            return setProgramName;
+            return true;
         }
 		/// <summary>
 		/// Renumbers every item from 0 in list order. Every position-based lookup depends on this,
@@ -351,14 +330,14 @@ namespace testprogram
 		public void updatePositions()
 		{
 			Int32 i;
-			TestItem m_TestItem;
+			TestItem l_TestItem;
 			i = 0;
 			Int32 position;
             LinkedList<TestItem>.Enumerator itemEnum = m_TestList.GetEnumerator();
             while (itemEnum.MoveNext()) {
-                m_TestItem = itemEnum.Current;
+                l_TestItem = itemEnum.Current;
                 position = i;
-                m_TestItem.Position = position;
+                l_TestItem.Position = position;
                 i = (i + 1);
             }
         }
@@ -951,12 +930,12 @@ namespace testprogram
 		/// </summary>
 		public void removeTestItem(Int32 p_Position) 
 		{
-			TestItem m_TestItem;
+			TestItem l_TestItem;
 			LinkedList<TestItem>.Enumerator itemEnum = m_TestList.GetEnumerator();
             while (itemEnum.MoveNext()) {
-                m_TestItem = itemEnum.Current;
-                if (m_TestItem.Position == p_Position) {
-                    m_TestList.Remove(m_TestItem);
+                l_TestItem = itemEnum.Current;
+                if (l_TestItem.Position == p_Position) {
+                    m_TestList.Remove(l_TestItem);
 					break;
                 }
             }
@@ -973,47 +952,47 @@ namespace testprogram
         public Boolean moveUpTestItem(TestItem p_TestItem)
         {
 			LinkedListNode<TestItem> node = null;
-			Boolean moveUpTestItem;
+			Boolean moved;
 			LinkedListNode<TestItem> node2 = null;
 
             // Find uses equality, so if two items compare as equal, the first one is the one
             // moved.
             node = m_TestList.Find(p_TestItem);
             if (node == null || node.Value == null) {
-				moveUpTestItem = false;          // can't find the specify TestItem
+				moved = false;          // can't find the specify TestItem
             }
             else if (node.Previous == null) {
-				moveUpTestItem = false;          // this TestItem has been place on the first place
+				moved = false;          // this TestItem has been place on the first place
             }
             else {
                 node2 = node.Previous;
                 m_TestList.Remove(node.Value);
                 m_TestList.AddBefore(node2, node.Value);
-				moveUpTestItem = true;
+				moved = true;
             }
-            return moveUpTestItem;
+            return moved;
         }
 		[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
         public Boolean moveDownTestItem(TestItem p_TestItem)
         {
 			LinkedListNode<TestItem> node = null;
-			Boolean moveDownTestItem;
+			Boolean moved;
 			LinkedListNode<TestItem> node2 = null;
             node = m_TestList.Find(p_TestItem);
 
             if (node == null || node.Value == null) {
-				moveDownTestItem = false;        // can't find the specify TestItem
+				moved = false;        // can't find the specify TestItem
             }
             else if (node.Next == null) {
-				moveDownTestItem = false;        // this TestItem has been place on the last place
+				moved = false;        // this TestItem has been place on the last place
             }
             else {
                 node2 = node.Next;
                 m_TestList.Remove(node.Value);
                 m_TestList.AddAfter(node2, node.Value);
-				moveDownTestItem = true;
+				moved = true;
             }
-            return moveDownTestItem;
+            return moved;
         }
 
 		/// <summary>
@@ -1022,11 +1001,9 @@ namespace testprogram
 		/// </summary>
 		public void clearTestList()
 		{
-			TestItem m_TestItem;
             if ((this.getItemCount() > 0)) {
                 this.m_TestList.Clear();
             }
-			m_TestItem = new TestItem(0);
 		}
 
 		/// <summary>
@@ -1035,17 +1012,14 @@ namespace testprogram
 		/// </summary>
 		public LinkedList<TestItem> getTestList()
 		{
-			LinkedList<TestItem> getTestList;
-			TestItem m_TestItem;
-			getTestList = null;
-			m_TestItem = null;
-			getTestList = new LinkedList<TestItem>();
+			LinkedList<TestItem> l_TestList = new LinkedList<TestItem>();
+			TestItem l_TestItem;
 			LinkedList<TestItem>.Enumerator itemEnum = m_TestList.GetEnumerator();
             while (itemEnum.MoveNext()) {
-                m_TestItem = itemEnum.Current;
-                getTestList.AddLast(m_TestItem);
+                l_TestItem = itemEnum.Current;
+                l_TestList.AddLast(l_TestItem);
             }
-            return getTestList;
+            return l_TestList;
         }
 		/// <summary>
 		/// Keeps the caller's list itself, not a copy. Items in it are not bound to the device and
@@ -1062,9 +1036,6 @@ namespace testprogram
 		public TestItem getTestItem(Int32 p_Position)
 		{
 			TestItem cur_TestItem;
-			TestItem m_TestItem;
-			cur_TestItem = null;
-			m_TestItem = null;
 			if (m_TestList.Count > 0) {
 				LinkedList<TestItem>.Enumerator itemEnum = m_TestList.GetEnumerator();
 				while( itemEnum.MoveNext())
@@ -1075,8 +1046,7 @@ namespace testprogram
 					}
 				}
 			}
-			m_TestItem = new TestItem(0);
-			return m_TestItem;
+			return new TestItem(0);
         }
 		/// <summary>
 		/// Builds one item from compact utool parameters. Mode 0 is firmware flash, 2 is a
@@ -1085,20 +1055,20 @@ namespace testprogram
 		/// </summary>
 		public void addUtoolItem(Int32 Mode, Int32 SubType, String FileName, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] Boolean keepList)
 		{
-			TouchPanel m_TouchPanel;
-			Int32 fExtCRC32;
-			String m_TouchPanelName;
+			TouchPanel l_TouchPanel;
+			Int32 l_Limit;
+			String l_TestName;
 			Int32 SubSubType;
 			String[] NoiseTestParameterArray;
 			String[] ShowRawParameterArray;
-			ProgFlash m_ProgFlash;
-			m_TouchPanel = null;
+			ProgFlash l_ProgFlash;
+			l_TouchPanel = null;
 			ShowRawParameterArray = null;
 			NoiseTestParameterArray = null;
-			SetupConfig m_SetupConfig;
+			SetupConfig l_SetupConfig;
 			Int32 NoiseTest_FrameCount;
 			Int32 NoiseTest_ScanCount;
-			DrawBar m_DrawBar;
+			DrawBar l_DrawBar;
             if (!keepList) {
                 clearTestList();
             }
@@ -1109,83 +1079,83 @@ namespace testprogram
                 // digit picks the limits: 0 gives 0/0, 1 gives 1/0, 2 gives 0/1, and anything else
                 // gives 1/1. For example, 12 becomes compare with limits 0/1.
                 if (SubType < 10) {
-                    m_TouchPanelName = "Program Firmware";
+                    l_TestName = "Program Firmware";
                     SubType = 0;
                 }
                 else {
-                    m_TouchPanelName = "Compare Firmware";
+                    l_TestName = "Compare Firmware";
                     SubType = 1;
                 }
-				m_ProgFlash = new ProgFlash(Convert.ToUInt32(SubType), 0, m_TouchPanelName, m_SelsatiaDevice);
-                m_ProgFlash.EventMonitorReset += CatchMonitorReset;
-				m_ProgFlash.setEnConsole(false);
-                m_ProgFlash.setEnLog(false);
+				l_ProgFlash = new ProgFlash(Convert.ToUInt32(SubType), 0, l_TestName, m_SelsatiaDevice);
+                l_ProgFlash.EventMonitorReset += CatchMonitorReset;
+				l_ProgFlash.setEnConsole(false);
+                l_ProgFlash.setEnLog(false);
                 if (SubSubType == 0 || SubSubType == 10) {
-                    m_ProgFlash.setLowLimit(0);
-                    m_ProgFlash.setHighLimit(0);
+                    l_ProgFlash.setLowLimit(0);
+                    l_ProgFlash.setHighLimit(0);
                 }
                 else if (SubSubType == 1 || SubSubType == 11) {
-                    m_ProgFlash.setLowLimit(1);
-                    m_ProgFlash.setHighLimit(0);
+                    l_ProgFlash.setLowLimit(1);
+                    l_ProgFlash.setHighLimit(0);
                 }
                 else if (SubSubType == 2 || SubSubType == 12) {
-                    m_ProgFlash.setLowLimit(0);
-                    m_ProgFlash.setHighLimit(1);
+                    l_ProgFlash.setLowLimit(0);
+                    l_ProgFlash.setHighLimit(1);
                 }
                 else {
-                    m_ProgFlash.setLowLimit(1);
-                    m_ProgFlash.setHighLimit(1);
+                    l_ProgFlash.setLowLimit(1);
+                    l_ProgFlash.setHighLimit(1);
                 }
-                m_ProgFlash.setStrValue(FileName);
-                m_TestList.AddLast(m_ProgFlash);
+                l_ProgFlash.setStrValue(FileName);
+                m_TestList.AddLast(l_ProgFlash);
 			}
 			else if(Mode == 2)
 			{
 				if (SubType == 0) {
-					m_TouchPanelName = "Calibration";
+					l_TestName = "Calibration";
 				}
 				else if (SubType == 1) {
-					m_TouchPanelName = "Show Touch Data";
+					l_TestName = "Show Touch Data";
 				}
 				else if (SubType == 2) {
-					m_TouchPanelName = "Get X/Y Value";
+					l_TestName = "Get X/Y Value";
 				}
                 else if (SubType == 3) {
-                    m_TouchPanelName = "Show Gaussian";
+                    l_TestName = "Show Gaussian";
                 }
                 else {
-                    m_TouchPanelName = "Show Ref Image";
+                    l_TestName = "Show Ref Image";
                 }
-				m_TouchPanel = new TouchPanel((UInt32)SubType, 0, m_TouchPanelName, m_SelsatiaDevice, m_WindowHandle);
-				m_TouchPanel.setEnConsole(false);
-				m_TouchPanel.setLowLimit(0);
-				m_TouchPanel.setHighLimit(0);
-				m_TouchPanel.setEnLog(false);
+				l_TouchPanel = new TouchPanel((UInt32)SubType, 0, l_TestName, m_SelsatiaDevice, m_WindowHandle);
+				l_TouchPanel.setEnConsole(false);
+				l_TouchPanel.setLowLimit(0);
+				l_TouchPanel.setHighLimit(0);
+				l_TouchPanel.setEnLog(false);
 				if (SubType == 0) {
 					// For calibration, FileName holds "flag,bool". The flag sets the low limit and
 					// the bool turns logging on. Any other text keeps logging off and the limit at
 					// 0.
 					if (FileName == "1,True") {
-						m_TouchPanel.setEnLog(true);
-						m_TouchPanel.setLowLimit(1);
+						l_TouchPanel.setEnLog(true);
+						l_TouchPanel.setLowLimit(1);
 					}
 					else if (FileName == "1,False") {
-						m_TouchPanel.setEnLog(false);
-						m_TouchPanel.setLowLimit(1);
+						l_TouchPanel.setEnLog(false);
+						l_TouchPanel.setLowLimit(1);
 					}
 					else if (FileName == "0,True") {
-						m_TouchPanel.setEnLog(true);
-						m_TouchPanel.setLowLimit(0);
+						l_TouchPanel.setEnLog(true);
+						l_TouchPanel.setLowLimit(0);
 					}
 					else if (FileName == "0,False") {
-						m_TouchPanel.setEnLog(false);
-						m_TouchPanel.setLowLimit(0);
+						l_TouchPanel.setEnLog(false);
+						l_TouchPanel.setLowLimit(0);
 					}
-					m_TouchPanel.setStrValue("");
+					l_TouchPanel.setStrValue("");
 				}
                 else if (SubType == 3) 
                 {                
-                    m_TouchPanel.setEnLog(true);
+                    l_TouchPanel.setEnLog(true);
                     // The Gaussian parameters are "log,low,high,frames,scans". The low limit is
                     // 1..15 with a default of 9, and the high limit is 0..2. Frames have a floor
                     // of 3 and scans a floor of 10. For example, "True,5,1,2,50" gives limits 5/1
@@ -1196,19 +1166,19 @@ namespace testprogram
                     {
                         if (NoiseTestParameterArray[0] == "True")
                         {
-                            m_TouchPanel.setEnLog(true);
+                            l_TouchPanel.setEnLog(true);
                         }
                         else
                         {
-                            m_TouchPanel.setEnLog(false);
+                            l_TouchPanel.setEnLog(false);
                         }
                     }
                     else
                     {
-                        m_TouchPanel.setEnLog(false);
-                        m_TouchPanel.setLowLimit(9);
-                        m_TouchPanel.setHighLimit(2);
-                        m_TouchPanel.setStrValue("10,100");
+                        l_TouchPanel.setEnLog(false);
+                        l_TouchPanel.setLowLimit(9);
+                        l_TouchPanel.setHighLimit(2);
+                        l_TouchPanel.setStrValue("10,100");
                     }
 
                     if (NoiseTestParameterArray.Length > 1 && NoiseTestParameterArray[1].Length > 0)
@@ -1216,33 +1186,33 @@ namespace testprogram
                         // Convert.ToUInt32 throws on text that is not a number. Values above
                         // Int32.MaxValue become negative after the cast and then fall back to the
                         // default.
-                        fExtCRC32 = (Int32)Convert.ToUInt32(NoiseTestParameterArray[1]);
-                        if (fExtCRC32 < 1 || fExtCRC32 > 15)
+                        l_Limit = (Int32)Convert.ToUInt32(NoiseTestParameterArray[1]);
+                        if (l_Limit < 1 || l_Limit > 15)
                         {
-                            fExtCRC32 = 9;
+                            l_Limit = 9;
                         }
-                        m_TouchPanel.setLowLimit(fExtCRC32);
+                        l_TouchPanel.setLowLimit(l_Limit);
                     }
                     else
                     {
-                        m_TouchPanel.setLowLimit(9);
-                        m_TouchPanel.setHighLimit(2);
-                        m_TouchPanel.setStrValue("10,100");
+                        l_TouchPanel.setLowLimit(9);
+                        l_TouchPanel.setHighLimit(2);
+                        l_TouchPanel.setStrValue("10,100");
                     }
 
                     if (NoiseTestParameterArray.Length > 2 && NoiseTestParameterArray[2].Length > 0)
                     {
-                        fExtCRC32 = (Int32)Convert.ToUInt32(NoiseTestParameterArray[2]);
-                        if (fExtCRC32 < 0 || fExtCRC32 > 2)
+                        l_Limit = (Int32)Convert.ToUInt32(NoiseTestParameterArray[2]);
+                        if (l_Limit < 0 || l_Limit > 2)
                         {
-                            fExtCRC32 = 0;
+                            l_Limit = 0;
                         }
-                        m_TouchPanel.setHighLimit(fExtCRC32);
+                        l_TouchPanel.setHighLimit(l_Limit);
                     }
                     else
                     {
-                        m_TouchPanel.setHighLimit(2);
-                        m_TouchPanel.setStrValue("10,100");
+                        l_TouchPanel.setHighLimit(2);
+                        l_TouchPanel.setStrValue("10,100");
                     }
 
                     NoiseTest_FrameCount = 10;
@@ -1266,12 +1236,12 @@ namespace testprogram
                     }
                     // The frame/scan pair is written at the end, so it replaces any "10,100"
                     // default set by the branches above.
-                    m_TouchPanelName = NoiseTest_FrameCount + "," + NoiseTest_ScanCount;
-                    m_TouchPanel.setStrValue(m_TouchPanelName);
+                    l_TestName = NoiseTest_FrameCount + "," + NoiseTest_ScanCount;
+                    l_TouchPanel.setStrValue(l_TestName);
                 }
                 else if (SubType == 5)
                 {
-                    m_TouchPanel.setEnLog(true);
+                    l_TouchPanel.setEnLog(true);
                     // Same layout as the Gaussian parameters, with a default low limit of 3. Both
                     // raw values have a floor of 10000 and default to 50000 and 30000.
                     ShowRawParameterArray = FileName.Split(',');
@@ -1280,50 +1250,50 @@ namespace testprogram
                     {
                         if (ShowRawParameterArray[0] == "True")
                         {
-                            m_TouchPanel.setEnLog(true);
+                            l_TouchPanel.setEnLog(true);
                         }
                         else
                         {
-                            m_TouchPanel.setEnLog(false);
+                            l_TouchPanel.setEnLog(false);
                         }
                     }
                     else
                     {
-                        m_TouchPanel.setEnLog(false);
-                        m_TouchPanel.setLowLimit(3);
-                        m_TouchPanel.setHighLimit(2);
-                        m_TouchPanel.setStrValue("50000,30000");
+                        l_TouchPanel.setEnLog(false);
+                        l_TouchPanel.setLowLimit(3);
+                        l_TouchPanel.setHighLimit(2);
+                        l_TouchPanel.setStrValue("50000,30000");
                     }
 
                     if (ShowRawParameterArray.Length > 1 && ShowRawParameterArray[1].Length > 0)
                     {
-                        fExtCRC32 = (Int32)Convert.ToUInt32(ShowRawParameterArray[1]);
-                        if (fExtCRC32 < 1 || fExtCRC32 > 15)
+                        l_Limit = (Int32)Convert.ToUInt32(ShowRawParameterArray[1]);
+                        if (l_Limit < 1 || l_Limit > 15)
                         {
-                            fExtCRC32 = 3;
+                            l_Limit = 3;
                         }
-                        m_TouchPanel.setLowLimit(fExtCRC32);
+                        l_TouchPanel.setLowLimit(l_Limit);
                     }
                     else
                     {
-                        m_TouchPanel.setLowLimit(3);
-                        m_TouchPanel.setHighLimit(2);
-                        m_TouchPanel.setStrValue("50000,30000");
+                        l_TouchPanel.setLowLimit(3);
+                        l_TouchPanel.setHighLimit(2);
+                        l_TouchPanel.setStrValue("50000,30000");
                     }
 
                     if (ShowRawParameterArray.Length > 2 && ShowRawParameterArray[2].Length > 0)
                     {
-                        fExtCRC32 = (Int32)Convert.ToUInt32(ShowRawParameterArray[2]);
-                        if (fExtCRC32 < 0 || fExtCRC32 > 2)
+                        l_Limit = (Int32)Convert.ToUInt32(ShowRawParameterArray[2]);
+                        if (l_Limit < 0 || l_Limit > 2)
                         {
-                            fExtCRC32 = 0;
+                            l_Limit = 0;
                         }
-                        m_TouchPanel.setHighLimit(fExtCRC32);
+                        l_TouchPanel.setHighLimit(l_Limit);
                     }
                     else
                     {
-                        m_TouchPanel.setHighLimit(2);
-                        m_TouchPanel.setStrValue("50000,30000");
+                        l_TouchPanel.setHighLimit(2);
+                        l_TouchPanel.setStrValue("50000,30000");
                     }
 
                     NoiseTest_FrameCount = 50000;
@@ -1345,23 +1315,23 @@ namespace testprogram
                             NoiseTest_ScanCount = 10000;
                         }
                     }
-                    m_TouchPanelName = NoiseTest_FrameCount + "," + NoiseTest_ScanCount;
-                    m_TouchPanel.setStrValue(m_TouchPanelName);
+                    l_TestName = NoiseTest_FrameCount + "," + NoiseTest_ScanCount;
+                    l_TouchPanel.setStrValue(l_TestName);
                 }
                 else {
-                    m_TouchPanel.setStrValue("");
+                    l_TouchPanel.setStrValue("");
                 }
-                this.m_TestList.AddLast(m_TouchPanel);
+                this.m_TestList.AddLast(l_TouchPanel);
 			}
 			else if(Mode == 3)
 			{
                 SubSubType = SubType;
                 if (SubType < 10) {
-                    m_TouchPanelName = "Program Flash (XML)";
+                    l_TestName = "Program Flash (XML)";
                     SubType = 0;
                 }
                 else {
-                    m_TouchPanelName = "Compare Flash (XML)";
+                    l_TestName = "Compare Flash (XML)";
                     SubType = 1;
                 }
 
@@ -1369,56 +1339,56 @@ namespace testprogram
                 // and the subtype with 3. Exactly 30 stays a compare flash.
                 if (SubSubType > 30)
 				{
-					m_TouchPanelName = "Program Flash New (XML)";
+					l_TestName = "Program Flash New (XML)";
 					SubType = 3;
 				}
-				m_SetupConfig = new SetupConfig(Convert.ToUInt32(SubType), 0, 
-				m_TouchPanelName, m_SelsatiaDevice);
-                m_SetupConfig.EventMonitorReset += CatchMonitorReset;
-				(m_SetupConfig.m_MainFormHandle) = m_MainFormHandle;
+				l_SetupConfig = new SetupConfig(Convert.ToUInt32(SubType), 0, 
+				l_TestName, m_SelsatiaDevice);
+                l_SetupConfig.EventMonitorReset += CatchMonitorReset;
+				(l_SetupConfig.m_MainFormHandle) = m_MainFormHandle;
 
-				m_SetupConfig.setEnConsole(false);
-				m_SetupConfig.setEnLog(false);
+				l_SetupConfig.setEnConsole(false);
+				l_SetupConfig.setEnLog(false);
                 switch (SubSubType)
 				{
 						case 0:
 						case 10:
 						case 20:
 						case 30:
-							m_SetupConfig.setLowLimit(0);
+							l_SetupConfig.setLowLimit(0);
 							break;
 						case 1:
 						case 11:
 						case 21:
 						case 31:
-							m_SetupConfig.setLowLimit(1);
+							l_SetupConfig.setLowLimit(1);
 							break;
 						default:
-							m_SetupConfig.setLowLimit(2);
+							l_SetupConfig.setLowLimit(2);
 							break;
 				}
-                m_SetupConfig.setHighLimit(0);
+                l_SetupConfig.setHighLimit(0);
 
 				// Only sub-subtypes 20 and 21 set the high limit to 1. All other values keep it at
 				// 0.
 				if (SubSubType == 20 || SubSubType == 21)
 				{
-					m_SetupConfig.setHighLimit(1);
+					l_SetupConfig.setHighLimit(1);
 				}
                 
-                m_SetupConfig.setStrValue(FileName);
-                m_TestList.AddLast(m_SetupConfig);
+                l_SetupConfig.setStrValue(FileName);
+                m_TestList.AddLast(l_SetupConfig);
 			}
 			else
 			{
-				m_TouchPanelName = "Draw Test";
-				m_DrawBar = new DrawBar(0, 0, m_TouchPanelName, m_SelsatiaDevice);
-				m_DrawBar.setEnConsole(false);
-				m_DrawBar.setEnLog(false);
-				m_DrawBar.setHighLimit(300);
-				m_DrawBar.setLowLimit(10);
-				m_DrawBar.setStrValue(FileName);
-                m_TestList.AddLast(m_DrawBar);
+				l_TestName = "Draw Test";
+				l_DrawBar = new DrawBar(0, 0, l_TestName, m_SelsatiaDevice);
+				l_DrawBar.setEnConsole(false);
+				l_DrawBar.setEnLog(false);
+				l_DrawBar.setHighLimit(300);
+				l_DrawBar.setLowLimit(10);
+				l_DrawBar.setStrValue(FileName);
+                m_TestList.AddLast(l_DrawBar);
 			}
 
 			// Once set, this flag is never cleared in the code shown, so later runs keep the short
@@ -1432,27 +1402,27 @@ namespace testprogram
         /// </summary>
         public void saveProgram(FileStream p_File)
 		{
-			XmlElement m_XmlElement;
-			TestItem m_TestItem;
-			XmlDocument m_Document = null;
+			XmlElement l_XmlElement;
+			TestItem l_TestItem;
+			XmlDocument l_Document = null;
 			XmlElement root = null;
-			String[] m_Types;
+			String[] l_Types;
 			XmlTextWriter xmlWriter;
-			char[] m_charArray;
-			String m_TestItemType;
-			XmlElement m_title = null;
-			m_TestItem = null;
-			m_XmlElement = null;
-			m_TestItemType = null;
-			m_Types = null;
+			char[] l_charArray;
+			String l_TestItemType;
+			XmlElement l_Title = null;
+			l_TestItem = null;
+			l_XmlElement = null;
+			l_TestItemType = null;
+			l_Types = null;
 			xmlWriter = null;
-			m_Document = new XmlDocument();
+			l_Document = new XmlDocument();
 			// The program name is set as an attribute value, so a quote or '<' in it is escaped.
-			m_Document.LoadXml("<?xml version=\"1.0\" encoding=\"utf-8\"?>" + "<TestProgram></TestProgram>");
-			root = m_Document.DocumentElement;
+			l_Document.LoadXml("<?xml version=\"1.0\" encoding=\"utf-8\"?>" + "<TestProgram></TestProgram>");
+			root = l_Document.DocumentElement;
 			root.SetAttribute("name", getProgramName());
 
-            m_title = m_Document.CreateElement("Title");
+            l_Title = l_Document.CreateElement("Title");
 
 			Boolean enConsoleValue;
 			Double limitValue;
@@ -1460,64 +1430,64 @@ namespace testprogram
 			Boolean enLogValue;
 			LinkedList<TestItem>.Enumerator itemEnum = m_TestList.GetEnumerator();
             while (itemEnum.MoveNext()) {
-                m_TestItem = itemEnum.Current;
-                m_XmlElement = m_Document.CreateElement("TestItem");
-                root = m_Document.DocumentElement;
-                root.AppendChild(m_XmlElement);
-                root = m_Document.DocumentElement;
+                l_TestItem = itemEnum.Current;
+                l_XmlElement = l_Document.CreateElement("TestItem");
+                root = l_Document.DocumentElement;
+                root.AppendChild(l_XmlElement);
+                root = l_Document.DocumentElement;
 
-                m_TestItemType = m_TestItem.GetType().ToString();
-                // Hardcoded m_Types for OpenShort, NoiseTest
-                m_charArray = new char[] { '.' };
-                m_Types = m_TestItemType.Split(m_charArray);
+                l_TestItemType = l_TestItem.GetType().ToString();
+                // Hardcoded l_Types for OpenShort, NoiseTest
+                l_charArray = new char[] { '.' };
+                l_Types = l_TestItemType.Split(l_charArray);
                 // Index 2 assumes a type name with three dot-separated parts, namespace.sub.Class.
                 // A type in a namespace with a different depth either throws here or writes the
                 // wrong part.
-                if (m_Types[2] == "OpenShort" || m_Types[2] == "NoiseTest" || m_Types[2] == "ShortCheck") {
+                if (l_Types[2] == "OpenShort" || l_Types[2] == "NoiseTest" || l_Types[2] == "ShortCheck") {
                     // These types write their own XML type name, so one class can stand for
                     // several saved test types.
-                    m_Types[2] = m_TestItem.getXmlTestType();
+                    l_Types[2] = l_TestItem.getXmlTestType();
                 }
 
-                m_XmlElement = m_Document.CreateElement("TestType");
-                m_XmlElement.InnerText = m_Types[2];
-                root.LastChild.AppendChild(m_XmlElement);
+                l_XmlElement = l_Document.CreateElement("TestType");
+                l_XmlElement.InnerText = l_Types[2];
+                root.LastChild.AppendChild(l_XmlElement);
 
-                m_XmlElement = m_Document.CreateElement("TestName");
-                m_XmlElement.InnerText = m_TestItem.getTestName();
-                root.LastChild.AppendChild(m_XmlElement);
+                l_XmlElement = l_Document.CreateElement("TestName");
+                l_XmlElement.InnerText = l_TestItem.getTestName();
+                root.LastChild.AppendChild(l_XmlElement);
 
-                m_XmlElement = m_Document.CreateElement("EnableConsole");
-				enConsoleValue = m_TestItem.enConsole;
-				m_XmlElement.InnerText = enConsoleValue.ToString();
-                root.LastChild.AppendChild(m_XmlElement);
+                l_XmlElement = l_Document.CreateElement("EnableConsole");
+				enConsoleValue = l_TestItem.enConsole;
+				l_XmlElement.InnerText = enConsoleValue.ToString();
+                root.LastChild.AppendChild(l_XmlElement);
 
-                m_XmlElement = m_Document.CreateElement("EnableLog");
-				enLogValue = m_TestItem.enLog;
-				m_XmlElement.InnerText = enLogValue.ToString();
-                root.LastChild.AppendChild(m_XmlElement);
+                l_XmlElement = l_Document.CreateElement("EnableLog");
+				enLogValue = l_TestItem.enLog;
+				l_XmlElement.InnerText = enLogValue.ToString();
+                root.LastChild.AppendChild(l_XmlElement);
 
-                if (String.Compare(m_TestItem.GetType().Name, "ConnectDevice") == 0 || String.Compare(m_TestItem.GetType().Name, "DeviceInfo") == 0 || String.Compare(m_TestItem.GetType().Name, "OpenShort") == 0 || String.Compare(m_TestItem.GetType().Name, "OpenShort_Adv") == 0 || String.Compare(m_TestItem.GetType().Name, "OpenShort_Cell") == 0 || String.Compare(m_TestItem.GetType().Name, "NoiseTest") == 0 || String.Compare(m_TestItem.GetType().Name, "NoiseTest_Adv") == 0 || String.Compare(m_TestItem.GetType().Name, "ProgFlash") == 0 || String.Compare(m_TestItem.GetType().Name, "SetupConfig") == 0 || String.Compare(m_TestItem.GetType().Name, "DrawBar") == 0 || String.Compare(m_TestItem.GetType().Name, "SetupPIDVID") == 0 || String.Compare(m_TestItem.GetType().Name, "TouchPanel") == 0 || String.Compare(m_TestItem.GetType().Name, "PanelShift") == 0 || String.Compare(m_TestItem.GetType().Name, "ShortCheck") == 0) {
-                    m_XmlElement = m_Document.CreateElement("SubType");
-					subTypeValue = m_TestItem.SubType;
-					m_XmlElement.InnerText = subTypeValue.ToString();
-                    root.LastChild.AppendChild(m_XmlElement);
+                if (String.Compare(l_TestItem.GetType().Name, "ConnectDevice") == 0 || String.Compare(l_TestItem.GetType().Name, "DeviceInfo") == 0 || String.Compare(l_TestItem.GetType().Name, "OpenShort") == 0 || String.Compare(l_TestItem.GetType().Name, "OpenShort_Adv") == 0 || String.Compare(l_TestItem.GetType().Name, "OpenShort_Cell") == 0 || String.Compare(l_TestItem.GetType().Name, "NoiseTest") == 0 || String.Compare(l_TestItem.GetType().Name, "NoiseTest_Adv") == 0 || String.Compare(l_TestItem.GetType().Name, "ProgFlash") == 0 || String.Compare(l_TestItem.GetType().Name, "SetupConfig") == 0 || String.Compare(l_TestItem.GetType().Name, "DrawBar") == 0 || String.Compare(l_TestItem.GetType().Name, "SetupPIDVID") == 0 || String.Compare(l_TestItem.GetType().Name, "TouchPanel") == 0 || String.Compare(l_TestItem.GetType().Name, "PanelShift") == 0 || String.Compare(l_TestItem.GetType().Name, "ShortCheck") == 0) {
+                    l_XmlElement = l_Document.CreateElement("SubType");
+					subTypeValue = l_TestItem.SubType;
+					l_XmlElement.InnerText = subTypeValue.ToString();
+                    root.LastChild.AppendChild(l_XmlElement);
 
-                    m_XmlElement = m_Document.CreateElement("LowLimit");
-					limitValue = m_TestItem.LowLimit;
+                    l_XmlElement = l_Document.CreateElement("LowLimit");
+					limitValue = l_TestItem.LowLimit;
 					// Double.ToString uses the current culture, so the saved limits may contain a
 					// comma as the decimal separator on some systems.
-					m_XmlElement.InnerText = limitValue.ToString();
-                    root.LastChild.AppendChild(m_XmlElement);
+					l_XmlElement.InnerText = limitValue.ToString();
+                    root.LastChild.AppendChild(l_XmlElement);
 
-                    m_XmlElement = m_Document.CreateElement("HighLimit");
-					limitValue = m_TestItem.HighLimit;
-					m_XmlElement.InnerText = limitValue.ToString();
-                    root.LastChild.AppendChild(m_XmlElement);
+                    l_XmlElement = l_Document.CreateElement("HighLimit");
+					limitValue = l_TestItem.HighLimit;
+					l_XmlElement.InnerText = limitValue.ToString();
+                    root.LastChild.AppendChild(l_XmlElement);
 
-                    m_XmlElement = m_Document.CreateElement("StrValue");
-                    m_XmlElement.InnerText = m_TestItem.StrValue;
-                    root.LastChild.AppendChild(m_XmlElement);
+                    l_XmlElement = l_Document.CreateElement("StrValue");
+                    l_XmlElement.InnerText = l_TestItem.StrValue;
+                    root.LastChild.AppendChild(l_XmlElement);
 
 
                 }
@@ -1527,7 +1497,7 @@ namespace testprogram
             // the writer use its default encoding.
             xmlWriter = new XmlTextWriter(p_File, null);
             xmlWriter.Formatting = System.Xml.Formatting.Indented;
-            m_Document.Save( xmlWriter);
+            l_Document.Save( xmlWriter);
         }
         #endregion
         #region "General Properties Methods"
@@ -1586,9 +1556,9 @@ namespace testprogram
 			Int32 i;
 			String console_string;
 			StreamWriter wFile;
-			OpenShort m_OpenShort;
-			NoiseTest m_NoiseTest;
-			m_OpenShort = null;
+			OpenShort l_OpenShort;
+			NoiseTest l_NoiseTest;
+			l_OpenShort = null;
 			Boolean result;
 			String my_open_string;
 			StreamWriter wOpenFile;
@@ -1604,35 +1574,35 @@ namespace testprogram
             if ((this.m_Console.Length > 0)) {
                 m_Console = "";
             }
-            m_NoiseTest = new NoiseTest(0, 0, "", m_SelsatiaDevice);
-            m_OpenShort = new OpenShort(0, 1, "", m_SelsatiaDevice);
-			if (m_NoiseTest.CheckModel() > 0) {
-				m_NoiseTest.Dispose();
-				m_OpenShort.Dispose();
+            l_NoiseTest = new NoiseTest(0, 0, "", m_SelsatiaDevice);
+            l_OpenShort = new OpenShort(0, 1, "", m_SelsatiaDevice);
+			if (l_NoiseTest.CheckModel() > 0) {
+				l_NoiseTest.Dispose();
+				l_OpenShort.Dispose();
 				return false;
 			}
-			result = m_NoiseTest.NoiseGolden();
+			result = l_NoiseTest.NoiseGolden();
 			if (result != true) {
-				if ((m_NoiseTest != null)) {
-					 m_NoiseTest.Dispose();
+				if ((l_NoiseTest != null)) {
+					 l_NoiseTest.Dispose();
 				}
-				if ((m_OpenShort != null)) {
-					 m_OpenShort.Dispose();
+				if ((l_OpenShort != null)) {
+					 l_OpenShort.Dispose();
 				}
 				return false;
 			}
-			m_Console += m_NoiseTest.getConsole();
-			result = m_OpenShort.OpenShortGolden();
+			m_Console += l_NoiseTest.getConsole();
+			result = l_OpenShort.OpenShortGolden();
 			if (result != true) {
-				if ((m_NoiseTest != null)) {
-					 m_NoiseTest.Dispose();
+				if ((l_NoiseTest != null)) {
+					 l_NoiseTest.Dispose();
 				}
-				if ((m_OpenShort != null)) {
-					 m_OpenShort.Dispose();
+				if ((l_OpenShort != null)) {
+					 l_OpenShort.Dispose();
 				}
 				return false;
 			}
-			m_Console += m_OpenShort.getConsole();
+			m_Console += l_OpenShort.getConsole();
 			golden_folder_and_file_name = Module1.AppendCurrentPath("ptool_golden_limit.ini");
 			// CreateText is called first to create or truncate the file, then a second writer
 			// opens it again. Only the second writer is used to write.
@@ -1642,8 +1612,8 @@ namespace testprogram
 			}
 			wFile = new StreamWriter(golden_folder_and_file_name);
 			// Array dimensions used by the file layout: 127 CS values and 79 CD values per line.
-			Int32 report_num1 = 127;
-			Int32 report_num2 = 79;
+			Int32 csCount = 127;
+			Int32 cdCount = 79;
 			if (wFile != null) {
 				my_string = "[OPEN_SHORT]";
 				wFile.WriteLine(my_string);
@@ -1658,19 +1628,19 @@ namespace testprogram
 						my_string = "CS_STD=";
 						my_open_string = "CD_STD=";
 					}
-					for (j = 0; j < report_num1; j++) {
-						golden_value = m_OpenShort.get_CS_Golden(i, j);
+					for (j = 0; j < csCount; j++) {
+						golden_value = l_OpenShort.get_CS_Golden(i, j);
 						console_string = golden_value.ToString("d");
-						if (j < report_num1 - 1) {
+						if (j < csCount - 1) {
 							console_string += ",";
 						}
 						my_string += console_string;
 					}
 					wFile.WriteLine(my_string);
-					for (j = 0; j < report_num2; j++) {
-						golden_value = m_OpenShort.get_CD_Golden(i, j);
+					for (j = 0; j < cdCount; j++) {
+						golden_value = l_OpenShort.get_CD_Golden(i, j);
 						console_string = golden_value.ToString("d");
-						if (j < report_num2 - 1) {
+						if (j < cdCount - 1) {
 							console_string += ",";
 						}
 						my_open_string += console_string;
@@ -1686,10 +1656,10 @@ namespace testprogram
 					else {
 						my_string = "CS_MAX=";
 					}
-					for (j = 0; j < report_num1; j++) {
-						golden_value = m_NoiseTest.get_CS_Golden(i, j);
+					for (j = 0; j < csCount; j++) {
+						golden_value = l_NoiseTest.get_CS_Golden(i, j);
 						console_string = golden_value.ToString("d");
-						if (j < report_num1 - 1) {
+						if (j < csCount - 1) {
 							console_string += ",";
 						}
 						my_string += console_string;
@@ -1706,12 +1676,12 @@ namespace testprogram
 						my_string = "[RAW_STD]";
 					}
 					wFile.WriteLine(my_string);
-					for (i = 0; i < report_num2; i++) {
+					for (i = 0; i < cdCount; i++) {
 						my_string = "CD_" + i.ToString("d") + "=";
-						for (k = 0; k < report_num1; k++) {
-							golden_value = m_OpenShort.get_Raw_Golden(j, k, i);
+						for (k = 0; k < csCount; k++) {
+							golden_value = l_OpenShort.get_Raw_Golden(j, k, i);
 							console_string = golden_value.ToString("d");
-							if (k < report_num1 - 1) {
+							if (k < csCount - 1) {
 								console_string += ",";
 							}
 							my_string += console_string;
@@ -1729,11 +1699,11 @@ namespace testprogram
                 m_ProgramState = tPState.StateFail;
                 m_Console += ">> FAIL <<";
             }
-			if ((m_OpenShort != null)) {
-				 m_OpenShort.Dispose();
+			if ((l_OpenShort != null)) {
+				 l_OpenShort.Dispose();
 			}
-			if ((m_NoiseTest != null)) {
-				 m_NoiseTest.Dispose();
+			if ((l_NoiseTest != null)) {
+				 l_NoiseTest.Dispose();
 			}
 			return result;
         }
@@ -1746,7 +1716,6 @@ namespace testprogram
         /// </summary>
         private void WorkerThread()
         {
-			Boolean m_DisconnectWhenDone;
 			Boolean RunBatchFile;
 			Boolean BatchFile_NoStop;
 			Boolean abortFlag;
@@ -1758,11 +1727,11 @@ namespace testprogram
 			String err_msg;
 			String fail_info = null;
 			String timenow;
-			TestItem m_TestItem;
+			TestItem l_TestItem;
 			Int32 num;
 			String my_string;
 			abortFlag = false;
-			m_TestItem = null;
+			l_TestItem = null;
 			my_string = null;
 			timenow = null;
 			err_msg = null;
@@ -1770,7 +1739,6 @@ namespace testprogram
 			stateStr = null;
 			// The run options are copied into locals at the start, so later calls to Execute that
 			// change the fields do not affect a run already in progress.
-			m_DisconnectWhenDone = this.m_DisconnectWhenDone;
 			RunBatchFile = m_RunBatchFile;
 			BatchFile_NoStop = this.m_RunBatch_NoStop;
 			abortFlag = false;
@@ -1801,25 +1769,25 @@ namespace testprogram
             UInt32 errorCode;
             LinkedList<TestItem>.Enumerator itemEnum = this.m_TestList.GetEnumerator();
             while (itemEnum.MoveNext()) {
-                m_TestItem = itemEnum.Current;
+                l_TestItem = itemEnum.Current;
                 // The device is woken before every item, not only once, because an earlier item
                 // may have left it asleep or reset.
                 this.m_SelsatiaDevice.m_HidTouch.WakeUp_Device();
                 // The defined VID and PID stay 0 unless getPIDVID has run earlier and found a
                 // "customer pid/vid" item.
-                m_TestItem.GetVidPid(m_DefinedVID, m_DefinedPID);
-                m_TestItem.Execute();
+                l_TestItem.GetVidPid(m_DefinedVID, m_DefinedPID);
+                l_TestItem.Execute();
                 timenow = Module1.GetTimeNow(true, 1);
                 // Any state other than TestPass counts as a failure here, including TestInitial
                 // and TestIdle.
-                if (m_TestItem.getState() != t_TState.TestPass) {
+                if (l_TestItem.getState() != t_TState.TestPass) {
 					allPass = false;
                     stateStr = "FAIL";
-					errorCode = m_TestItem.Errorcode;
+					errorCode = l_TestItem.Errorcode;
 					// The error code is formatted as four digits, so code 7 becomes "0007".
 					// Passing items log "0000".
 					err_value = errorCode.ToString("D4");
-					err_msg = m_TestItem.ErrorMsg;
+					err_msg = l_TestItem.ErrorMsg;
 					fail_info = err_value + ", " + err_msg;
                     // Failed and Passed are UInt16 and are never reset by a run, only by StartLot.
                     // After 65535 they wrap to 0.
@@ -1833,26 +1801,26 @@ namespace testprogram
                     err_value = "0000"; err_msg = "(null)";
                     m_Passed = (ushort)(m_Passed + 1);
                 }
-                detail_info = ">>" + m_TestItem.XML_TestType + ", " + m_TestItem.XML_TestName + ", " + stateStr + ", " + err_value + ", " + err_msg + ", " + timenow;
+                detail_info = ">>" + l_TestItem.XML_TestType + ", " + l_TestItem.XML_TestName + ", " + stateStr + ", " + err_value + ", " + err_msg + ", " + timenow;
                 // The datalog is opened and closed for each logged item, so everything written
                 // before a crash is already on disk.
-                if (m_TestItem.enLog) {
+                if (l_TestItem.enLog) {
                     if ((m_Datalog != null)) {
 						if (m_Datalog.Open()) {
 							BatchFile_Prt = true;
-							m_Datalog.Write(m_TestItem.getLogContent() + detail_info);
+							m_Datalog.Write(l_TestItem.getLogContent() + detail_info);
 							m_Datalog.Close();
 						}
                     }
                 }
-                if (m_TestItem.enConsole) {
-					m_Console += m_TestItem.getConsole();
+                if (l_TestItem.enConsole) {
+					m_Console += l_TestItem.getConsole();
 					m_Console += detail_info;
 					m_Console += System.Environment.NewLine;
 				}
                 // The program state follows the item that just ran. It is overwritten by the
                 // overall result after the loop ends.
-                switch (m_TestItem.getState()) {
+                switch (l_TestItem.getState()) {
                     case t_TState.TestInitial:
                         this.m_ProgramState = tPState.StateStopped;
                         break;
@@ -1866,7 +1834,7 @@ namespace testprogram
 						this.m_ProgramState = tPState.StateIdle;
 						break;
                 }
-                if (m_TestItem.enConsole) {
+                if (l_TestItem.enConsole) {
                     Module1.SetBoxText(m_richTextBox, m_Console);
                 }
                 num++;
