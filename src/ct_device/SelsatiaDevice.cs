@@ -225,19 +225,19 @@ namespace ct_device
 			}
 			if (m_HidTouch != null)
 			{
-				m_HidTouch?.Dispose();
+				m_HidTouch.Dispose();
 			}
 			if (m_HidCustom != null)
 			{
-				m_HidCustom?.Dispose();
+				m_HidCustom.Dispose();
 			}
 			if (m_Parameters != null)
 			{
-				m_Parameters?.Dispose();
+				m_Parameters.Dispose();
 			}
 			if (m_Flash != null)
 			{
-				m_Flash?.Dispose();
+				m_Flash.Dispose();
 			}
 			if (m_inBuffer != null)
 			{
@@ -280,17 +280,15 @@ namespace ct_device
 		public event EventHandler EventProcessData;
 		protected void raise_EventProcessData(object value0, EventArgs value1)
 		{
-			EventHandler ev = null;
-			ev = EventProcessData;
-			if (ev != null) ev((object)value0, (EventArgs)value1);
+			EventHandler ev = EventProcessData;
+			if (ev != null) ev(value0, value1);
 		}
 
 		public event EventHandler EventNewImage;
 		protected void raise_EventNewImage(object value0, EventArgs value1)
 		{
-			EventHandler ev = null;
-			ev = EventNewImage;
-			if (ev != null) ev((object)value0, (EventArgs)value1);
+			EventHandler ev = EventNewImage;
+			if (ev != null) ev(value0, value1);
 		}
 		public int PFlashOperation(SetupConfigOpCode p_Operation)
 		{
@@ -345,32 +343,28 @@ namespace ct_device
 		public event EventHandler EventStartWakingUp;
 		protected void raise_EventStartWakingUp(object value0, EventArgs value1)
 		{
-			EventHandler ev = null;
-			ev = EventStartWakingUp;
-			if (ev != null) ev((object)value0, (EventArgs)value1);
+			EventHandler ev = EventStartWakingUp;
+			if (ev != null) ev(value0, value1);
 		}
 
 		public event EventHandler EventStopWakingUp;
 		protected void raise_EventStopWakingUp(object value0, EventArgs value1)
 		{
-			EventHandler ev = null;
-			ev = EventStopWakingUp;
-			if (ev != null) ev((object)value0, (EventArgs)value1);
+			EventHandler ev = EventStopWakingUp;
+			if (ev != null) ev(value0, value1);
 		}
 		public event EventHandler EventDbgIFOpening;
 		protected void raise_EventDbgIFOpening(object value0, EventArgs value1)
 		{
-			EventHandler ev = null;
-			ev = EventDbgIFOpening;
-			if (ev != null) ev((object)value0, (EventArgs)value1);
+			EventHandler ev = EventDbgIFOpening;
+			if (ev != null) ev(value0, value1);
 		}
 
 		public event EventHandler EventDbgIFOpened;
 		protected void raise_EventDbgIFOpened(object value0, EventArgs value1)
 		{
-			EventHandler ev = null;
-			ev = EventDbgIFOpened;
-			if (ev != null) ev((object)value0, (EventArgs)value1);
+			EventHandler ev = EventDbgIFOpened;
+			if (ev != null) ev(value0, value1);
 		}
 		public void ControllerStartDebugInterface()
 		{
@@ -506,7 +500,7 @@ namespace ct_device
             *((short*)(s) + 2) = 255;
             // Bytes 6 and 7 of the struct are set to 0xFF.
             int index = 0;
-            while ((uint)index < (uint)2)
+            while (index < 2)
             {
                 *((sbyte*)(s) + 6 + index) = -1;
                 index++;
@@ -519,9 +513,8 @@ namespace ct_device
 		public event EventHandler EventNewTouch;
 		protected void raise_EventNewTouch(object value0, EventArgs value1)
 		{
-			EventHandler ev = null;
-			ev = EventNewTouch;
-			if (ev != null) ev((object)value0, (EventArgs)value1);
+			EventHandler ev = EventNewTouch;
+			if (ev != null) ev(value0, value1);
 		}
         public unsafe bool ControllerGetTouches(TouchesContainer p_Touches)
         {
@@ -534,22 +527,16 @@ namespace ct_device
             byte elementsTakenIntoAccount = 0;
             byte reportId = 0;
             byte touchStatus = 0;
-            counter2 = 0;
-            X_uns = 0;
-            Y_uns = 0;
-            touchID = 0;
-            elementsTakenIntoAccount = 0;
-            counter2 = 0;
             // All slots are cleared first, because the variable-length formats only write slots
             // whose id appears in the report.
             while (counter2 < m_nTouchesMax)
             {
-                p_Touches.touches[(int)counter2].ID = 0;
-                p_Touches.touches[(int)counter2].x = 0f;
-                p_Touches.touches[(int)counter2].y = 0f;
-                p_Touches.touches[(int)counter2].z = 0;
-                p_Touches.touches[(int)counter2].t = 0;
-                p_Touches.touches[(int)counter2].tipsw = false;
+                p_Touches.touches[counter2].ID = 0;
+                p_Touches.touches[counter2].x = 0f;
+                p_Touches.touches[counter2].y = 0f;
+                p_Touches.touches[counter2].z = 0;
+                p_Touches.touches[counter2].t = 0;
+                p_Touches.touches[counter2].tipsw = false;
                 counter2++;
             }
             p_Touches.TimeStamp = 0;
@@ -562,36 +549,36 @@ namespace ct_device
                     inBuffer = (byte*)Module1.gcalloc(62u);
                     if (!m_HidTouch.read_bytes(inBuffer, 62))
                     {
-                        Module1.gfree((void*)inBuffer);
+                        Module1.gfree(inBuffer);
                         return false;
                     }
                     counter2 = 0;
-                    reportId = *((byte*)inBuffer + counter2++);
+                    reportId = *(inBuffer + counter2++);
                     touchReport = 0;
                     while (touchReport < 10)
                     {
-                        touchStatus = *((byte*)inBuffer + counter2++);
-                        touchID = *((byte*)inBuffer + counter2);
+                        touchStatus = *(inBuffer + counter2++);
+                        touchID = *(inBuffer + counter2);
                         counter2++;
-                        X_uns = *((byte*)inBuffer + counter2);
+                        X_uns = *(inBuffer + counter2);
                         counter2++;
                         // X and Y here are full 16-bit little-endian values with no 7-bit mask,
                         // unlike the variable-length format below.
-                        X_uns = (ushort)(X_uns + (ushort)((ushort)((byte)inBuffer[counter2]) << 8));
+                        X_uns = (ushort)(X_uns + (inBuffer[counter2] << 8));
                         counter2++;
-                        Y_uns = *((byte*)inBuffer + counter2);
+                        Y_uns = *(inBuffer + counter2);
                         counter2++;
-                        Y_uns = (ushort)(Y_uns + (ushort)((ushort)((byte)inBuffer[counter2]) << 8));
+                        Y_uns = (ushort)(Y_uns + (inBuffer[counter2] << 8));
                         counter2++;
-                        p_Touches.touches[(int)touchReport].ID = touchID;
-                        p_Touches.touches[(int)touchReport].xu = X_uns;
-                        p_Touches.touches[(int)touchReport].yu = Y_uns;
-                        p_Touches.touches[(int)touchReport].x = (float)((float)(int)X_uns / 32767d);
-                        p_Touches.touches[(int)touchReport].y = (float)((float)(int)Y_uns / 32767d);
-                        p_Touches.touches[(int)touchReport].z = byte.MaxValue;
+                        p_Touches.touches[touchReport].ID = touchID;
+                        p_Touches.touches[touchReport].xu = X_uns;
+                        p_Touches.touches[touchReport].yu = Y_uns;
+                        p_Touches.touches[touchReport].x = (float)(X_uns / 32767d);
+                        p_Touches.touches[touchReport].y = (float)(Y_uns / 32767d);
+                        p_Touches.touches[touchReport].z = byte.MaxValue;
                         touchReport++;
                     }
-                    p_Touches.nTotal = *((byte*)inBuffer + counter2);
+                    p_Touches.nTotal = *(inBuffer + counter2);
                     counter2++;
                 }
                 else if (m_HidTouch.getInBufLen() == 82)
@@ -599,38 +586,38 @@ namespace ct_device
                     inBuffer = (byte*)Module1.gcalloc(82u);
                     if (!m_HidTouch.read_bytes(inBuffer, 82))
                     {
-                        Module1.gfree((void*)inBuffer);
+                        Module1.gfree(inBuffer);
                         return false;
                     }
                     counter2 = 0;
-                    reportId = *((byte*)inBuffer + counter2++);
+                    reportId = *(inBuffer + counter2++);
                     touchReport = 0;
                     while (touchReport < 10)
                     {
-                        touchStatus = *((byte*)inBuffer + counter2++);
-                        touchID = *((byte*)inBuffer + counter2);
+                        touchStatus = *(inBuffer + counter2++);
+                        touchID = *(inBuffer + counter2);
                         counter2++;
-                        X_uns = *((byte*)inBuffer + counter2);
+                        X_uns = *(inBuffer + counter2);
                         counter2++;
-                        X_uns = (ushort)(X_uns + (ushort)((ushort)((byte)inBuffer[counter2]) << 8));
+                        X_uns = (ushort)(X_uns + (inBuffer[counter2] << 8));
                         counter2++;
-                        Y_uns = *((byte*)inBuffer + counter2);
+                        Y_uns = *(inBuffer + counter2);
                         counter2++;
-                        Y_uns = (ushort)(Y_uns + (ushort)((ushort)((byte)inBuffer[counter2]) << 8));
+                        Y_uns = (ushort)(Y_uns + (inBuffer[counter2] << 8));
                         counter2++;
-                        p_Touches.touches[(int)touchReport].ID = touchID;
-                        p_Touches.touches[(int)touchReport].xu = X_uns;
-                        p_Touches.touches[(int)touchReport].yu = Y_uns;
-                        p_Touches.touches[(int)touchReport].x = (float)((float)(int)X_uns / 32767d);
-                        p_Touches.touches[(int)touchReport].y = (float)((float)(int)Y_uns / 32767d);
-                        p_Touches.touches[(int)touchReport].z = byte.MaxValue;
-                        ushort touchTime = (ushort)(*((byte*)inBuffer + counter2) | (ushort)((ushort)((byte)inBuffer[counter2 + 1]) << 8));
-                        p_Touches.touches[(int)touchReport].t = touchTime;
+                        p_Touches.touches[touchReport].ID = touchID;
+                        p_Touches.touches[touchReport].xu = X_uns;
+                        p_Touches.touches[touchReport].yu = Y_uns;
+                        p_Touches.touches[touchReport].x = (float)(X_uns / 32767d);
+                        p_Touches.touches[touchReport].y = (float)(Y_uns / 32767d);
+                        p_Touches.touches[touchReport].z = byte.MaxValue;
+                        ushort touchTime = (ushort)(*(inBuffer + counter2) | (inBuffer[counter2 + 1] << 8));
+                        p_Touches.touches[touchReport].t = touchTime;
                         counter2++;
                         counter2++;
                         touchReport++;
                     }
-                    p_Touches.nTotal = *((byte*)inBuffer + counter2);
+                    p_Touches.nTotal = *(inBuffer + counter2);
                     counter2++;
                 }
                 else
@@ -647,7 +634,7 @@ namespace ct_device
                     counter2 = 0;
                     if (!m_HidTouch.read_bytes(inBuffer, (ushort)m_HidTouch.getInBufLen()))
                     {
-                        Module1.gfree((void*)inBuffer);
+                        Module1.gfree(inBuffer);
                         m_TouchesContainer.Assign(p_Touches);
                         return false;
                     }
@@ -658,20 +645,20 @@ namespace ct_device
                     {
                         if (index2 % 5 == 1)
                         {
-                            touchStatus = *((byte*)inBuffer + index2);
+                            touchStatus = *(inBuffer + index2);
                             rawData2[index2] = (byte)(touchStatus >> 3 & 0x1F);
                         }
                         else
                         {
-                            rawData2[index2] = *((byte*)inBuffer + index2);
+                            rawData2[index2] = *(inBuffer + index2);
                         }
                         index2++;
                     }
 
-					reportId = *((byte*)inBuffer + counter2++);
+					reportId = *(inBuffer + counter2++);
                     if (reportId != 1)
                     {
-                        Module1.gfree((void*)inBuffer);
+                        Module1.gfree(inBuffer);
                         m_TouchesContainer.Assign(p_Touches);
                         return false;
                     }
@@ -679,18 +666,18 @@ namespace ct_device
                     // NTouchPerReport * m_NBytesTouch. With 10 records of 5 bytes, it is the
                     // little-endian pair at bytes 51 and 52. If m_NBytesTouch is not the real
                     // record stride, this reads the wrong bytes.
-                    p_Touches.TimeStamp = (ushort)(*((byte*)inBuffer + (m_NTouchPerReport * m_NBytesTouch + 1)) | (ushort)((ushort)((byte)inBuffer[m_NTouchPerReport * m_NBytesTouch + 2]) << 8));
+                    p_Touches.TimeStamp = (ushort)(*(inBuffer + (m_NTouchPerReport * m_NBytesTouch + 1)) | (inBuffer[m_NTouchPerReport * m_NBytesTouch + 2] << 8));
                     ushort index = 0;
                     while (index < NTouchPerReport)
                     {
-                        touchStatus = *((byte*)inBuffer + counter2++);
+                        touchStatus = *(inBuffer + counter2++);
                         // Bits 3..7 of the status byte hold a one-based touch slot, and 0 marks an
                         // unused record. Ids above m_nTouchesMax reject the whole report, so a
                         // corrupt report never indexes past the touches array.
-                        touchID = (byte)(((byte)(touchStatus >> 3)) & 0x1F);
+                        touchID = (byte)((touchStatus >> 3) & 0x1F);
                         if (touchID > m_nTouchesMax)
                         {
-                            Module1.gfree((void*)inBuffer);
+                            Module1.gfree(inBuffer);
                             m_TouchesContainer.Assign(p_Touches);
                             return false;
                         }
@@ -709,30 +696,30 @@ namespace ct_device
                             touchID = (byte)(touchID - 1);
                             if ((touchStatus & 1) == 1)
                             {
-                                p_Touches.touches[(int)touchID].tipsw = true;
+                                p_Touches.touches[touchID].tipsw = true;
                             }
                             else
                             {
-                                p_Touches.touches[(int)touchID].tipsw = false;
+                                p_Touches.touches[touchID].tipsw = false;
                             }
-                            p_Touches.touches[(int)touchID].ID = (byte)(touchID + 1);
-                            X_uns = *((byte*)inBuffer + counter2);
+                            p_Touches.touches[touchID].ID = (byte)(touchID + 1);
+                            X_uns = *(inBuffer + counter2);
                             counter2++;
                             // Only 7 bits of the high byte are kept, so coordinates span 0..32767.
                             // That is why dividing by 32767 gives a 0..1 range. For example, high
                             // byte 0xC0 and low byte 0x10 give 0x4010 = 16400, about 0.5005.
-                            X_uns = (ushort)((uint)X_uns + (uint)(ushort)((ushort)(((byte)inBuffer[counter2]) & 127) << 8));
+                            X_uns = (ushort)(X_uns + ((inBuffer[counter2] & 127) << 8));
                             counter2++;
-                            Y_uns = *((byte*)inBuffer + counter2);
+                            Y_uns = *(inBuffer + counter2);
                             counter2++;
-                            Y_uns = (ushort)((uint)Y_uns + (uint)(ushort)((ushort)(((byte)inBuffer[counter2]) & 127) << 8));
+                            Y_uns = (ushort)(Y_uns + ((inBuffer[counter2] & 127) << 8));
                             counter2++;
-                            p_Touches.touches[(int)touchID].x = (float)((float)(int)X_uns / 32767d);
-                            p_Touches.touches[(int)touchID].y = (float)((float)(int)Y_uns / 32767d);
-                            p_Touches.touches[(int)touchID].xu = X_uns;
-                            p_Touches.touches[(int)touchID].yu = Y_uns;
-                            p_Touches.touches[(int)touchID].z = byte.MaxValue;
-                            p_Touches.touches[(int)touchID].t = p_Touches.TimeStamp;
+                            p_Touches.touches[touchID].x = (float)(X_uns / 32767d);
+                            p_Touches.touches[touchID].y = (float)(Y_uns / 32767d);
+                            p_Touches.touches[touchID].xu = X_uns;
+                            p_Touches.touches[touchID].yu = Y_uns;
+                            p_Touches.touches[touchID].z = byte.MaxValue;
+                            p_Touches.touches[touchID].t = p_Touches.TimeStamp;
                         }
                         index++;
                     }
@@ -742,13 +729,13 @@ namespace ct_device
                     // A count byte of 0 means this report continues a multi-report frame. Its
                     // valid touches are added to the count already in p_Touches, so the caller
                     // must not clear nTotal between such reports.
-                    if (*((byte*)inBuffer + counter2) == 0)
+                    if (*(inBuffer + counter2) == 0)
                     {
                         p_Touches.nTotal = (byte)(p_Touches.nTotal + elementsTakenIntoAccount);
                     }
                     else
                     {
-                        p_Touches.nTotal = *((byte*)inBuffer + counter2);
+                        p_Touches.nTotal = *(inBuffer + counter2);
                     }
                 }
             }
@@ -763,45 +750,45 @@ namespace ct_device
                     inBuffer = (byte*)Module1.gcalloc(62u);
                     if (!m_HidTouch.read_bytes(inBuffer, 62))
                     {
-                        Module1.gfree((void*)inBuffer);
+                        Module1.gfree(inBuffer);
                         return false;
                     }
                     counter2 = 0;
-                    reportId = *((byte*)inBuffer + counter2++);
+                    reportId = *(inBuffer + counter2++);
                     touchReport = 0;
 
                     while (touchReport < 10)
                     {
-                        touchStatus = *((byte*)inBuffer + counter2++);
+                        touchStatus = *(inBuffer + counter2++);
                         // For S controllers in the 62-byte format, the tip switch is bit 4 of the
                         // status byte, not bit 0 as in the variable-length format.
                         if ((touchStatus & 0x10) == 16)
                         {
-                            p_Touches.touches[(int)touchReport].tipsw = true;
+                            p_Touches.touches[touchReport].tipsw = true;
                         }
                         else
                         {
-                            p_Touches.touches[(int)touchReport].tipsw = false;
+                            p_Touches.touches[touchReport].tipsw = false;
                         }
-                        touchID = *((byte*)inBuffer + counter2);
-                        p_Touches.touches[(int)touchReport].ID = touchID;
+                        touchID = *(inBuffer + counter2);
+                        p_Touches.touches[touchReport].ID = touchID;
                         counter2++;
-                        X_uns = *((byte*)inBuffer + counter2);
+                        X_uns = *(inBuffer + counter2);
                         counter2++;
-                        X_uns = (ushort)(X_uns + (ushort)((ushort)((byte)inBuffer[counter2]) << 8));
+                        X_uns = (ushort)(X_uns + (inBuffer[counter2] << 8));
                         counter2++;
-                        Y_uns = *((byte*)inBuffer + counter2);
+                        Y_uns = *(inBuffer + counter2);
                         counter2++;
-                        Y_uns = (ushort)(Y_uns + (ushort)((ushort)((byte)inBuffer[counter2]) << 8));
+                        Y_uns = (ushort)(Y_uns + (inBuffer[counter2] << 8));
                         counter2++;
-                        p_Touches.touches[(int)touchReport].x = (float)((float)(int)X_uns / 32767d);
-                        p_Touches.touches[(int)touchReport].y = (float)((float)(int)Y_uns / 32767d);
-                        p_Touches.touches[(int)touchReport].xu = X_uns;
-                        p_Touches.touches[(int)touchReport].yu = Y_uns;
-                        p_Touches.touches[(int)touchReport].z = byte.MaxValue;
+                        p_Touches.touches[touchReport].x = (float)(X_uns / 32767d);
+                        p_Touches.touches[touchReport].y = (float)(Y_uns / 32767d);
+                        p_Touches.touches[touchReport].xu = X_uns;
+                        p_Touches.touches[touchReport].yu = Y_uns;
+                        p_Touches.touches[touchReport].z = byte.MaxValue;
                         touchReport++;
                     }
-                    p_Touches.nTotal = *((byte*)inBuffer + counter2);
+                    p_Touches.nTotal = *(inBuffer + counter2);
                     counter2++;
                 }
                 else
@@ -817,20 +804,20 @@ namespace ct_device
                     // untouched.
                     while (counter2 < m_nTouchesMax)
                     {
-                        p_Touches.touches[(int)counter2].ID = 0;
-                        p_Touches.touches[(int)counter2].x = 0f;
-                        p_Touches.touches[(int)counter2].y = 0f;
-                        p_Touches.touches[(int)counter2].xu = 0;
-                        p_Touches.touches[(int)counter2].yu = 0;
-                        p_Touches.touches[(int)counter2].z = 0;
-                        p_Touches.touches[(int)counter2].t = 0;
-                        p_Touches.touches[(int)counter2].tipsw = false;
+                        p_Touches.touches[counter2].ID = 0;
+                        p_Touches.touches[counter2].x = 0f;
+                        p_Touches.touches[counter2].y = 0f;
+                        p_Touches.touches[counter2].xu = 0;
+                        p_Touches.touches[counter2].yu = 0;
+                        p_Touches.touches[counter2].z = 0;
+                        p_Touches.touches[counter2].t = 0;
+                        p_Touches.touches[counter2].tipsw = false;
                         counter2++;
                     }
                     counter2 = 0;
                     if (!m_HidTouch.read_bytes(inBuffer, (ushort)m_HidTouch.getInBufLen()))
                     {
-                        Module1.gfree((void*)inBuffer);
+                        Module1.gfree(inBuffer);
                         return false;
                     }
 					int index2 = 0;
@@ -838,31 +825,31 @@ namespace ct_device
                     {
                         if (index2 % 5 == 1)
                         {
-                            touchStatus = *((byte*)inBuffer + index2);
+                            touchStatus = *(inBuffer + index2);
                             rawData2[index2] = (byte)(touchStatus >> 3 & 0x1F);
                         }
                         else
                         {
-                            rawData2[index2] = *((byte*)inBuffer + index2);
+                            rawData2[index2] = *(inBuffer + index2);
                         }
                         index2++;
                     }
 
-                    reportId = *((byte*)inBuffer + counter2++);
+                    reportId = *(inBuffer + counter2++);
                     if (reportId != 1)
                     {
-                        Module1.gfree((void*)inBuffer);
+                        Module1.gfree(inBuffer);
                         return false;
                     }
-                    p_Touches.TimeStamp = (ushort)(*((byte*)inBuffer + (m_NTouchPerReport * m_NBytesTouch + 1)) | (ushort)((ushort)((byte)inBuffer[m_NTouchPerReport * m_NBytesTouch + 2]) << 8));
+                    p_Touches.TimeStamp = (ushort)(*(inBuffer + (m_NTouchPerReport * m_NBytesTouch + 1)) | (inBuffer[m_NTouchPerReport * m_NBytesTouch + 2] << 8));
                     ushort index = 0;
                     while (index < NTouchPerReport)
                     {
-                        touchStatus = *((byte*)inBuffer + counter2++);
-                        touchID = (byte)(((byte)(touchStatus >> 3)) & 0x1F);
+                        touchStatus = *(inBuffer + counter2++);
+                        touchID = (byte)((touchStatus >> 3) & 0x1F);
                         if (touchID > m_nTouchesMax)
                         {
-                            Module1.gfree((void*)inBuffer);
+                            Module1.gfree(inBuffer);
                             return false;
                         }
                         if (touchID == 0)
@@ -875,44 +862,44 @@ namespace ct_device
                             touchID = (byte)(touchID - 1);
                             if ((touchStatus & 1) == 1)
                             {
-                                p_Touches.touches[(int)touchID].tipsw = true;
+                                p_Touches.touches[touchID].tipsw = true;
                             }
                             else
                             {
-                                p_Touches.touches[(int)touchID].tipsw = false;
+                                p_Touches.touches[touchID].tipsw = false;
                             }
-                            p_Touches.touches[(int)touchID].ID = (byte)(touchID + 1);
-                            X_uns = *((byte*)inBuffer + counter2);
+                            p_Touches.touches[touchID].ID = (byte)(touchID + 1);
+                            X_uns = *(inBuffer + counter2);
                             counter2++;
-                            X_uns = (ushort)((uint)X_uns + (uint)(ushort)((ushort)(((byte)inBuffer[counter2]) & 127) << 8));
+                            X_uns = (ushort)(X_uns + ((inBuffer[counter2] & 127) << 8));
                             counter2++;
-                            Y_uns = *((byte*)inBuffer + counter2);
+                            Y_uns = *(inBuffer + counter2);
                             counter2++;
-                            Y_uns = (ushort)((uint)Y_uns + (uint)(ushort)((ushort)(((byte)inBuffer[counter2]) & 127) << 8));
+                            Y_uns = (ushort)(Y_uns + ((inBuffer[counter2] & 127) << 8));
                             counter2++;
-                            p_Touches.touches[(int)touchID].x = (float)((float)(int)X_uns / 32767d);
-                            p_Touches.touches[(int)touchID].y = (float)((float)(int)Y_uns / 32767d);
-                            p_Touches.touches[(int)touchID].xu = X_uns;
-                            p_Touches.touches[(int)touchID].yu = Y_uns;
-                            p_Touches.touches[(int)touchID].z = byte.MaxValue;
-                            p_Touches.touches[(int)touchID].t = p_Touches.TimeStamp;
+                            p_Touches.touches[touchID].x = (float)(X_uns / 32767d);
+                            p_Touches.touches[touchID].y = (float)(Y_uns / 32767d);
+                            p_Touches.touches[touchID].xu = X_uns;
+                            p_Touches.touches[touchID].yu = Y_uns;
+                            p_Touches.touches[touchID].z = byte.MaxValue;
+                            p_Touches.touches[touchID].t = p_Touches.TimeStamp;
                         }
                         index++;
                     }
                     counter2 += 2;
-                    if (*((byte*)inBuffer + counter2) == 0)
+                    if (*(inBuffer + counter2) == 0)
                     {
                         p_Touches.nTotal = (byte)(p_Touches.nTotal + elementsTakenIntoAccount);
                     }
                     else
                     {
-                        p_Touches.nTotal = *((byte*)inBuffer + counter2);
+                        p_Touches.nTotal = *(inBuffer + counter2);
                     }
                 }
             }
             // Every successful path reaches here with inBuffer allocated, and each early failure
             // frees it itself. Any new exit must do the same, or the native buffer leaks.
-            Module1.gfree((void*)inBuffer);
+            Module1.gfree(inBuffer);
             m_TouchesContainer.Assign(p_Touches);
             raise_EventNewTouch(this, EventArgs.Empty);
             return true;
@@ -961,9 +948,7 @@ namespace ct_device
 			{
 				return false;
 			}
-			byte[] rawData2 = new byte[m_HidTouch.getFeatureByteLength()];
-            rawData2[0] = 0;
-            command = rawData2;
+			command = new byte[m_HidTouch.getFeatureByteLength()];
 			command[0] = 194;
 			command[1] = 1;
 			command[2] = 159;
@@ -1063,9 +1048,7 @@ namespace ct_device
 			{
 				return false;
 			}
-			byte[] rawData2 = new byte[m_HidTouch.getFeatureByteLength()];
-			rawData2[0] = 0;
-			command = rawData2;
+			command = new byte[m_HidTouch.getFeatureByteLength()];
 			command[0] = 194;
 			command[1] = 1;
 			command[2] = 159;
@@ -1165,9 +1148,7 @@ namespace ct_device
 			{
 				return false;
 			}
-			byte[] rawData2 = new byte[m_HidTouch.getFeatureByteLength()];
-            rawData2[0] = 0;
-            command = rawData2;
+			command = new byte[m_HidTouch.getFeatureByteLength()];
 			command[0] = 194;
 			command[1] = 1;
 			command[2] = 159;
@@ -1829,28 +1810,24 @@ namespace ct_device
 			// The type letter is worked out the same way as in readDeviceID, but the FFFF/R case
 			// is not handled here.
 			char c = tmp[4];
-			c = tmp[4];
 			if (c.CompareTo('1') == 0)
 			{
 				res = "T";
 			}
 			else
 			{
-				c = tmp[4];
 				if (c.CompareTo('2') == 0)
 				{
 					res = "S";
 				}
 				else
 				{
-					c = tmp[4];
 					if (c.CompareTo('3') == 0)
 					{
 						res = "U";
 					}
 					else
 					{
-						c = tmp[4];
 						if (c.CompareTo('8') == 0)
 						{
 							res = "S";
