@@ -348,7 +348,6 @@ namespace BriteFen
         }
         public void Preset(string filename)
         {
-            Boolean test=true;
             FileStream fs = null;
             string decpath=null;
 
@@ -365,7 +364,7 @@ namespace BriteFen
             // Loading goes through a decrypted copy on disk: the program is read from that copy,
             // which is then deleted after a 100 ms pause. If decryption fails, the new program
             // stays empty and the editor shows no items.
-            if (Module1.Decrypt_file(this.m_FileName) == test)
+            if (Module1.Decrypt_file(this.m_FileName))
             {
                 decpath = Module1.Dec_fileName(this.m_FileName);
                 fs = new FileStream(decpath, FileMode.Open);
@@ -376,7 +375,7 @@ namespace BriteFen
                 finally
                 {
                     fs.Close();
-                    Module1.Sleep((uint)100);
+                    Module1.Sleep(100);
                     File.Delete(decpath);
                 }
             }            
@@ -394,13 +393,12 @@ namespace BriteFen
         /// </summary>
         Boolean CheckItemIndex(Boolean setFocus)
         {
-            Boolean isSelect = true;
             int index;
             int slectCount = 0;
 
             for (index = 0; index < this.listView1.Items.Count; index++)
             {
-                if (this.listView1.Items[index].Selected == isSelect)
+                if (this.listView1.Items[index].Selected)
                 {
                     slectCount++;
                 }
@@ -408,8 +406,8 @@ namespace BriteFen
 
             if (slectCount == 0 && this.listView1.Items.Count > 0)
             {
-                if (setFocus == isSelect)
-                    this.listView1.Items[0].Selected = isSelect;
+                if (setFocus)
+                    this.listView1.Items[0].Selected = true;
                 return false;
             }
 
@@ -430,13 +428,12 @@ namespace BriteFen
                 return;
             }
 
-            itemList = new LinkedList<TestItem>();
             itemList = this.m_TestProgram.getTestList();
 
             // The first column shows each item's Position, so updatePositions must run before a
             // refresh for the numbers to follow the order.
             foreach(TestItem item in itemList) {
-                ptItem = item as TestItem;
+                ptItem = item;
                 int index = ptItem.Position;
                 lvItem = new ListViewItem(index.ToString());
                 lvItem.SubItems.Add(ptItem.getXmlTestType());
@@ -450,7 +447,7 @@ namespace BriteFen
         {
             int i = 0;
             string passwd = null;
-            System.Collections.IEnumerator kk = null;
+            System.Collections.IEnumerator selection = null;
             PasswordForm dlg = null;
 
             // Once the correct password is entered, further inserts in this window skip the check.
@@ -510,10 +507,10 @@ namespace BriteFen
             }
 
             // The new step goes at the selected position, or at the end when nothing is selected.
-            kk = this.listView1.SelectedIndices.GetEnumerator();
-            if (kk.MoveNext())
+            selection = this.listView1.SelectedIndices.GetEnumerator();
+            if (selection.MoveNext())
             {
-                this.PTool_ItemList_wnd.setPosition((int)kk.Current);
+                this.PTool_ItemList_wnd.setPosition((int)selection.Current);
             }
             else
             {
@@ -542,7 +539,7 @@ namespace BriteFen
         private void button_delItem_Click(object sender, EventArgs e)
         {
             int index = 0;
-            System.Collections.IEnumerator kk = null;
+            System.Collections.IEnumerator selection = null;
 
             if (!this.CheckItemIndex(false))
             {
@@ -551,9 +548,9 @@ namespace BriteFen
 
             // CheckItemIndex ensured there is a selection, so MoveNext succeeds and Current is
             // valid.
-            kk = this.listView1.SelectedIndices.GetEnumerator();
-            kk.MoveNext();
-            index = (int)kk.Current;
+            selection = this.listView1.SelectedIndices.GetEnumerator();
+            selection.MoveNext();
+            index = (int)selection.Current;
             this.listView1.Items.RemoveAt(index);
             // The list row and the program item are removed at the same index. Positions are
             // renumbered before the list is rebuilt.
@@ -570,7 +567,7 @@ namespace BriteFen
         private void button_moveUp_Click(object sender, EventArgs e)
         {
             int index = 0;
-            System.Collections.IEnumerator kk = null;
+            System.Collections.IEnumerator selection = null;
             TestItem item = null;
 
             if (!this.CheckItemIndex(false))
@@ -578,9 +575,9 @@ namespace BriteFen
                 return;
             }
 
-            kk = this.listView1.SelectedIndices.GetEnumerator();
-            kk.MoveNext();
-            index = (int)kk.Current;
+            selection = this.listView1.SelectedIndices.GetEnumerator();
+            selection.MoveNext();
+            index = (int)selection.Current;
             this.listView1.Items.RemoveAt(index);
             item = this.m_TestProgram.getTestItem(index);
             this.m_TestProgram.moveUpTestItem(item);
@@ -603,7 +600,7 @@ namespace BriteFen
         private void button_moveDown_Click(object sender, EventArgs e)
         {
             int index = 0;
-            System.Collections.IEnumerator kk = null;
+            System.Collections.IEnumerator selection = null;
             TestItem item = null;
 
             if (!this.CheckItemIndex(false))
@@ -611,9 +608,9 @@ namespace BriteFen
                 return;
             }
 
-            kk = this.listView1.SelectedIndices.GetEnumerator();
-            kk.MoveNext();
-            index = (int)kk.Current;
+            selection = this.listView1.SelectedIndices.GetEnumerator();
+            selection.MoveNext();
+            index = (int)selection.Current;
             this.listView1.Items.RemoveAt(index);
             item = this.m_TestProgram.getTestItem(index);
             this.m_TestProgram.moveDownTestItem(item);
@@ -638,9 +635,7 @@ namespace BriteFen
         /// </summary>
         private void PTool_Params_Activated(object sender, EventArgs e)
         {
-            Boolean isUpdate = true;
-
-            if (this.m_TestProgram.m_UpdateStatus == isUpdate)
+            if (this.m_TestProgram.m_UpdateStatus)
             {
                 this.refreshWindow();
                 this.ClearButton();
@@ -655,37 +650,36 @@ namespace BriteFen
         /// </summary>
         private void listView1_SelectedIndexChanged(object sender, EventArgs e)
         {
-            Boolean isUpdate = true;
             int index;
-            System.Collections.IEnumerator kk = null;
+            System.Collections.IEnumerator selection = null;
             ListView.SelectedIndexCollection sic;
 
             sic = this.listView1.SelectedIndices;
-            kk = sic.GetEnumerator();
+            selection = sic.GetEnumerator();
 
             // An empty selection also happens in the middle of switching items, because
             // deselecting the old row comes before selecting the new one. While edits are pending,
             // the grid is kept rather than cleared.
-            if (!kk.MoveNext())
+            if (!selection.MoveNext())
             {
-                if (this.button_Update.Enabled == isUpdate)
+                if (this.button_Update.Enabled)
                     return;
 
                 this.ClearButton();
                 return;
             }
 
-            index = (int)kk.Current;
+            index = (int)selection.Current;
 
             this.m_FocusItem = this.m_TestProgram.getTestItem(index);
 
             // i_OldListIndex is the step whose parameters the grid shows now. A different index
             // with UPDATE enabled means the user is leaving unsaved edits.
-            if ((index != this.i_OldListIndex) && (this.button_Update.Enabled == isUpdate))
+            if ((index != this.i_OldListIndex) && (this.button_Update.Enabled))
             {
                 // Reselecting the old row in the Yes branch raises this event again. The flag
                 // makes that second pass restore the old selection without asking a second time.
-                if (this.b_ListMessage == isUpdate)
+                if (this.b_ListMessage)
                 {
                     this.listView1.Items[this.i_OldListIndex].Selected = true;
                     this.b_ListMessage = false;
@@ -708,7 +702,7 @@ namespace BriteFen
 
             // While edits are still pending, the grid is not rebuilt, so the typed values are
             // kept.
-            if (this.button_Update.Enabled == isUpdate)
+            if (this.button_Update.Enabled)
                 return;
 
             this.button_delItem.Enabled = true;
@@ -901,7 +895,6 @@ namespace BriteFen
         /// </summary>
         void dataGridView_CellEndEdit(object sender, DataGridViewCellEventArgs e)
         {
-            Boolean isUpdate = true;
             string val_Max;
             string val_Min;
             string val_Str = null;
@@ -964,9 +957,9 @@ namespace BriteFen
                     }
 
                     if (val_Max == "FFFF")
-                        str1 = ((UInt32)valUInt).ToString("X4").ToUpper();
+                        str1 = valUInt.ToString("X4").ToUpper();
                     else
-                        str1 = ((UInt32)valUInt).ToString("X8").ToUpper();
+                        str1 = valUInt.ToString("X8").ToUpper();
 
                     this.arrayDGV[this.tabControl1.SelectedIndex].Rows[e.RowIndex].Cells["Value"].Value = str1;
                     this.arrayDGV[this.tabControl1.SelectedIndex].RefreshEdit();
@@ -977,7 +970,7 @@ namespace BriteFen
 
                     // Non-numeric text counts as 0.0 and is then clamped. For example, "abc" in a
                     // -100.00..100.00 row gives "0.00", and 3.456 gives "3.46".
-                    if (Module1.IsDouble(val_Str) == isUpdate)
+                    if (Module1.IsDouble(val_Str))
                         valDouble = Convert.ToDouble(val_Str);
                     else
                         valDouble = 0.0;
@@ -994,7 +987,7 @@ namespace BriteFen
                         valDouble = valDouble_Max;
                     }
 
-                    str1 = ((double)valDouble).ToString("F2");
+                    str1 = valDouble.ToString("F2");
                     this.arrayDGV[this.tabControl1.SelectedIndex].Rows[e.RowIndex].Cells["Value"].Value = str1;
                     this.arrayDGV[this.tabControl1.SelectedIndex].RefreshEdit();
                 }
@@ -1004,7 +997,7 @@ namespace BriteFen
 
                     // Non-digit text counts as 0 and is then clamped. For example, 50 in a 1..32
                     // row gives "32", and "x" gives "1".
-                    if (Module1.IsDigital(val_Str) == isUpdate)
+                    if (Module1.IsDigital(val_Str))
                         valInt = Convert.ToInt32(val_Str);
                     else
                         valInt = 0;
@@ -1020,7 +1013,7 @@ namespace BriteFen
                         valInt = valInt_Max;
                     }
 
-                    str1 = ((int)valInt).ToString();
+                    str1 = valInt.ToString();
                     this.arrayDGV[this.tabControl1.SelectedIndex].Rows[e.RowIndex].Cells["Value"].Value = str1;
                     this.arrayDGV[this.tabControl1.SelectedIndex].RefreshEdit();
                 }
@@ -1059,8 +1052,6 @@ namespace BriteFen
         /// </summary>
         void getItemDetail()
         {
-            Boolean isCheck = true;
-
             string enableFlag;
             int intValue, intValue1, idxValue;
             string textValue;
@@ -1108,13 +1099,13 @@ namespace BriteFen
                 }
 
                 //--- CommonArgs
-                if (this.m_FocusItem.getEnConsole() == isCheck)
+                if (this.m_FocusItem.getEnConsole())
                     enableFlag = "True";
                 else
                     enableFlag = "False";
                 this.setItemDetail("Enable Console", enableFlag, "False", "True");
 
-                if (this.m_FocusItem.getEnLog() == isCheck)
+                if (this.m_FocusItem.getEnLog())
                     enableFlag = "True";
                 else
                     enableFlag = "False";
@@ -1178,7 +1169,7 @@ namespace BriteFen
                         m_FocusItem.setStrValue("0000;0");
                     }
                     this.setItemDetail("Product ID (DBG)(HEX)", ((UInt32)intValue).ToString("X4").ToUpper(), "0000", "FFFF");
-                    this.setItemDetail("Boot Repeat Time", ((int)intValue1).ToString(""), "0", "10");
+                    this.setItemDetail("Boot Repeat Time", intValue1.ToString(""), "0", "10");
                 }
                 else if (this.getTestIndex(srcString, srcName) == 2000)
                 {
@@ -1665,10 +1656,10 @@ namespace BriteFen
                     maxDouble = m_FocusItem.getLowLimit();
                     // Min and max ending in ".00" make CellEndEdit treat these rows as decimals
                     // with two places.
-                    this.setItemDetail("TP Size - Width(mm)", ((double)(maxDouble)).ToString("F2"), "1.00", "16383.00");
+                    this.setItemDetail("TP Size - Width(mm)", maxDouble.ToString("F2"), "1.00", "16383.00");
 
                     maxDouble = m_FocusItem.getHighLimit();
-                    this.setItemDetail("TP Size - Height(mm)", ((double)(maxDouble)).ToString("F2"), "1.00", "16383.00");
+                    this.setItemDetail("TP Size - Height(mm)", maxDouble.ToString("F2"), "1.00", "16383.00");
                 }
                 else if (this.getTestIndex(srcString, srcName) == 9006)
                 {
@@ -1689,9 +1680,9 @@ namespace BriteFen
                 else if (this.getTestIndex(srcString, srcName) == 1101)
                 {
                     maxDouble = m_FocusItem.getLowLimit();
-                    this.setItemDetail("Low Limit(mm)", ((double)(maxDouble)).ToString("F2"), "-100.00", "100.00");
+                    this.setItemDetail("Low Limit(mm)", maxDouble.ToString("F2"), "-100.00", "100.00");
                     maxDouble = m_FocusItem.getHighLimit();
-                    this.setItemDetail("Hight Limit(mm)", ((double)(maxDouble)).ToString("F2"), "-100.00", "100.00");
+                    this.setItemDetail("Hight Limit(mm)", maxDouble.ToString("F2"), "-100.00", "100.00");
 
                     tempValue = m_FocusItem.getStrValue(); // "spot_mode;pre_time;"
                     subStrLen = tempValue.Length;
@@ -1715,9 +1706,9 @@ namespace BriteFen
                 else if (this.getTestIndex(srcString, srcName) == 1102)
                 {
                     maxDouble = m_FocusItem.getLowLimit();
-                    this.setItemDetail("Low Limit(mm)", ((double)(maxDouble)).ToString("F2"), "-100.00", "100.00");
+                    this.setItemDetail("Low Limit(mm)", maxDouble.ToString("F2"), "-100.00", "100.00");
                     maxDouble = m_FocusItem.getHighLimit();
-                    this.setItemDetail("Hight Limit(mm)", ((double)(maxDouble)).ToString("F2"), "-100.00", "100.00");
+                    this.setItemDetail("Hight Limit(mm)", maxDouble.ToString("F2"), "-100.00", "100.00");
 
                     tempValue = m_FocusItem.getStrValue(); // PreTxtFile, ExpectH
                     subStrLen = tempValue.Length;
@@ -2156,11 +2147,11 @@ namespace BriteFen
 
                 textValue = this.arrayDGV[this.tabControl1.SelectedIndex].Rows[2].Cells["Value"].Value.ToString();
                 intValue = (int)(Module1.HexStr0x2Int(textValue));
-                this.m_FocusItem.setHighLimit((double)(intValue));
+                this.m_FocusItem.setHighLimit(intValue);
 
                 textValue = this.arrayDGV[this.tabControl1.SelectedIndex].Rows[3].Cells["Value"].Value.ToString();
                 intValue = (int)(Module1.HexStr0x2Int(textValue));
-                this.m_FocusItem.setLowLimit((double)(intValue));
+                this.m_FocusItem.setLowLimit(intValue);
 
                 this.m_FocusItem.setStrValue("0");
             }
@@ -2172,12 +2163,12 @@ namespace BriteFen
                 textValue = this.arrayDGV[this.tabControl1.SelectedIndex].Rows[2].Cells["Value"].Value.ToString();
                 intValue = (int)(Module1.HexStr0x2Int(textValue));
 
-                this.m_FocusItem.setHighLimit((double)(intValue));
+                this.m_FocusItem.setHighLimit(intValue);
 
                 textValue = this.arrayDGV[this.tabControl1.SelectedIndex].Rows[3].Cells["Value"].Value.ToString();
                 intValue = (int)(Module1.HexStr0x2Int(textValue));
 
-                this.m_FocusItem.setLowLimit((double)(intValue));
+                this.m_FocusItem.setLowLimit(intValue);
 
                 // The debug PID is parsed from hex and stored in decimal, then joined with the
                 // boot count. For example, 1A2B and 3 give "6699;3", which getItemDetail reads
@@ -2266,7 +2257,7 @@ namespace BriteFen
 
                 textValue = this.arrayDGV[this.tabControl1.SelectedIndex].Rows[2].Cells["Value"].Value.ToString();
                 intValue = (int)(Module1.HexStr0x2Int(textValue));
-                this.m_FocusItem.setLowLimit((double)(intValue));
+                this.m_FocusItem.setLowLimit(intValue);
                 
                 this.m_FocusItem.setHighLimit(0);
                 this.m_FocusItem.setStrValue("0");
