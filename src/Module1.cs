@@ -122,7 +122,7 @@ public static class Module1
 	}
 
 	// Appends the zero-terminated string to the stream, growing its buffer as needed.
-	public static unsafe void bps(NativeStream* p_Stream, sbyte* p_Text)
+	public static unsafe void AppendCString(NativeStream* p_Stream, sbyte* p_Text)
 	{
 		int length = 0;
 		while (p_Text[length] != 0)
@@ -174,7 +174,7 @@ public static class Module1
 }
 
 /// <summary>
-/// A growing native byte buffer that Module1.bps writes C strings into.
+/// A growing native byte buffer that Module1.AppendCString writes C strings into.
 /// </summary>
 public unsafe struct NativeStream
 {

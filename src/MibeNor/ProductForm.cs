@@ -196,7 +196,7 @@ namespace MibeNor
 			program.m_SelsatiaDevice = m_SelsatiaDevice;
 			EnableButtons(false);
 			bool saved = program.SaveGoldenFile();
-			richTextBox_console.Text = program.getConsole() + Environment.NewLine + (saved ? "Golden file saved: " + Module1.AppendCurrentPath("ptool_golden_limit.ini") : "Golden file not saved.");
+			richTextBox_console.Text = program.getConsole() + Environment.NewLine + (saved ? "Golden file saved: " + Module1.AppendCurrentPath(testprogram.testitem.OpenShort.GOLDEN_FILE) : "Golden file not saved.");
 			EnableButtons(true);
 		}
 

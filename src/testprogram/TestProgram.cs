@@ -1554,7 +1554,7 @@ namespace testprogram
 			Int32 k;
 			String my_string;
 			Int32 i;
-			String console_string;
+			String value_string;
 			StreamWriter wFile;
 			OpenShort l_OpenShort;
 			NoiseTest l_NoiseTest;
@@ -1568,7 +1568,7 @@ namespace testprogram
 			wFile = null;
 			my_string = null;
 			my_open_string = null;
-			console_string = null;
+			value_string = null;
 			result = false;
             m_ProgramState = tPState.StateRunning;
             if ((this.m_Console.Length > 0)) {
@@ -1603,7 +1603,7 @@ namespace testprogram
 				return false;
 			}
 			m_Console += l_OpenShort.getConsole();
-			golden_folder_and_file_name = Module1.AppendCurrentPath("ptool_golden_limit.ini");
+			golden_folder_and_file_name = Module1.AppendCurrentPath(OpenShort.GOLDEN_FILE);
 			// CreateText is called first to create or truncate the file, then a second writer
 			// opens it again. Only the second writer is used to write.
 			wOpenFile = File.CreateText(golden_folder_and_file_name);
@@ -1630,20 +1630,20 @@ namespace testprogram
 					}
 					for (j = 0; j < csCount; j++) {
 						golden_value = l_OpenShort.get_CS_Golden(i, j);
-						console_string = golden_value.ToString("d");
+						value_string = golden_value.ToString("d");
 						if (j < csCount - 1) {
-							console_string += ",";
+							value_string += ",";
 						}
-						my_string += console_string;
+						my_string += value_string;
 					}
 					wFile.WriteLine(my_string);
 					for (j = 0; j < cdCount; j++) {
 						golden_value = l_OpenShort.get_CD_Golden(i, j);
-						console_string = golden_value.ToString("d");
+						value_string = golden_value.ToString("d");
 						if (j < cdCount - 1) {
-							console_string += ",";
+							value_string += ",";
 						}
-						my_open_string += console_string;
+						my_open_string += value_string;
 					}
 					wFile.WriteLine(my_open_string);
 				}
@@ -1658,11 +1658,11 @@ namespace testprogram
 					}
 					for (j = 0; j < csCount; j++) {
 						golden_value = l_NoiseTest.get_CS_Golden(i, j);
-						console_string = golden_value.ToString("d");
+						value_string = golden_value.ToString("d");
 						if (j < csCount - 1) {
-							console_string += ",";
+							value_string += ",";
 						}
-						my_string += console_string;
+						my_string += value_string;
 					}
 					wFile.WriteLine(my_string);
 				}
@@ -1680,11 +1680,11 @@ namespace testprogram
 						my_string = "CD_" + i.ToString("d") + "=";
 						for (k = 0; k < csCount; k++) {
 							golden_value = l_OpenShort.get_Raw_Golden(j, k, i);
-							console_string = golden_value.ToString("d");
+							value_string = golden_value.ToString("d");
 							if (k < csCount - 1) {
-								console_string += ",";
+								value_string += ",";
 							}
-							my_string += console_string;
+							my_string += value_string;
 						}
 						wFile.WriteLine(my_string);
 					}

@@ -147,7 +147,7 @@ namespace testprogram.testitem
     public override void Execute()
         {
         String       desc_string = null;
-        String       org_string = null;
+        String       pid_string = null;
         String       vid_string  = null;
         ushort       pid_chk     = 0;
         ushort       vid_chk     = 0;
@@ -216,9 +216,9 @@ namespace testprogram.testitem
         
             // The log shows the value read from the device followed by the expected value in
             // brackets, for example "PID(H)=0010 (0010)".
-            org_string = "PID(H)=" + pid.ToString("X04") + " (" + pid_chk.ToString("X04") + ")";
+            pid_string = "PID(H)=" + pid.ToString("X04") + " (" + pid_chk.ToString("X04") + ")";
 		    vid_string = "VID(H)=" + vid.ToString("X04") + " (" + vid_chk.ToString("X04") + ")";
-		    desc_string = (org_string + Environment.NewLine) + vid_string;
+		    desc_string = (pid_string + Environment.NewLine) + vid_string;
             this.m_LogContent = (this.m_LogContent + (desc_string + Environment.NewLine));
             this.m_Console = (this.m_Console + (desc_string + Environment.NewLine));
 

@@ -708,7 +708,7 @@ namespace testprogram.testitem
         {
             IntPtr p = Marshal.StringToHGlobalAnsi(s);
             sbyte* sbyte_p = (sbyte*)p.ToPointer();
-            Module1.bps(os, sbyte_p);
+            Module1.AppendCString(os, sbyte_p);
             IntPtr p2 = new IntPtr(sbyte_p);
             Marshal.FreeHGlobal(p2);
         }
