@@ -1728,7 +1728,6 @@ namespace testprogram
 			String fail_info = null;
 			String timenow;
 			TestItem l_TestItem;
-			Int32 num;
 			String my_string;
 			abortFlag = false;
 			l_TestItem = null;
@@ -1765,7 +1764,6 @@ namespace testprogram
 					}
 				}
             }
-            num = 0;
             UInt32 errorCode;
             LinkedList<TestItem>.Enumerator itemEnum = this.m_TestList.GetEnumerator();
             while (itemEnum.MoveNext()) {
@@ -1837,7 +1835,6 @@ namespace testprogram
                 if (l_TestItem.enConsole) {
                     Module1.SetBoxText(m_richTextBox, m_Console);
                 }
-                num++;
                 // The abort check comes after logging and console output, so the failing item is
                 // still recorded before the loop stops.
                 if (abortFlag == true) {

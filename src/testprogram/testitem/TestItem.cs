@@ -852,9 +852,8 @@ namespace testprogram.testitem
                 outFile.Close();
                 decStream.Close();
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string msg = e.Message;
             }
             return fileToDecompress;
         }
@@ -910,9 +909,8 @@ namespace testprogram.testitem
                         }
 
                     }
-                    catch (System.IO.EndOfStreamException ex)
+                    catch (System.IO.EndOfStreamException)
                     {
-                        string msg2 = ex.Message;
                     }
                     catch (Exception ex)
                     {
